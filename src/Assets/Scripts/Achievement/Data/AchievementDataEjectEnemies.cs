@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AchievementDataEjectEnemies : AchievementData
+{
+    [Header( "Achievement Specific Data" )]
+    public int m_requiredEnemies = 5;
+}

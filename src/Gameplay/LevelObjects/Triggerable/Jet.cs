@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Jet : MonoBehaviour
+{
+	private void AnimJetSpawn(GameObject obj)
+	{
+		obj.Spawn(transform.position, transform.rotation);
+	}
+}
