@@ -107,6 +107,13 @@ public class SystemDebug : Singleton<SystemDebug>
 		}
 	}
 	
+	public enum eChannel { Gameplay, Arena }
+
+	public static void Log(eChannel channel, string message)
+	{
+		Log( "[" + channel + "] " + message );
+	}
+
 	public static void Log(int index, string message)
 	{
 		if( !m_enabled || m_instance == null )

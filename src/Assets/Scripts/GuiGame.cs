@@ -213,7 +213,7 @@ public class GuiGame : MonoBehaviour {
 
         var matchMode = Systems.Match.GetMode();
         switch( matchMode ) {
-            case eMatchMode.Regular: {
+            case eMatchMode.Timed: {
                 var timeRemaining = Systems.Match.GetTimeRemaining();
                 var timeRemainingFloored = timeRemaining + 1f;
                 var isBonus = Systems.Match.GetInBonusTime() && timeRemainingFloored > 0;

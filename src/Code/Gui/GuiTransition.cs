@@ -40,6 +40,13 @@ public class GuiTransitionLerp : MonoBehaviour
         m_useStateMachine = value;
     }
 
+    public enum eType { In, Out }
+
+    public void StartTransition(eType type, System.Action actionOnComplete = null)
+    {
+        StartTransition((int)type, actionOnComplete);
+    }
+
     public void StartTransition(int id, System.Action actionOnComplete = null)
     {
         if (m_transform == null)

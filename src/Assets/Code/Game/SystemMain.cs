@@ -160,7 +160,7 @@ public class SystemMain : Singleton<SystemMain>, ISaveable
 		m_currMusic = cue;
 	}
 
-	public void MusicCrossfadeUp(float overTime)
+	public void MusicCrossfadeUp(float overTime = 1.0f)
 	{
 		int gameMusicIndex = m_gameMusicIndex;
 		var music = Constants.Get.m_musicGame[gameMusicIndex];

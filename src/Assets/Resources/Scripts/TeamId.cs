@@ -3,6 +3,8 @@ using UnityEngine.SceneManagement;
 
 public class TeamId : MonoBehaviour
 {
+    public enum eTeams { TeamA, TeamB, None }
+
     [SerializeField] int m_team = -1;
 
     public static int FindTeam(GameObject self)

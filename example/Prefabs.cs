@@ -1,0 +1,315 @@
+// The system prefabs SystemMain instantiates, the GUI prefabs GuiManager adds, and Constants with its data.
+// Prefabs are parked (active) under the inactive DontDestroyOnLoad root "Prefabs", so they never run.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+	public static class Prefabs
+	{
+		public static readonly string[] ARENA_SCENES = { "SceneArena1", "SceneArena2" };
+
+		public static Transform Root;
+		static readonly Dictionary<string, GameObject> s_cache = new Dictionary<string, GameObject>();
+		static readonly Dictionary<string, AudioCue> s_cues = new Dictionary<string, AudioCue>();
+		static Transform s_cueParent;
+
+		public static void CreateRoot()
+		{
+			s_cache.Clear();
+			s_cues.Clear();
+			var root = new GameObject("Prefabs");
+			root.SetActive(false);
+			UnityEngine.Object.DontDestroyOnLoad(root);
+			Root = root.transform;
+		}
+
+		// An empty prefab object under the root
+		public static GameObject Park(string name, params Type[] components)
+		{
+			return Util.Make(name, Root, components);
+		}
+
+		// A prefab made once per boot (e.g. by one of G's Create methods)
+		public static GameObject Get(string key, Func<GameObject> create)
+		{
+			GameObject go;
+			if (!s_cache.TryGetValue(key, out go) || go == null)
+			{
+				go = create();
+				if (go != null && go.transform.parent == null)
+					go.transform.SetParent(Root, false);
+				s_cache[key] = go;
+			}
+			return go;
+		}
+
+		// The audio cue of that name (made on first use, a child of the SystemAudio prefab)
+		public static AudioCue Cue(string name)
+		{
+			AudioCue cue;
+			if (!s_cues.TryGetValue(name, out cue))
+			{
+				bool music = name.StartsWith("Music");
+				cue = MakeCue(s_cueParent != null ? s_cueParent : Root, name, music ? AudioCue.eAudioType.Music : AudioCue.eAudioType.Sound, music ? 60f : 1f);
+				s_cues[name] = cue;
+			}
+			return cue;
+		}
+
+		static AudioCue MakeCue(Transform parent, string name, AudioCue.eAudioType type, float seconds, int clips = 1)
+		{
+			var go = Util.Make(name, parent);
+			var cue = go.AddComponent<AudioCue>();
+			var sounds = new List<AudioCue.ClipData>();
+			for (int i = 0; i < clips; ++i)
+				sounds.Add(new AudioCue.ClipData { m_sound = Util.Clip(name + (clips > 1 ? (i + 1).ToString() : ""), seconds) });
+			Util.Fill(cue, "m_type", type, "m_sounds", sounds, "m_loop", type == AudioCue.eAudioType.Music);
+			return cue;
+		}
+
+		// ---- Systems ---------------------------------------------------------------------------------
+		// In creation order: SystemNet (offline room) before SystemMatch
+		public static List<Component> CreateSystems()
+		{
+			var systems = new List<Component>();
+			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug"), "m_data", new SystemDebug.DebugData()));
+			systems.Add(Util.Add<SystemSave>(Park("SystemSave")));
+			systems.Add(Util.Add<SystemTime>(Park("SystemTime")));
+			systems.Add(Util.Add<SystemPool>(Park("SystemPool")));
+			systems.Add(Util.Add<SystemSteam>(Park("SystemSteam")));
+			systems.Add(Util.Add<SystemNet>(Park("SystemNet")));
+			systems.Add(Util.Add<SystemInput>(Park("SystemInput")));
+			systems.Add(Util.Add<SystemPlayers>(Park("SystemPlayers")));
+			systems.Add(CreateAudio());
+			systems.Add(CreateAchievements());
+			systems.Add(Util.Add<SystemReplay>(Park("SystemReplay"), "m_playbackSpeedCurve",
+				new AnimationCurve(new Keyframe(0f, 0.3f), new Keyframe(1.5f, 0.3f), new Keyframe(3f, 1f))));
+			systems.Add(Util.Add<SystemMatch>(Park("SystemMatch")));
+			systems.Add(CreateGuiManager());
+			return systems;
+		}
+
+		static Component CreateAudio()
+		{
+			var go = Park("SystemAudio");
+			s_cueParent = go.transform;
+			foreach (string name in new[] { "SoundMusicScratch", "SoundMenuMainStart", "SoundPause", "SoundEndMatch", "SoundEndMatchHideGui",
+				"SoundWipeIn", "SoundWipeOut", "SoundSpawn", "SoundEject", "SoundLobbySpawn", "SoundLobbyTeamSelect", "SoundLobbyCrusher",
+				"SoundBasketballLobbyThrow", "SoundIntro", "SoundIntroCrash", "SoundGoal", "SoundGameStart", "SoundMatchOver",
+				"SoundBuzzerShort", "SoundBuzzerLong", "SoundControlOn", "SoundControlOff", "SoundAmbient",
+				"MusicTitle", "MusicGame1Full", "MusicGame1Quiet", "MusicGame2Full" })
+				Cue(name);
+			return Util.Add<SystemAudio>(go, "m_cues", new List<AudioCue>(s_cues.Values));
+		}
+
+		static Component CreateAchievements()
+		{
+			var go = Park("SystemAchievements");
+			var data = new List<AchievementData>
+			{
+				Util.Child<AchievementDataGoals>("Goals", go.transform, "m_name", "GOALS_5", "m_displayName", "Scorer", "m_description", "Score 5 goals", "m_goalsRequired", 5),
+				Util.Child<AchievementDataWins>("Wins", go.transform, "m_name", "WINS_1", "m_displayName", "Winner", "m_description", "Win a match"),
+				Util.Child<AchievementDataOwnGoal>("OwnGoal", go.transform, "m_name", "OWN_GOAL", "m_displayName", "Oops", "m_description", "Score an own goal"),
+			};
+			return Util.Add<SystemAchievements>(go, "m_achievements", data);
+		}
+
+		// The commentator lives in the game scenes (callers null-check Systems.Commentator; its Update needs Systems.Game):
+		// arena builders instantiate this prefab.
+		public static GameObject Commentator { get { return Get("SystemCommentator", () => CreateCommentator().gameObject); } }
+
+		static Component CreateCommentator()
+		{
+			var go = Park("SystemCommentator");
+			go.AddComponent<PhotonView>();
+			var data = new List<CommentData>();
+			for (int i = 0; i < (int)Comment.eCommentType.Count; ++i)
+				data.Add(new CommentData { m_name = ((Comment.eCommentType)i).ToString(), m_type = (Comment.eCommentType)i,
+					m_priority = Comment.eCommentPriority.Wait, m_chanceToPlay = 1f, m_chanceOfReply = 0.5f });
+			var cues = new List<GameObject>();
+			foreach (var type in new[] { Comment.eCommentType.General, Comment.eCommentType.GameIntro, Comment.eCommentType.GameStart,
+				Comment.eCommentType.GameEnd, Comment.eCommentType.Score, Comment.eCommentType.OwnGoal, Comment.eCommentType.Replay })
+				foreach (string who in Comment.CommentatorNames)
+					for (int focus = 0; focus < 3; ++focus)
+						cues.Add(MakeCue(go.transform, "Comment" + type + "_" + who + focus, AudioCue.eAudioType.Dialog, 2f, 2).gameObject);
+			return Util.Add<SystemCommentator>(go, "m_commentData", data.ToArray(), "m_audioCues", cues);
+		}
+
+		// ---- GUI ---------------------------------------------------------------------------------------
+		static Component CreateGuiManager()
+		{
+			var go = Park("GuiManager");
+			var camGo = Util.Make("GuiCamera", go.transform);
+			camGo.transform.position = new Vector3(0, 0, -10);
+			var cam = camGo.AddComponent<Camera>();
+			cam.orthographic = true;
+			cam.orthographicSize = 540;
+			var canvasGo = Util.MakeUI("Canvas", go.transform);
+			canvasGo.AddComponent<Canvas>().worldCamera = cam;
+
+			var prefabs = new List<GuiStackItem>
+			{
+				GuiPrompt(), Wipe(), GuiAchievement(), GuiGifStatus(), MenuPause(), MenuPauseOptions(), MenuPartyItem(),
+			};
+			prefabs.AddRange(OtherGuiPrefabs());
+			return Util.Add<GuiManager>(go, "m_guiPrefabs", prefabs);
+		}
+
+		// Hook for helper G: game GUI prefabs (GuiGoal, GuiMatchComplete, ...) from `Example.GamePrefabs.CreateGuiPrefabs()`
+		// (a static method returning IEnumerable<GuiStackItem>, prefabs made with Prefabs.Park), looked up by name.
+		static IEnumerable<GuiStackItem> OtherGuiPrefabs()
+		{
+			Type type = typeof(Prefabs).Assembly.GetType("Example.GamePrefabs");
+			var create = type == null ? null : type.GetMethod("CreateGuiPrefabs");
+			return create == null ? new GuiStackItem[0] : (IEnumerable<GuiStackItem>)create.Invoke(null, null);
+		}
+
+		static T StackItem<T>(string name, int sortOrder, bool takesFocus, bool dontDestroyOnLoad, int actionOnDefocus = 0) where T : GuiStackItem
+		{
+			var go = Util.MakeUI(name, Root);
+			return Util.Add<T>(go, "m_sortOrder", sortOrder, "m_takesFocus", takesFocus, "m_dontDestroyOnLoad", dontDestroyOnLoad,
+				"m_actionOnDefocus", actionOnDefocus);
+		}
+
+		static GuiStackItem GuiPrompt()
+		{
+			var item = StackItem<GuiPrompt>("GuiPrompt", 50, true, false);
+			Transform t = item.transform;
+			var ok = Util.MakeUI("GroupOk", t);
+			var back = Util.MakeUI("GroupBack", t);
+			return Util.Fill(item, "m_textTitle", Util.Text("Title", t, ""), "m_textDescription", Util.Text("Description", t, ""),
+				"m_textOk", Util.Text("Ok", ok.transform, ""), "m_textBack", Util.Text("Back", back.transform, ""),
+				"m_groupOk", ok, "m_groupBack", back);
+		}
+
+		static GuiStackItem Wipe()
+		{
+			var item = StackItem<GuiWipe>("Wipe", 100, true, true);
+			Ui.States(item.gameObject, ("Out", null), ("In", null));
+			Ui.Lerp(item.gameObject, new Vector2(0, 0), new Vector2(2000, 0), 0.5f, new Vector2(-2000, 0), new Vector2(0, 0), 0.5f);
+			return item;
+		}
+
+		static GuiStackItem GuiAchievement()
+		{
+			var item = StackItem<GuiAchievement>("GuiAchievement", 40, false, true);
+			Util.Set(item, "m_itemText", Util.Text("Text", item.transform, ""));
+			Ui.Lerp(item.gameObject, new Vector2(0, -700), new Vector2(0, -480), 0.5f, new Vector2(0, -480), new Vector2(0, -700), 0.5f);
+			return item;
+		}
+
+		static GuiStackItem GuiGifStatus()
+		{
+			var item = StackItem<GuiGifStatus>("GuiGifStatus", 40, false, true);
+			Util.Set(item, "m_itemText", Util.Text("Text", item.transform, ""));
+			Ui.Lerp(item.gameObject, new Vector2(0, -700), new Vector2(0, -480), 0.5f, new Vector2(0, -480), new Vector2(0, -700), 0.5f);
+			return item;
+		}
+
+		static GuiStackItem MenuPause()
+		{
+			var item = StackItem<MenuPause>("MenuPause", 30, true, false, 2);
+			var menu = Ui.Menu("List", item.transform, item.gameObject,
+				Ui.Item("Resume", "Resume", "Back to the game", "MsgResume"),
+				Ui.Item("Options", "Options", "Change settings", "MsgOptions"),
+				Ui.Item("Quit", "Quit", "Leave the match", "MsgQuit"));
+			menu.Go.SetActive(true);
+			Ui.States(item.gameObject, ("In", null), ("Exit", null));
+			return item;
+		}
+
+		static GuiStackItem MenuPauseOptions()
+		{
+			var item = StackItem<GuiStackItem>("MenuPauseOptions", 35, true, false, 2);
+			var options = Ui.Menu("MenuOptions", item.transform, null, MenuScene.OptionItems());
+			options.Go.AddComponent<MenuOptions>();
+			options.Go.SetActive(true);
+			return item;
+		}
+
+		static GuiStackItem MenuPartyItem()
+		{
+			var item = StackItem<GuiStackItem>("MenuParty", 20, false, false);
+			Transform t = item.transform;
+			var container = Util.MakeUI("Container", t);
+			var invite = Util.MakeUI("Invite", container.transform);
+			var cancel = Util.MakeUI("Cancel", t);
+			Util.Add<MenuParty>(item.gameObject,
+				"m_container", container.transform,
+				"m_txtHost", Util.Text("Host", t, ""),
+				"m_txtPing", Util.Text("Ping", t, ""),
+				"m_containerInvite", invite.transform,
+				"m_containerCancel", cancel.transform,
+				"m_txtCancel", Util.Text("Text", cancel.transform, "Leave Party"),
+				"m_prefabFriend", Util.Text("Friend", Root, "").gameObject,
+				"m_allowCancel", false);
+			Ui.States(item.gameObject, ("In", null), ("Exit", null));
+			return item;
+		}
+
+		// ---- Constants -----------------------------------------------------------------------------------
+		public static Constants CreateConstants()
+		{
+			var go = new GameObject("Constants");
+			go.SetActive(false);
+			var c = go.AddComponent<Constants>();
+			c.m_teamData = new[]
+			{
+				new TeamData { m_name = "Red", m_playerColorDark = new Color(0.6f, 0.1f, 0.1f), m_playerColorLight = new Color(1f, 0.4f, 0.4f), m_gifWatermark = new Texture2D(8, 8) },
+				new TeamData { m_name = "Blue", m_playerColorDark = new Color(0.1f, 0.2f, 0.6f), m_playerColorLight = new Color(0.4f, 0.6f, 1f), m_gifWatermark = new Texture2D(8, 8) },
+			};
+			c.m_skinColors = new[] { new Color(1f, 0.85f, 0.7f), new Color(0.8f, 0.6f, 0.45f), new Color(0.45f, 0.3f, 0.2f) };
+			c.m_playerBodies = Parts("Body", 2, PlayerPartData.eColor.TeamDark, 0);
+			c.m_playerHeads = Parts("Head", 2, PlayerPartData.eColor.Skin, 1);
+			c.m_playerArms = Parts("Arm", 2, PlayerPartData.eColor.TeamLight, 2);
+			c.m_playerLegs = Parts("Leg", 2, PlayerPartData.eColor.TeamDark, -1);
+			c.m_playerHats = Parts("Hat", 3, PlayerPartData.eColor.None, 3);
+			c.m_playerBelts = Parts("Belt", 2, PlayerPartData.eColor.TeamLight, 1);
+			var spriteNames = new List<string>();
+			foreach (var list in new[] { c.m_playerBodies, c.m_playerHeads, c.m_playerArms, c.m_playerLegs, c.m_playerHats, c.m_playerBelts })
+				foreach (var part in list)
+					spriteNames.Add(part.m_name + "/Default");
+			c.m_playerSpriteNames = spriteNames.ToArray();
+			c.m_playerSpriteSprites = spriteNames.ConvertAll(n => Util.Sprite(n)).ToArray();
+
+			c.m_arenas = new List<ArenaData>
+			{
+				new ArenaData { m_name = "Docks", m_sceneName = ARENA_SCENES[0], m_description = "A flat arena by the sea", m_goalSpeedLinesAnim = Util.Anim("SpeedLinesDocks", 0.5f) },
+				new ArenaData { m_name = "Factory", m_sceneName = ARENA_SCENES[1], m_description = "An arena with a raised middle", m_goalSpeedLinesAnim = Util.Anim("SpeedLinesFactory", 0.5f),
+					m_groundColor = new Color(0.7f, 0.7f, 0.6f), m_goalQuadColor = new Color(1f, 0.9f, 0.5f) },
+			};
+			c.m_goalSpeedLinesOwnGoal = Util.Anim("SpeedLinesOwnGoal", 0.5f);
+			c.m_publicMatchTimeLimit = 240;
+			c.m_matchBonusTime = 60;
+			c.m_musicTitle = Cue("MusicTitle");
+			c.m_musicGame = new List<GameMusic>
+			{
+				new GameMusic { m_name = "Gargantuan", m_artist = "The band", m_fullMix = Cue("MusicGame1Full"), m_quietMix = Cue("MusicGame1Quiet") },
+				new GameMusic { m_name = "Stomp", m_artist = "The band", m_fullMix = Cue("MusicGame2Full"), m_quietMix = null },
+			};
+			c.m_soundControlOn = Cue("SoundControlOn");
+			c.m_soundControlOff = Cue("SoundControlOff");
+			c.m_soundAmbient = Cue("SoundAmbient");
+			c.m_soundGameStart = Cue("SoundGameStart");
+			c.m_soundGoal = Cue("SoundGoal");
+			c.m_soundMatchOver = Cue("SoundMatchOver");
+			c.m_soundBuzzerShort = Cue("SoundBuzzerShort");
+			c.m_soundBuzzerLong = Cue("SoundBuzzerLong");
+			c.m_soundMusicScratch = Cue("SoundMusicScratch");
+			c.m_materialSpriteTint = new Material(Shader.Find("Sprites/Default"));
+			go.SetActive(true);
+			return c;
+		}
+
+		static List<PlayerPartData> Parts(string kind, int count, PlayerPartData.eColor color, int node)
+		{
+			var list = new List<PlayerPartData>();
+			for (int i = 0; i < count; ++i)
+				list.Add(new PlayerPartData { m_name = kind + (i + 1), m_color = color, m_depth = i, m_weight = 100f / (i + 1), m_node = node });
+			return list;
+		}
+	}
+}

@@ -1,0 +1,148 @@
+// The start: boots the game as Unity's player would and runs typed commands, one a line.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+	public static class Program
+	{
+		// Later issues add object states to `show` here
+		public static readonly List<Action<TextWriter>> ShowExtras = new List<Action<TextWriter>>();
+
+		public static int Main(string[] args)
+		{
+			TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
+			Boot.Start();
+			string line;
+			while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#"))
+					continue;
+				Console.WriteLine("> " + line);
+				try
+				{
+					if (!Run(line, Console.Out))
+						break;
+				}
+				catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+				{
+					Console.WriteLine("? " + e.Message);
+				}
+			}
+			if (Engine.QuitRequested)
+				Console.WriteLine("Application.Quit");
+			return 0;
+		}
+
+		static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+		public static string F(float v) { return v.ToString("0.##", CultureInfo.InvariantCulture); }
+		public static string Pos(Vector2 v) { return "(" + F(v.x) + ", " + F(v.y) + ")"; }
+
+		// A KeyCode name (ignoring case); also Up/Down/Left/Right for the arrows and Enter for Return
+		public static KeyCode Key(string s)
+		{
+			switch (s.ToLowerInvariant())
+			{
+				case "up": return KeyCode.UpArrow;
+				case "down": return KeyCode.DownArrow;
+				case "left": return KeyCode.LeftArrow;
+				case "right": return KeyCode.RightArrow;
+				case "enter": return KeyCode.Return;
+			}
+			return (KeyCode)Enum.Parse(typeof(KeyCode), s, true);
+		}
+
+		// Runs one command; false to stop
+		public static bool Run(string line, TextWriter output)
+		{
+			string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			switch (w[0].ToLowerInvariant())
+			{
+				case "frames":
+					Engine.Step(int.Parse(w[1]));
+					break;
+				case "press":
+				{
+					KeyCode key = Key(w[1]);
+					Input.SetKey(key, true);
+					Engine.Step(1);
+					Input.SetKey(key, false);
+					Engine.Step(1);
+					break;
+				}
+				case "hold":
+				{
+					KeyCode key = Key(w[1]);
+					Input.SetKey(key, true);
+					Engine.Step(int.Parse(w[2]));
+					Input.SetKey(key, false);
+					Engine.Step(1);
+					break;
+				}
+				case "show":
+					Show(output);
+					break;
+				case "load":
+					SceneManager.LoadScene(w[1]);
+					Engine.Step(1);
+					break;
+				case "move":
+					Move(w[1], Num(w[2]), Num(w[3]), output);
+					break;
+				case "quit":
+					return false;
+				default:
+					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY, hold KEY N, show, load SCENE, move NAME X Y, quit)");
+					break;
+			}
+			return true;
+		}
+
+		static void Move(string name, float x, float y, TextWriter output)
+		{
+			GameObject go = GameObject.Find(name);
+			if (go == null)
+			{
+				output.WriteLine("? no object " + name);
+				return;
+			}
+			go.transform.position = new Vector3(x, y, go.transform.position.z);
+			var body = go.GetComponent<Rigidbody2D>();
+			if (body != null)
+			{
+				body.position = new Vector2(x, y);
+				body.velocity = Vector2.zero;
+				body.angularVelocity = 0f;
+			}
+		}
+
+		public static void Show(TextWriter o)
+		{
+			o.WriteLine("scene: " + SceneManager.GetActiveScene().name + "  frame " + Time.frameCount + "  time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture));
+			if (Singleton<SystemMatch>.GetValid())
+			{
+				SystemMatch m = Systems.Match;
+				int[] goals = m.GetGoals();
+				o.WriteLine("match: " + m.GetMatchState() + "  mode " + m.GetMode() + "  time " + m.GetMatchTimer().ToString("0.0", CultureInfo.InvariantCulture)
+					+ "  score " + goals[0] + " - " + goals[1] + "  result " + m.GetResult());
+			}
+			foreach (var sm in UnityEngine.Object.FindObjectsOfType<StateMachine>())
+				o.WriteLine("state " + sm.name + ": " + sm.GetStateName());
+			foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+				if (!string.IsNullOrEmpty(text.text))
+					o.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " | "));
+			if (CameraGameMenu.Get != null)
+				o.WriteLine("menu camera: " + Pos(CameraGameMenu.Get.transform.position) + "  size " + F(CameraGameMenu.Get.GetCamera().orthographicSize));
+			foreach (var mech in UnityEngine.Object.FindObjectsOfType<MenuMech>())
+				o.WriteLine("menu mech: " + Pos(mech.transform.position) + "  velocity " + Pos(mech.GetVelocity()));
+			foreach (var extra in ShowExtras)
+				extra(o);
+		}
+	}
+}

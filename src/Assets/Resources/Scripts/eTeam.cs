@@ -1,0 +1,6 @@
+// The two team ids
+public enum eTeam
+{
+    Team0 = 0,
+    Team1 = 1
+}

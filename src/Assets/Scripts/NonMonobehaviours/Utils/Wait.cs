@@ -1,0 +1,17 @@
+using UnityEngine;
+
+// Yield instructions for coroutines
+public static class Wait
+{
+    private static readonly WaitForEndOfFrame s_endOfFrame = new WaitForEndOfFrame();
+
+    public static WaitForEndOfFrame ForEndOfFrame()
+    {
+        return s_endOfFrame;
+    }
+
+    public static WaitForSeconds ForTime( float seconds )
+    {
+        return new WaitForSeconds( seconds );
+    }
+}

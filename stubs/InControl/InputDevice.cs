@@ -1,0 +1,197 @@
+// Stand-in for InControl's InputDevice, InputControl and TwoAxisInputControl (a pad whose controls the host sets).
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace InControl
+{
+	// Per-frame edge tracking: the value seen on this frame and the one seen on the frame before.
+	internal struct FrameEdge
+	{
+		int m_frame;
+		bool m_seen;
+		public float Current;
+		public float Previous;
+
+		public void Sync(float now)
+		{
+			int frame = Time.frameCount;
+			if (m_seen && frame == m_frame) return;
+			Previous = m_seen ? Current : 0f;
+			Current = now;
+			m_frame = frame;
+			m_seen = true;
+		}
+	}
+
+	public class InputControl
+	{
+		public readonly InputControlType Target;
+		internal float m_raw;
+		FrameEdge m_edge;
+		public ulong LastChangeTick { get; internal set; }
+
+		public InputControl(InputControlType target)
+		{
+			Target = target;
+		}
+
+		public float Value { get { m_edge.Sync(m_raw); return m_edge.Current; } }
+		public float LastValue { get { m_edge.Sync(m_raw); return m_edge.Previous; } }
+		public bool IsPressed { get { return Value != 0f; } }
+		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
+		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }
+		public bool HasChanged { get { return Value != LastValue; } }
+
+		public static implicit operator bool(InputControl control) { return control.IsPressed; }
+		public static implicit operator float(InputControl control) { return control.Value; }
+	}
+
+	// A stick: raw X/Y set by the host; X, Y and Value have the circular dead zones applied.
+	public class TwoAxisInputControl
+	{
+		float m_lower;
+		float m_upper = 1f;
+		internal float m_rawX, m_rawY;
+		internal System.Action m_onChanged;
+
+		public float LowerDeadZone { get { return m_lower; } set { m_lower = Mathf.Clamp01(value); Changed(); } }
+		public float UpperDeadZone { get { return m_upper; } set { m_upper = Mathf.Clamp01(value); Changed(); } }
+
+		void Changed()
+		{
+			if (m_onChanged != null) m_onChanged();
+		}
+
+		public Vector2 Value
+		{
+			get
+			{
+				float magnitude = Mathf.Sqrt(m_rawX * m_rawX + m_rawY * m_rawY);
+				if (magnitude <= m_lower || magnitude == 0f) return new Vector2(0f, 0f);
+				float range = Mathf.Max(m_upper - m_lower, 0.0001f);
+				float scale = Mathf.Clamp01((magnitude - m_lower) / range) / magnitude;
+				return new Vector2(m_rawX * scale, m_rawY * scale);
+			}
+		}
+
+		public float X { get { return Value.x; } }
+		public float Y { get { return Value.y; } }
+		public bool IsPressed { get { return X != 0f || Y != 0f; } }
+	}
+
+	public class InputDevice
+	{
+		public static readonly InputDevice Null = new InputDevice("None");
+
+		public string Name;
+		public string Meta;
+		public string SortOrder;
+		readonly Dictionary<InputControlType, InputControl> m_controls = new Dictionary<InputControlType, InputControl>();
+		public readonly TwoAxisInputControl LeftStick = new TwoAxisInputControl();
+		public readonly TwoAxisInputControl RightStick = new TwoAxisInputControl();
+		public ulong LastChangeTick { get; private set; }
+
+		public InputDevice(string name)
+		{
+			Name = name;
+			Meta = name;
+			LeftStick.m_onChanged = () => ApplyStick(LeftStick, InputControlType.LeftStickLeft, InputControlType.LeftStickRight, InputControlType.LeftStickUp, InputControlType.LeftStickDown);
+			RightStick.m_onChanged = () => ApplyStick(RightStick, InputControlType.RightStickLeft, InputControlType.RightStickRight, InputControlType.RightStickUp, InputControlType.RightStickDown);
+		}
+
+		public InputControl GetControl(InputControlType type)
+		{
+			InputControl control;
+			if (!m_controls.TryGetValue(type, out control))
+			{
+				control = new InputControl(type);
+				if (this != Null) m_controls[type] = control;
+			}
+			return control;
+		}
+
+		public InputControl this[InputControlType type] { get { return GetControl(type); } }
+
+		public InputControl Action1 { get { return GetControl(InputControlType.Action1); } }
+		public InputControl Action2 { get { return GetControl(InputControlType.Action2); } }
+		public InputControl Action3 { get { return GetControl(InputControlType.Action3); } }
+		public InputControl Action4 { get { return GetControl(InputControlType.Action4); } }
+		public InputControl DPadUp { get { return GetControl(InputControlType.DPadUp); } }
+		public InputControl DPadDown { get { return GetControl(InputControlType.DPadDown); } }
+		public InputControl DPadLeft { get { return GetControl(InputControlType.DPadLeft); } }
+		public InputControl DPadRight { get { return GetControl(InputControlType.DPadRight); } }
+		public bool IsActive { get { return LastChangeTick > 0; } }
+
+		public bool AnyButtonIsPressed
+		{
+			get
+			{
+				foreach (var pair in m_controls)
+				{
+					if (pair.Key >= InputControlType.Action1 && pair.Key <= InputControlType.Command && pair.Value.IsPressed) return true;
+				}
+				return false;
+			}
+		}
+
+		// Host API: sets a control's value (buttons 0 or 1, sticks -1..1). Stick directions and axes move the stick.
+		public void SetControl(InputControlType type, float value)
+		{
+			switch (type)
+			{
+				case InputControlType.LeftStickX: SetLeftStick(value, LeftStick.m_rawY); return;
+				case InputControlType.LeftStickY: SetLeftStick(LeftStick.m_rawX, value); return;
+				case InputControlType.LeftStickLeft: SetLeftStick(-value, LeftStick.m_rawY); return;
+				case InputControlType.LeftStickRight: SetLeftStick(value, LeftStick.m_rawY); return;
+				case InputControlType.LeftStickUp: SetLeftStick(LeftStick.m_rawX, value); return;
+				case InputControlType.LeftStickDown: SetLeftStick(LeftStick.m_rawX, -value); return;
+				case InputControlType.RightStickX: SetRightStick(value, RightStick.m_rawY); return;
+				case InputControlType.RightStickY: SetRightStick(RightStick.m_rawX, value); return;
+				case InputControlType.RightStickLeft: SetRightStick(-value, RightStick.m_rawY); return;
+				case InputControlType.RightStickRight: SetRightStick(value, RightStick.m_rawY); return;
+				case InputControlType.RightStickUp: SetRightStick(RightStick.m_rawX, value); return;
+				case InputControlType.RightStickDown: SetRightStick(RightStick.m_rawX, -value); return;
+			}
+			SetRaw(type, value);
+		}
+
+		// Host API: sets the left stick (x right, y up, each -1..1); the dead zone is applied to what the game reads.
+		public void SetLeftStick(float x, float y)
+		{
+			LeftStick.m_rawX = Mathf.Clamp(x, -1f, 1f);
+			LeftStick.m_rawY = Mathf.Clamp(y, -1f, 1f);
+			ApplyStick(LeftStick, InputControlType.LeftStickLeft, InputControlType.LeftStickRight, InputControlType.LeftStickUp, InputControlType.LeftStickDown);
+		}
+
+		public void SetRightStick(float x, float y)
+		{
+			RightStick.m_rawX = Mathf.Clamp(x, -1f, 1f);
+			RightStick.m_rawY = Mathf.Clamp(y, -1f, 1f);
+			ApplyStick(RightStick, InputControlType.RightStickLeft, InputControlType.RightStickRight, InputControlType.RightStickUp, InputControlType.RightStickDown);
+		}
+
+		void ApplyStick(TwoAxisInputControl stick, InputControlType left, InputControlType right, InputControlType up, InputControlType down)
+		{
+			Vector2 v = stick.Value;
+			SetRaw(left, Mathf.Max(0f, -v.x));
+			SetRaw(right, Mathf.Max(0f, v.x));
+			SetRaw(up, Mathf.Max(0f, v.y));
+			SetRaw(down, Mathf.Max(0f, -v.y));
+		}
+
+		void SetRaw(InputControlType type, float value)
+		{
+			if (this == Null) return;
+			InputControl control = GetControl(type);
+			if (control.m_raw == value) return;
+			control.m_raw = value;
+			control.LastChangeTick = ++InputManager.s_tick;
+			LastChangeTick = control.LastChangeTick;
+		}
+
+		public override string ToString()
+		{
+			return Name;
+		}
+	}
+}

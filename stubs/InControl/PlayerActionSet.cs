@@ -1,0 +1,167 @@
+// Stand-in for InControl's PlayerActionSet, PlayerAction and PlayerTwoAxisAction (keys read the engine's keyboard, controls the set's device).
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using UnityEngine;
+
+namespace InControl
+{
+	public abstract class PlayerActionSet
+	{
+		readonly List<PlayerAction> m_actions = new List<PlayerAction>();
+		readonly List<PlayerTwoAxisAction> m_twoAxisActions = new List<PlayerTwoAxisAction>();
+		public bool Enabled = true;
+
+		// The pad this set reads; null: the active device (InputManager.ActiveDevice).
+		public InputDevice Device { get; set; }
+		public ReadOnlyCollection<PlayerAction> Actions { get { return m_actions.AsReadOnly(); } }
+
+		protected PlayerAction CreatePlayerAction(string name)
+		{
+			PlayerAction action = new PlayerAction(name, this);
+			m_actions.Add(action);
+			return action;
+		}
+
+		protected PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction, PlayerAction positiveYAction)
+		{
+			PlayerTwoAxisAction action = new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
+			m_twoAxisActions.Add(action);
+			return action;
+		}
+
+		public PlayerAction this[string actionName] { get { return m_actions.Find(a => a.Name == actionName); } }
+
+		public void Destroy()
+		{
+			m_actions.Clear();
+			m_twoAxisActions.Clear();
+			Enabled = false;
+		}
+
+		internal InputDevice ReadDevice { get { return Device ?? InputManager.ActiveDevice; } }
+	}
+
+	public class PlayerAction
+	{
+		static readonly Dictionary<Key, KeyCode[]> s_keyCodes = new Dictionary<Key, KeyCode[]>();
+
+		public readonly string Name;
+		public readonly PlayerActionSet Owner;
+		readonly List<Key> m_keys = new List<Key>();
+		readonly List<InputControlType> m_controls = new List<InputControlType>();
+		FrameEdge m_edge;
+
+		internal PlayerAction(string name, PlayerActionSet owner)
+		{
+			Name = name;
+			Owner = owner;
+		}
+
+		public void AddDefaultBinding(Key key)
+		{
+			if (!m_keys.Contains(key)) m_keys.Add(key);
+		}
+
+		public void AddDefaultBinding(InputControlType control)
+		{
+			if (!m_controls.Contains(control)) m_controls.Add(control);
+		}
+
+		public void ClearBindings()
+		{
+			m_keys.Clear();
+			m_controls.Clear();
+		}
+
+		public int BindingCount { get { return m_keys.Count + m_controls.Count; } }
+
+		float ReadNow()
+		{
+			if (Owner == null || !Owner.Enabled) return 0f;
+			float value = 0f;
+			foreach (Key key in m_keys)
+			{
+				foreach (KeyCode code in KeyCodesOf(key))
+				{
+					if (Input.GetKey(code)) value = 1f;
+				}
+			}
+			if (m_controls.Count > 0)
+			{
+				InputDevice device = Owner.ReadDevice;
+				foreach (InputControlType type in m_controls)
+				{
+					value = Mathf.Max(value, Mathf.Abs(device.GetControl(type).Value));
+				}
+			}
+			return value;
+		}
+
+		// InControl's Key names map to UnityEngine.KeyCode names (PadN: KeypadN, KeyN: AlphaN, modifiers: left or right).
+		static KeyCode[] KeyCodesOf(Key key)
+		{
+			KeyCode[] codes;
+			if (s_keyCodes.TryGetValue(key, out codes)) return codes;
+			string name = key.ToString();
+			string[] names;
+			switch (key)
+			{
+				case Key.Shift: names = new[] { "LeftShift", "RightShift" }; break;
+				case Key.Alt: names = new[] { "LeftAlt", "RightAlt" }; break;
+				case Key.Control: names = new[] { "LeftControl", "RightControl" }; break;
+				case Key.Command: names = new[] { "LeftCommand", "RightCommand" }; break;
+				case Key.PadEnter: names = new[] { "KeypadEnter" }; break;
+				case Key.PadDivide: names = new[] { "KeypadDivide" }; break;
+				case Key.PadMultiply: names = new[] { "KeypadMultiply" }; break;
+				case Key.PadMinus: names = new[] { "KeypadMinus" }; break;
+				case Key.PadPlus: names = new[] { "KeypadPlus" }; break;
+				case Key.PadPeriod: names = new[] { "KeypadPeriod" }; break;
+				default:
+					if (name.StartsWith("Pad")) name = "Keypad" + name.Substring(3);
+					else if (name.StartsWith("Key") && name.Length == 4) name = "Alpha" + name.Substring(3);
+					names = new[] { name };
+					break;
+			}
+			List<KeyCode> list = new List<KeyCode>();
+			foreach (string n in names)
+			{
+				KeyCode code;
+				if (Enum.TryParse(n, out code)) list.Add(code);
+			}
+			codes = list.ToArray();
+			s_keyCodes[key] = codes;
+			return codes;
+		}
+
+		public float Value { get { m_edge.Sync(ReadNow()); return m_edge.Current; } }
+		public float RawValue { get { return Value; } }
+		public float LastValue { get { m_edge.Sync(ReadNow()); return m_edge.Previous; } }
+		public bool IsPressed { get { return Value != 0f; } }
+		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
+		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }
+		public bool HasChanged { get { return Value != LastValue; } }
+
+		public static implicit operator bool(PlayerAction action) { return action != null && action.IsPressed; }
+	}
+
+	public class PlayerTwoAxisAction
+	{
+		readonly PlayerAction m_negX, m_posX, m_negY, m_posY;
+
+		internal PlayerTwoAxisAction(PlayerAction negativeX, PlayerAction positiveX, PlayerAction negativeY, PlayerAction positiveY)
+		{
+			m_negX = negativeX;
+			m_posX = positiveX;
+			m_negY = negativeY;
+			m_posY = positiveY;
+		}
+
+		public float X { get { return Mathf.Clamp(m_posX.Value - m_negX.Value, -1f, 1f); } }
+		// Y = positive Y action minus negative Y action, in the order the caller passed them.
+		public float Y { get { return Mathf.Clamp(m_posY.Value - m_negY.Value, -1f, 1f); } }
+		public Vector2 Vector { get { return new Vector2(X, Y); } }
+		public Vector2 Value { get { return Vector; } }
+		public bool IsPressed { get { return X != 0f || Y != 0f; } }
+	}
+}

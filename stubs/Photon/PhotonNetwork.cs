@@ -1,0 +1,727 @@
+// Stand-in for Photon PUN classic's PhotonNetwork: a plain in-process game server (no network; the only rooms are those this process creates).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class PhotonNetwork
+{
+	public delegate void EventCallback(byte eventCode, object content, int senderId);
+	public static EventCallback OnEventCall;
+
+	public const int MAX_VIEW_IDS = 1000;
+	public static PhotonLogLevel logLevel = PhotonLogLevel.ErrorsOnly;
+	public static bool autoJoinLobby = true;
+	public static bool automaticallySyncScene;
+	public static int sendRate = 20;
+	public static int sendRateOnSerialize = 10;
+	public static ServerSettings PhotonServerSettings = new ServerSettings();
+	public static NetworkingPeer networkingPeer = new NetworkingPeer();
+	public static AuthenticationValues AuthValues;
+	public static List<FriendInfo> Friends;
+	public static string gameVersion;
+
+	enum Conn { Disconnected, Connecting, Connected }
+	static Conn s_conn;
+	static bool s_offline;
+	static bool s_busy;            // a create/join operation waits for the server's answer
+	static bool s_leaving;         // left a room, OnLeftRoom not delivered yet
+	static bool s_inLobby;
+	static Room s_room;            // the room the local player is in (the offline room or one on the server)
+	static string s_lastRoomName;
+	static CloudRegionCode s_region = CloudRegionCode.none;
+	static PhotonPlayer s_player = new PhotonPlayer(true, -1, "");
+	static int s_lastViewSubId;
+	static int s_epoch;            // bumped on disconnect / offline switch: answers queued before are dropped
+	static readonly List<Room> s_serverRooms = new List<Room>();
+	static readonly List<PendingCall> s_pending = new List<PendingCall>();
+	static readonly List<BufferedRpc> s_rpcBuffer = new List<BufferedRpc>();
+	static PhotonHandler s_handler;
+
+	struct PendingCall { public int epoch; public int frame; public Action call; }
+	struct BufferedRpc { public int viewId; public string method; public object[] args; public int senderId; }
+
+	static PhotonNetwork()
+	{
+		Engine.OnReset += Reset;
+	}
+
+	static void Reset()
+	{
+		OnEventCall = null;
+		logLevel = PhotonLogLevel.ErrorsOnly;
+		autoJoinLobby = true;
+		automaticallySyncScene = false;
+		sendRate = 20;
+		sendRateOnSerialize = 10;
+		PhotonServerSettings = new ServerSettings();
+		networkingPeer = new NetworkingPeer();
+		AuthValues = null;
+		Friends = null;
+		gameVersion = null;
+		s_conn = Conn.Disconnected;
+		s_offline = s_busy = s_leaving = s_inLobby = false;
+		s_room = null;
+		s_lastRoomName = null;
+		s_region = CloudRegionCode.none;
+		s_player = new PhotonPlayer(true, -1, "");
+		s_lastViewSubId = 0;
+		s_epoch++;
+		s_serverRooms.Clear();
+		s_pending.Clear();
+		s_rpcBuffer.Clear();
+		s_handler = null;
+	}
+
+	// ---- state ----
+	public static bool offlineMode
+	{
+		get { return s_offline; }
+		set
+		{
+			if (value == s_offline) return;
+			if (value && s_conn != Conn.Disconnected)
+			{
+				Debug.LogError("Can't start OFFLINE mode while connected!");
+				return;
+			}
+			s_offline = value;
+			s_epoch++;
+			s_pending.Clear();
+			s_room = null;
+			s_player.ID = -1;
+			if (value) SendToAll("OnConnectedToMaster");
+		}
+	}
+
+	public static bool connected { get { return s_offline || s_conn == Conn.Connected; } }
+	public static bool connecting { get { return !s_offline && s_conn == Conn.Connecting; } }
+	public static bool connectedAndReady { get { return connected && !s_busy && !s_leaving; } }
+	public static bool insideLobby { get { return !s_offline && s_inLobby && s_room == null; } }
+	public static bool inRoom { get { return s_room != null; } }
+	public static Room room { get { return s_room; } }
+	public static PhotonPlayer player { get { return s_player; } }
+	public static string playerName { get { return s_player.NickName; } set { s_player.NickName = value ?? ""; } }
+	public static int countOfRooms { get { return s_serverRooms.Count; } }
+
+	public static ClientState connectionStateDetailed
+	{
+		get
+		{
+			if (s_offline) return s_room != null ? ClientState.Joined : ClientState.ConnectedToMaster;
+			if (s_conn == Conn.Disconnected) return ClientState.Disconnected;
+			if (s_conn == Conn.Connecting) return ClientState.ConnectingToMasterserver;
+			if (s_room != null) return ClientState.Joined;
+			if (s_busy) return ClientState.Joining;
+			if (s_leaving) return ClientState.Leaving;
+			return s_inLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster;
+		}
+	}
+
+	public static PhotonPlayer[] playerList
+	{
+		get { return s_room != null ? s_room.m_players.ToArray() : new PhotonPlayer[] { s_player }; }
+	}
+
+	public static PhotonPlayer[] otherPlayers
+	{
+		get { return s_room != null ? s_room.m_players.Where(p => p != s_player).ToArray() : new PhotonPlayer[0]; }
+	}
+
+	public static PhotonPlayer masterClient
+	{
+		get
+		{
+			if (s_offline) return s_player;
+			return s_room == null ? null : s_room.m_players.Find(p => p.ID == s_room.m_masterClientId);
+		}
+	}
+
+	public static bool isMasterClient
+	{
+		get { return s_offline || (s_room != null && s_room.m_masterClientId == s_player.ID); }
+	}
+
+	public static bool isNonMasterClientInRoom { get { return !isMasterClient && s_room != null; } }
+
+	// The region of the current connection (none when offline or not connected).
+	public static CloudRegionCode CloudRegion
+	{
+		get { return (!s_offline && s_conn != Conn.Disconnected) ? s_region : CloudRegionCode.none; }
+	}
+
+	// Round trip time to the region's server: the in-process server answers after a delay that grows with the region index.
+	public static int GetPing()
+	{
+		return (!s_offline && s_conn == Conn.Connected) ? PingOf(s_region) : 0;
+	}
+
+	static int PingOf(CloudRegionCode region)
+	{
+		return 20 + 9 * (int)region;
+	}
+
+	static CloudRegionCode BestRegion()
+	{
+		CloudRegionCode best = CloudRegionCode.eu;
+		foreach (CloudRegionCode code in Enum.GetValues(typeof(CloudRegionCode)))
+		{
+			if (code != CloudRegionCode.none && PingOf(code) < PingOf(best)) best = code;
+		}
+		return best;
+	}
+
+	public static int QuickResends
+	{
+		get { return networkingPeer.QuickResendAttempts; }
+		set { networkingPeer.QuickResendAttempts = (byte)Mathf.Clamp(value, 0, 3); }
+	}
+
+	public static int MaxResendsBeforeDisconnect
+	{
+		get { return networkingPeer.SentCountAllowance; }
+		set { networkingPeer.SentCountAllowance = Mathf.Clamp(value, 3, 10); }
+	}
+
+	// ---- connection ----
+	public static bool ConnectUsingSettings(string gameVersion)
+	{
+		CloudRegionCode region = PhotonServerSettings.PreferredRegion;
+		return StartConnect(region == CloudRegionCode.none ? BestRegion() : region, gameVersion);
+	}
+
+	public static bool ConnectToRegion(CloudRegionCode region, string gameVersion)
+	{
+		return StartConnect(region == CloudRegionCode.none ? BestRegion() : region, gameVersion);
+	}
+
+	public static bool ConnectToBestCloudServer(string gameVersion)
+	{
+		return StartConnect(BestRegion(), gameVersion);
+	}
+
+	static bool StartConnect(CloudRegionCode region, string version)
+	{
+		if (s_offline)
+		{
+			Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline.");
+			offlineMode = false;
+		}
+		if (s_conn != Conn.Disconnected)
+		{
+			Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'. Current state: " + connectionStateDetailed);
+			return false;
+		}
+		s_conn = Conn.Connecting;
+		s_region = region;
+		gameVersion = version;
+		Deliver(() =>
+		{
+			s_conn = Conn.Connected;
+			s_player.UserId = (AuthValues != null && !string.IsNullOrEmpty(AuthValues.UserId)) ? AuthValues.UserId : Guid.NewGuid().ToString();
+			SendToAll("OnConnectedToPhoton");
+			ArriveOnMaster();
+		});
+		return true;
+	}
+
+	static void ArriveOnMaster()
+	{
+		if (autoJoinLobby)
+		{
+			s_inLobby = true;
+			SendToAll("OnJoinedLobby");
+		}
+		else
+		{
+			SendToAll("OnConnectedToMaster");
+		}
+	}
+
+	public static void Disconnect()
+	{
+		if (s_offline)
+		{
+			s_offline = false;
+			s_epoch++;
+			s_pending.Clear();
+			s_room = null;
+			s_player.ID = -1;
+			SendToAll("OnDisconnectedFromPhoton");
+			return;
+		}
+		if (s_conn == Conn.Disconnected) return;
+		DropConnection();
+		SendToAll("OnDisconnectedFromPhoton");
+	}
+
+	// Ends the connection at once; sends OnLeftRoom when a room was left (or being left).
+	static void DropConnection()
+	{
+		bool wasInRoom = s_room != null || s_leaving;
+		if (s_room != null) LeaveServerRoom();
+		s_conn = Conn.Disconnected;
+		s_busy = s_leaving = s_inLobby = false;
+		s_epoch++;
+		s_pending.Clear();
+		if (wasInRoom) SendToAll("OnLeftRoom");
+	}
+
+	// A status the connection layer reports: Disconnect ends the connection; timeouts and server disconnects are failures.
+	internal static void StatusChanged(StatusCode status)
+	{
+		if (s_offline || s_conn == Conn.Disconnected) return;
+		switch (status)
+		{
+			case StatusCode.Disconnect:
+				DropConnection();
+				SendToAll("OnDisconnectedFromPhoton");
+				break;
+			case StatusCode.ExceptionOnConnect:
+			case StatusCode.SecurityExceptionOnConnect:
+			case StatusCode.Exception:
+			case StatusCode.ExceptionOnReceive:
+			case StatusCode.TimeoutDisconnect:
+			case StatusCode.DisconnectByServer:
+			case StatusCode.DisconnectByServerUserLimit:
+			case StatusCode.DisconnectByServerLogic:
+				DisconnectCause cause = status == StatusCode.DisconnectByServer ? DisconnectCause.DisconnectByServerTimeout : (DisconnectCause)(int)status;
+				bool wasConnecting = s_conn == Conn.Connecting;
+				DropConnection();
+				SendToAll(wasConnecting ? "OnFailedToConnectToPhoton" : "OnConnectionFail", cause);
+				SendToAll("OnDisconnectedFromPhoton");
+				break;
+		}
+	}
+
+	public static bool ReconnectAndRejoin()
+	{
+		if (s_offline || s_conn != Conn.Disconnected || s_lastRoomName == null) return false;
+		string roomName = s_lastRoomName;
+		if (!s_serverRooms.Exists(r => r.Name == roomName)) return false;
+		s_conn = Conn.Connecting;
+		s_busy = true;
+		Deliver(() =>
+		{
+			s_conn = Conn.Connected;
+			s_busy = false;
+			SendToAll("OnConnectedToPhoton");
+			Room found = s_serverRooms.Find(r => r.Name == roomName);
+			if (found == null)
+			{
+				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" });
+				return;
+			}
+			EnterRoom(found);
+			SendToAll("OnJoinedRoom");
+		});
+		return true;
+	}
+
+	public static void SendOutgoingCommands()
+	{
+		// Messages go to the in-process server when they are made: nothing waits in an outgoing queue.
+	}
+
+	// ---- rooms ----
+	static bool CanCallServer(string operation)
+	{
+		if (s_conn != Conn.Connected || s_room != null || s_busy || s_leaving)
+		{
+			Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations. Wait for callback: OnJoinedLobby or OnConnectedToMaster.");
+			return false;
+		}
+		return true;
+	}
+
+	public static bool CreateRoom(string roomName)
+	{
+		return CreateRoom(roomName, null, null, null);
+	}
+
+	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+	{
+		return CreateRoom(roomName, roomOptions, typedLobby, null);
+	}
+
+	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers)
+	{
+		if (s_offline)
+		{
+			if (s_room != null)
+			{
+				Debug.LogError("CreateRoom failed. In offline mode you still have to leave a room to enter another.");
+				return false;
+			}
+			EnterOfflineRoom(roomName, roomOptions, true);
+			return true;
+		}
+		if (!CanCallServer("CreateRoom")) return false;
+		s_busy = true;
+		string[] expected = expectedUsers == null ? null : (string[])expectedUsers.Clone();
+		Deliver(() =>
+		{
+			s_busy = false;
+			string name = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
+			if (s_serverRooms.Exists(r => r.Name == name))
+			{
+				SendToAll("OnPhotonCreateRoomFailed", new object[] { (short)32766, "A game with the specified id already exist." });
+				return;
+			}
+			Room created = new Room(name, roomOptions);
+			created.SetExpectedUsers(expected);
+			s_serverRooms.Add(created);
+			EnterRoom(created);
+			SendToAll("OnCreatedRoom");
+			SendToAll("OnJoinedRoom");
+		});
+		return true;
+	}
+
+	public static bool JoinRoom(string roomName)
+	{
+		if (s_offline)
+		{
+			if (s_room != null)
+			{
+				Debug.LogError("JoinRoom failed. In offline mode you still have to leave a room to enter another.");
+				return false;
+			}
+			EnterOfflineRoom(roomName, null, true);
+			return true;
+		}
+		if (string.IsNullOrEmpty(roomName))
+		{
+			Debug.LogError("JoinRoom failed. A roomname is required. If you don't know one, how will you join?");
+			return false;
+		}
+		if (!CanCallServer("JoinRoom")) return false;
+		s_busy = true;
+		Deliver(() =>
+		{
+			s_busy = false;
+			Room found = s_serverRooms.Find(r => r.Name == roomName);
+			if (found == null)
+			{
+				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" });
+			}
+			else if (!found.IsOpen)
+			{
+				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32764, "Game closed" });
+			}
+			else if (!found.HasSlotFor(s_player.UserId))
+			{
+				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32765, "Game full" });
+			}
+			else
+			{
+				EnterRoom(found);
+				SendToAll("OnJoinedRoom");
+			}
+		});
+		return true;
+	}
+
+	public static bool JoinRandomRoom()
+	{
+		if (s_offline)
+		{
+			if (s_room != null)
+			{
+				Debug.LogError("JoinRandomRoom failed. In offline mode you still have to leave a room to enter another.");
+				return false;
+			}
+			EnterOfflineRoom("offline room", null, true);
+			return true;
+		}
+		if (!CanCallServer("JoinRandomRoom")) return false;
+		s_busy = true;
+		Deliver(() =>
+		{
+			s_busy = false;
+			Room found = s_serverRooms.Find(r => r.IsOpen && r.IsVisible && r.HasSlotFor(s_player.UserId));
+			if (found == null)
+			{
+				SendToAll("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
+				return;
+			}
+			EnterRoom(found);
+			SendToAll("OnJoinedRoom");
+		});
+		return true;
+	}
+
+	public static bool LeaveRoom()
+	{
+		if (s_room == null)
+		{
+			Debug.LogWarning("PhotonNetwork.LeaveRoom() called, while not in a room or while leaving.");
+			return false;
+		}
+		if (s_offline)
+		{
+			s_room = null;
+			s_player.ID = -1;
+			s_rpcBuffer.Clear();
+			SendToAll("OnLeftRoom");
+			return true;
+		}
+		LeaveServerRoom();
+		s_leaving = true;
+		Deliver(() =>
+		{
+			s_leaving = false;
+			SendToAll("OnLeftRoom");
+			ArriveOnMaster();
+		});
+		return true;
+	}
+
+	static void EnterOfflineRoom(string roomName, RoomOptions options, bool created)
+	{
+		s_room = new Room(roomName, options);
+		s_player.ID = 1;
+		s_player.m_room = s_room;
+		s_room.m_players.Add(s_player);
+		s_room.m_masterClientId = 1;
+		s_room.m_nextActorId = 2;
+		if (created) SendToAll("OnCreatedRoom");
+		SendToAll("OnJoinedRoom");
+	}
+
+	static void EnterRoom(Room target)
+	{
+		s_inLobby = false;
+		s_player.ID = target.m_nextActorId++;
+		s_player.m_room = target;
+		target.m_players.Add(s_player);
+		if (target.m_players.Count == 1) target.m_masterClientId = s_player.ID;
+		s_room = target;
+		s_lastRoomName = target.Name;
+	}
+
+	// Takes the local player out of its server room; an empty room ends (EmptyRoomTtl is not kept: nobody could come back).
+	static void LeaveServerRoom()
+	{
+		Room left = s_room;
+		left.m_players.Remove(s_player);
+		if (left.m_players.Count == 0) s_serverRooms.Remove(left);
+		else if (left.m_masterClientId == s_player.ID) left.m_masterClientId = left.m_players[0].ID;
+		s_player.m_room = null;
+		s_player.ID = -1;
+		s_room = null;
+		s_rpcBuffer.Clear();
+	}
+
+	public static void LoadLevel(string levelName)
+	{
+		SceneManager.LoadScene(levelName);
+	}
+
+	// ---- friends ----
+	// The server knows only the users connected to it: the local user. Others are answered offline.
+	public static bool FindFriends(string[] friendsToFind)
+	{
+		if (s_offline || s_conn != Conn.Connected || s_room != null || s_busy || friendsToFind == null) return false;
+		string[] ids = (string[])friendsToFind.Clone();
+		Deliver(() =>
+		{
+			List<FriendInfo> list = new List<FriendInfo>();
+			foreach (string id in ids)
+			{
+				FriendInfo info = new FriendInfo { UserId = id };
+				if (id == s_player.UserId && s_conn == Conn.Connected)
+				{
+					info.IsOnline = true;
+					info.Room = s_room != null ? s_room.Name : "";
+				}
+				list.Add(info);
+			}
+			Friends = list;
+			SendToAll("OnUpdatedFriendList");
+		});
+		return true;
+	}
+
+	// ---- events ----
+	public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
+	{
+		if (s_offline || s_room == null || eventCode >= 200)
+		{
+			if (!s_offline) Debug.LogWarning("RaiseEvent() failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
+			return false;
+		}
+		if (options == null) options = RaiseEventOptions.Default;
+		int senderId = s_player.ID;
+		object content = eventContent is object[] ? ((object[])eventContent).Clone() : eventContent;
+		if (options.CachingOption == EventCaching.RemoveFromRoomCache)
+		{
+			s_room.m_eventCache.RemoveAll(e => (byte)e[0] == eventCode && (int)e[2] == senderId && (content == null || Equals(e[1], content)));
+			return true;
+		}
+		if (options.CachingOption == EventCaching.AddToRoomCache || options.CachingOption == EventCaching.AddToRoomCacheGlobal)
+		{
+			s_room.m_eventCache.Add(new object[] { eventCode, content, options.CachingOption == EventCaching.AddToRoomCacheGlobal ? 0 : senderId });
+		}
+		bool toLocal = options.TargetActors != null
+			? Array.IndexOf(options.TargetActors, senderId) >= 0
+			: options.Receivers == ReceiverGroup.All || (options.Receivers == ReceiverGroup.MasterClient && isMasterClient);
+		if (toLocal)
+		{
+			Deliver(() => { if (OnEventCall != null) OnEventCall(eventCode, content, senderId); });
+		}
+		return true;
+	}
+
+	// ---- views and RPCs ----
+	public static int AllocateViewID()
+	{
+		int owner = s_player.ID < 1 ? 0 : s_player.ID;
+		for (int i = 0; i < MAX_VIEW_IDS - 1; i++)
+		{
+			s_lastViewSubId = s_lastViewSubId % (MAX_VIEW_IDS - 1) + 1;
+			int id = owner * MAX_VIEW_IDS + s_lastViewSubId;
+			bool used = UnityEngine.Object.FindObjectsOfType<PhotonView>().Any(v => v.viewID == id);
+			if (!used) return id;
+		}
+		throw new Exception("AllocateViewID() failed. User " + owner + " is out of subIds, as all viewIDs are used.");
+	}
+
+	public static void RemoveRPCs(PhotonPlayer targetPlayer)
+	{
+		if (targetPlayer == null) return;
+		if (!isMasterClient && targetPlayer != s_player)
+		{
+			Debug.LogError("Error; Only the MasterClient can call RemoveRPCs for other players.");
+			return;
+		}
+		s_rpcBuffer.RemoveAll(b => b.senderId == targetPlayer.ID);
+	}
+
+	public static void RemoveRPCs(PhotonView targetPhotonView)
+	{
+		if (targetPhotonView == null) return;
+		int id = targetPhotonView.viewID;
+		s_rpcBuffer.RemoveAll(b => b.viewId == id);
+	}
+
+	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)
+	{
+		if (s_room == null)
+		{
+			Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
+			return;
+		}
+		object[] args = parameters == null ? new object[0] : (object[])parameters.Clone();
+		PhotonPlayer sender = s_player;
+		if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
+		{
+			s_rpcBuffer.Add(new BufferedRpc { viewId = view.viewID, method = methodName, args = args, senderId = sender.ID });
+		}
+		switch (target)
+		{
+			case PhotonTargets.All:
+			case PhotonTargets.AllBuffered:
+				ExecuteRpc(view, methodName, args, sender);
+				break;
+			case PhotonTargets.MasterClient:
+				if (isMasterClient) ExecuteRpc(view, methodName, args, sender);
+				break;
+			case PhotonTargets.AllViaServer:
+			case PhotonTargets.AllBufferedViaServer:
+				Deliver(() => ExecuteRpc(view, methodName, args, sender));
+				break;
+		}
+	}
+
+	// Calls the [PunRPC] method by name on the MonoBehaviours of the view's GameObject (PhotonMessageInfo appended if asked for).
+	static void ExecuteRpc(PhotonView view, string methodName, object[] args, PhotonPlayer sender)
+	{
+		if (view == null) return;
+		bool found = false;
+		foreach (UnityEngine.MonoBehaviour behaviour in view.GetComponents<UnityEngine.MonoBehaviour>())
+		{
+			if (behaviour == null) continue;
+			for (Type type = behaviour.GetType(); type != null && type != typeof(UnityEngine.MonoBehaviour); type = type.BaseType)
+			{
+				foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (method.Name != methodName || !method.IsDefined(typeof(PunRPC), true)) continue;
+					ParameterInfo[] ps = method.GetParameters();
+					object[] callArgs = args;
+					if (ps.Length == args.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo))
+					{
+						callArgs = new object[ps.Length];
+						Array.Copy(args, callArgs, args.Length);
+						callArgs[args.Length] = new PhotonMessageInfo(sender, Time.time, view);
+					}
+					else if (ps.Length != args.Length)
+					{
+						continue;
+					}
+					found = true;
+					method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, callArgs, null);
+				}
+			}
+		}
+		if (!found)
+		{
+			Debug.LogError("PhotonView with ID " + view.viewID + " has no method \"" + methodName + "\" marked with the [PunRPC](C#) or @PunRPC(JS) property! Args: " + string.Join(", ", args.Select(a => a == null ? "null" : a.GetType().Name)));
+		}
+	}
+
+	// ---- delivery ----
+	// Offline answers come at once (as PUN's offline mode does); server answers come on a later frame.
+	internal static void Deliver(Action call)
+	{
+		if (s_offline)
+		{
+			call();
+			return;
+		}
+		s_pending.Add(new PendingCall { epoch = s_epoch, frame = Time.frameCount, call = call });
+		if (s_handler == null)
+		{
+			GameObject go = new GameObject("PhotonMono");
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			s_handler = go.AddComponent<PhotonHandler>();
+		}
+	}
+
+	internal static void RunPending()
+	{
+		int frame = Time.frameCount;
+		List<PendingCall> due = s_pending.Where(p => p.frame < frame).ToList();
+		s_pending.RemoveAll(p => p.frame < frame);
+		foreach (PendingCall p in due)
+		{
+			if (p.epoch != s_epoch) continue;
+			try { p.call(); }
+			catch (Exception e) { Debug.LogException(e); }
+		}
+	}
+
+	// Sends a PUN callback by name to every MonoBehaviour of every active GameObject that has it.
+	internal static void SendToAll(string methodName, object arg = null)
+	{
+		foreach (GameObject go in GameObject.AllLive().ToList())
+		{
+			if (go != null && go.activeInHierarchy) UnityEngine.MonoBehaviour.SendToObject(go, methodName, arg);
+		}
+	}
+}
+
+public class NetworkingPeer
+{
+	public byte QuickResendAttempts;
+	public int SentCountAllowance = 7;
+	public int DisconnectTimeout = 10000;
+
+	public void OnStatusChanged(StatusCode statusCode)
+	{
+		PhotonNetwork.StatusChanged(statusCode);
+	}
+}

@@ -1,0 +1,48 @@
+// Stand-in for Photon PUN classic's PhotonPlayer (the local player; other clients cannot exist here).
+using ExitGames.Client.Photon;
+
+public class PhotonPlayer
+{
+	public int ID { get; internal set; }
+	public readonly bool IsLocal;
+	public string NickName = "";
+	public string UserId;
+	public Hashtable CustomProperties { get; internal set; }
+	internal Room m_room;
+
+	public PhotonPlayer(bool isLocal, int actorId, string nickName)
+	{
+		IsLocal = isLocal;
+		ID = actorId;
+		NickName = nickName ?? "";
+		CustomProperties = new Hashtable();
+	}
+
+	public bool isLocal { get { return IsLocal; } }
+	public string name { get { return NickName; } set { NickName = value; } }
+	public Hashtable customProperties { get { return CustomProperties; } }
+	public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
+	public bool isMasterClient { get { return IsMasterClient; } }
+
+	// Merges the properties (null values remove keys) and sends OnPhotonPlayerPropertiesChanged(object[] { player, props }).
+	public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+	{
+		if (propertiesToSet == null) return false;
+		if (expectedValues != null)
+		{
+			foreach (var pair in expectedValues)
+			{
+				if (!Equals(CustomProperties[pair.Key], pair.Value)) return false;
+			}
+		}
+		CustomProperties.MergeProps(propertiesToSet);
+		Hashtable changed = propertiesToSet.Copy();
+		PhotonNetwork.Deliver(() => PhotonNetwork.SendToAll("OnPhotonPlayerPropertiesChanged", new object[] { this, changed }));
+		return true;
+	}
+
+	public override string ToString()
+	{
+		return "#" + ID.ToString("00") + " '" + NickName + "'" + (IsMasterClient ? "(master)" : "");
+	}
+}

@@ -1,0 +1,160 @@
+// Stand-in for Photon PUN classic's PhotonView, PunRPC, PhotonStream, PhotonMessageInfo and IPunObservable.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[AttributeUsage(AttributeTargets.Method)]
+public class PunRPC : Attribute { }
+
+public interface IPunObservable
+{
+	void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
+}
+
+public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
+
+public class PhotonView : Photon.MonoBehaviour
+{
+	public int ownerId;
+	public int viewIdField;
+	public ViewSynchronization synchronization;
+	public List<Component> ObservedComponents = new List<Component>();
+
+	// Setting the id also sets the owner: ids are ownerActorId * 1000 + n (owner 0: a scene view).
+	public int viewID
+	{
+		get { return viewIdField; }
+		set
+		{
+			ownerId = value / PhotonNetwork.MAX_VIEW_IDS;
+			viewIdField = value;
+		}
+	}
+
+	public bool isSceneView { get { return viewID > 0 && ownerId == 0; } }
+
+	public PhotonPlayer owner
+	{
+		get
+		{
+			Room room = PhotonNetwork.room;
+			return room == null ? null : room.m_players.Find(p => p.ID == ownerId);
+		}
+	}
+
+	public bool isOwnerActive { get { return ownerId != 0 && owner != null; } }
+
+	public bool isMine
+	{
+		get { return ownerId == PhotonNetwork.player.ID || (!isOwnerActive && PhotonNetwork.isMasterClient); }
+	}
+
+	public void TransferOwnership(PhotonPlayer newOwner)
+	{
+		ownerId = newOwner == null ? 0 : newOwner.ID;
+	}
+
+	public void TransferOwnership(int newOwnerId)
+	{
+		ownerId = newOwnerId;
+	}
+
+	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
+	{
+		PhotonNetwork.RPC(this, methodName, target, parameters);
+	}
+
+	public void RpcSecure(string methodName, PhotonTargets target, bool encrypt, params object[] parameters)
+	{
+		PhotonNetwork.RPC(this, methodName, target, parameters);
+	}
+
+	public static PhotonView Get(Component component)
+	{
+		return component.GetComponent<PhotonView>();
+	}
+
+	public static PhotonView Get(GameObject gameObj)
+	{
+		return gameObj.GetComponent<PhotonView>();
+	}
+
+	public override string ToString()
+	{
+		return "View " + viewID + " on " + (gameObject != null ? gameObject.name : "GO==null") + (isSceneView ? " (scene)" : "");
+	}
+}
+
+// What OnPhotonSerializeView writes (isWriting) or reads (isReading): a queue of values.
+public class PhotonStream
+{
+	readonly bool m_write;
+	readonly Queue<object> m_data;
+
+	public PhotonStream(bool write, object[] incomingData)
+	{
+		m_write = write;
+		m_data = incomingData == null ? new Queue<object>() : new Queue<object>(incomingData);
+	}
+
+	public bool isWriting { get { return m_write; } }
+	public bool isReading { get { return !m_write; } }
+	public int Count { get { return m_data.Count; } }
+
+	public void SendNext(object obj)
+	{
+		if (!m_write)
+		{
+			Debug.LogError("Error: you cannot write/send to a stream that is in reading mode");
+			return;
+		}
+		m_data.Enqueue(obj);
+	}
+
+	public object ReceiveNext()
+	{
+		if (m_write)
+		{
+			Debug.LogError("Error: you cannot read this stream that you are writing!");
+			return null;
+		}
+		return m_data.Dequeue();
+	}
+
+	public object PeekNext()
+	{
+		return m_write ? null : m_data.Peek();
+	}
+
+	public object[] ToArray()
+	{
+		return m_data.ToArray();
+	}
+
+	public void Serialize<T>(ref T value)
+	{
+		if (m_write) m_data.Enqueue(value);
+		else if (m_data.Count > 0) value = (T)m_data.Dequeue();
+	}
+}
+
+public struct PhotonMessageInfo
+{
+	readonly double m_timestamp;
+	public readonly PhotonPlayer sender;
+	public readonly PhotonView photonView;
+
+	public PhotonMessageInfo(PhotonPlayer player, double timestamp, PhotonView view)
+	{
+		sender = player;
+		m_timestamp = timestamp;
+		photonView = view;
+	}
+
+	public double timestamp { get { return m_timestamp; } }
+
+	public override string ToString()
+	{
+		return string.Format("[PhotonMessageInfo: Sender='{1}' Senttime={0}]", timestamp, sender);
+	}
+}

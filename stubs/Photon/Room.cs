@@ -1,0 +1,150 @@
+// Stand-in for Photon PUN classic's Room, RoomOptions, TypedLobby, RaiseEventOptions, FriendInfo, AuthenticationValues.
+using System;
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+
+public class RoomInfo
+{
+	public string Name { get; internal set; }
+	public bool IsOpen = true;
+	public bool IsVisible = true;
+	public Hashtable CustomProperties { get; internal set; }
+	public virtual int PlayerCount { get { return 0; } }
+	public string name { get { return Name; } }
+}
+
+public class Room : RoomInfo
+{
+	internal readonly List<PhotonPlayer> m_players = new List<PhotonPlayer>();
+	internal int m_masterClientId;
+	internal int m_nextActorId = 1;
+	internal string[] m_expectedUsers = new string[0];
+	internal readonly List<object[]> m_eventCache = new List<object[]>();  // { eventCode, content, senderId }
+	public int MaxPlayers;  // 0: no limit
+	public bool PublishUserId;
+	public int PlayerTtl;
+	public int EmptyRoomTtl;
+
+	internal Room(string name, RoomOptions options)
+	{
+		Name = name;
+		CustomProperties = new Hashtable();
+		if (options != null)
+		{
+			MaxPlayers = options.MaxPlayers;
+			IsOpen = options.IsOpen;
+			IsVisible = options.IsVisible;
+			PublishUserId = options.PublishUserId;
+			PlayerTtl = options.PlayerTtl;
+			EmptyRoomTtl = options.EmptyRoomTtl;
+			CustomProperties.MergeProps(options.CustomRoomProperties);
+		}
+	}
+
+	public override int PlayerCount { get { return m_players.Count; } }
+	public string[] ExpectedUsers { get { return m_expectedUsers; } }
+
+	// Free slots for a user: expected users that are not in the room yet keep a slot reserved (except the user's own).
+	internal bool HasSlotFor(string userId)
+	{
+		if (MaxPlayers <= 0) return true;
+		int reserved = 0;
+		foreach (string id in m_expectedUsers)
+		{
+			if (id != userId && !m_players.Exists(p => p.UserId == id)) reserved++;
+		}
+		return m_players.Count + reserved < MaxPlayers;
+	}
+
+	public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+	{
+		if (propertiesToSet == null) return false;
+		if (expectedValues != null)
+		{
+			foreach (var pair in expectedValues)
+			{
+				if (!Equals(CustomProperties[pair.Key], pair.Value)) return false;
+			}
+		}
+		CustomProperties.MergeProps(propertiesToSet);
+		Hashtable changed = propertiesToSet.Copy();
+		PhotonNetwork.Deliver(() => PhotonNetwork.SendToAll("OnPhotonCustomRoomPropertiesChanged", changed));
+		return true;
+	}
+
+	public void SetExpectedUsers(string[] expectedUsers)
+	{
+		m_expectedUsers = expectedUsers == null ? new string[0] : (string[])expectedUsers.Clone();
+	}
+
+	public void ClearExpectedUsers()
+	{
+		m_expectedUsers = new string[0];
+	}
+
+	public override string ToString()
+	{
+		return "Room: '" + Name + "' " + (IsVisible ? "visible" : "hidden") + "," + (IsOpen ? "open" : "closed") + " " + PlayerCount + "/" + MaxPlayers + " players.";
+	}
+}
+
+public class RoomOptions
+{
+	public byte MaxPlayers;
+	public bool IsVisible = true;
+	public bool IsOpen = true;
+	public bool PublishUserId;
+	public int PlayerTtl;
+	public int EmptyRoomTtl;
+	public Hashtable CustomRoomProperties;
+	public string[] CustomRoomPropertiesForLobby = new string[0];
+}
+
+public class TypedLobby
+{
+	public string Name;
+	public LobbyType Type;
+	public static readonly TypedLobby Default = new TypedLobby();
+	public TypedLobby() { Name = ""; Type = LobbyType.Default; }
+	public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
+}
+
+public class RaiseEventOptions
+{
+	public static readonly RaiseEventOptions Default = new RaiseEventOptions();
+	public EventCaching CachingOption;
+	public byte InterestGroup;
+	public int[] TargetActors;
+	public ReceiverGroup Receivers;
+	public byte SequenceChannel;
+	public bool ForwardToWebhook;
+	public bool Encrypt;
+}
+
+public class FriendInfo
+{
+	public string UserId { get; internal set; }
+	public bool IsOnline { get; internal set; }
+	public string Room { get; internal set; }
+	public bool IsInRoom { get { return IsOnline && !string.IsNullOrEmpty(Room); } }
+	public string Name { get { return UserId; } }
+	public override string ToString()
+	{
+		return UserId + "\t is: " + (!IsOnline ? "offline" : (IsInRoom ? "playing" : "on master"));
+	}
+}
+
+public class AuthenticationValues
+{
+	public string UserId;
+	public AuthenticationValues() { }
+	public AuthenticationValues(string userId) { UserId = userId; }
+	public override string ToString() { return "AuthenticationValues UserId: " + UserId; }
+}
+
+// PhotonServerSettings asset: the region used by ConnectUsingSettings (none = best region by ping).
+public class ServerSettings
+{
+	public string AppID = "";
+	public CloudRegionCode PreferredRegion = CloudRegionCode.none;
+}

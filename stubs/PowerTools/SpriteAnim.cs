@@ -1,0 +1,81 @@
+// Stand-in for PowerTools' SpriteAnim: plays an AnimationClip, its time advancing with the frames (normalised time reaches 1 after the clip's length).
+using UnityEngine;
+
+namespace PowerTools
+{
+	public class SpriteAnim : MonoBehaviour
+	{
+		[SerializeField] AnimationClip m_defaultAnim = null;
+		AnimationClip m_clip;
+		float m_time;
+		float m_speed = 1f;
+		bool m_playing;
+		bool m_paused;
+
+		void Start()
+		{
+			if (m_defaultAnim != null && m_clip == null) Play(m_defaultAnim);
+		}
+
+		void Update()
+		{
+			if (!m_playing || m_paused || m_clip == null) return;
+			m_time += UnityEngine.Time.deltaTime * m_speed;
+			if (m_time >= m_clip.length)
+			{
+				m_time = m_clip.length;
+				m_playing = false;
+			}
+			else if (m_time < 0f)
+			{
+				m_time = 0f;
+				m_playing = false;
+			}
+		}
+
+		public void Play(AnimationClip anim, float speed = 1f)
+		{
+			m_clip = anim;
+			m_speed = speed;
+			m_paused = false;
+			m_time = speed < 0f && anim != null ? anim.length : 0f;
+			m_playing = anim != null && anim.length > 0f;
+		}
+
+		public void Stop()
+		{
+			m_playing = false;
+			m_paused = false;
+		}
+
+		public void Pause() { m_paused = true; }
+		public void Resume() { m_paused = false; }
+		public bool IsPaused() { return m_paused; }
+
+		public bool IsPlaying(AnimationClip clip = null)
+		{
+			return m_playing && (clip == null || clip == m_clip);
+		}
+
+		public AnimationClip Clip { get { return m_clip; } }
+		public AnimationClip GetCurrentAnimation() { return m_clip; }
+		public float Speed { get { return m_speed; } set { m_speed = value; } }
+		public float GetSpeed() { return m_speed; }
+		public void SetSpeed(float speed) { m_speed = speed; }
+		public float GetTime() { return m_time; }
+		public void SetTime(float time) { if (m_clip != null) m_time = Mathf.Clamp(time, 0f, m_clip.length); }
+
+		public float GetNormalisedTime()
+		{
+			if (m_clip == null) return 0f;
+			return m_clip.length > 0f ? m_time / m_clip.length : 1f;
+		}
+
+		public void SetNormalizedTime(float ratio)
+		{
+			if (m_clip != null) m_time = Mathf.Clamp01(ratio) * m_clip.length;
+		}
+
+		public float NormalizedTime { get { return GetNormalisedTime(); } set { SetNormalizedTime(value); } }
+	}
+}

@@ -1,0 +1,51 @@
+// Stand-in for Unity's UnityEngine.LayerMask (plain 32-bit layer mask with a layer-name table; see README).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        int m_Mask;
+
+        static readonly string[] s_names = MakeNames();
+        static string[] MakeNames()
+        {
+            var names = new string[32];
+            names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI";
+            return names;
+        }
+
+        // Host API: name a project layer (Unity keeps these in the project settings).
+        public static void SetLayerName(int layer, string name)
+        {
+            if (layer < 0 || layer > 31) throw new ArgumentOutOfRangeException(nameof(layer));
+            s_names[layer] = name;
+        }
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? (s_names[layer] ?? "") : "";
+
+        public static int NameToLayer(string layerName)
+        {
+            for (int i = 0; i < 32; i++) if (s_names[i] != null && s_names[i] == layerName) return i;
+            return -1;
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            if (layerNames == null) throw new ArgumentNullException(nameof(layerNames));
+            int mask = 0;
+            foreach (string name in layerNames)
+            {
+                int layer = NameToLayer(name);
+                if (layer != -1) mask |= 1 << layer;
+            }
+            return mask;
+        }
+    }
+}
