@@ -21,6 +21,7 @@ namespace Example
 
 			SceneManager.RegisterScene(FIRST_SCENE, MenuScene.Build);
 			RegisterOtherScenes();
+			ArenaScene.AddShowExtras();
 
 			Prefabs.CreateRoot();
 			var systems = Prefabs.CreateSystems();
@@ -49,10 +50,12 @@ namespace Example
 		// by name so this compiles before they exist; G may replace these lines with direct calls.
 		static void RegisterOtherScenes()
 		{
-			RegisterIfPresent("SceneLobby", "Example.LobbyScene");
+			SceneManager.RegisterScene("SceneLobby", LobbyScene.Build);
 			RegisterIfPresent("SceneLoad", "Example.LoadScene");
-			RegisterIfPresent("SceneTestRobin", "Example.TestRobinScene");
-			RegisterIfPresent("SceneMenuJoin", "Example.MenuJoinScene");
+			SceneManager.RegisterScene("SceneTestRobin", TestRobinScene.Build);
+			SceneManager.RegisterScene("SceneMenuJoin", MenuJoinScene.Build);
+			if (!Program.ShowExtras.Contains(LobbyScene.ShowPlayers))
+				Program.ShowExtras.Add(LobbyScene.ShowPlayers);
 			foreach (string arena in Prefabs.ARENA_SCENES)
 			{
 				MethodInfo build = Builder("Example.ArenaScene", typeof(string));

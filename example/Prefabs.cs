@@ -75,18 +75,21 @@ namespace Example
 		public static List<Component> CreateSystems()
 		{
 			var systems = new List<Component>();
-			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug"), "m_data", new SystemDebug.DebugData()));
+			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug", typeof(ImguiScreen)), "m_data", new SystemDebug.DebugData())); // + the host's screen for its OnGUI log
 			systems.Add(Util.Add<SystemSave>(Park("SystemSave")));
 			systems.Add(Util.Add<SystemTime>(Park("SystemTime")));
 			systems.Add(Util.Add<SystemPool>(Park("SystemPool")));
-			systems.Add(Util.Add<SystemSteam>(Park("SystemSteam")));
+			// GAME_USE_STEAM=0: a build without Steam (no party; achievements pop up in game instead of in Steam's overlay)
+			systems.Add(Util.Add<SystemSteam>(Park("SystemSteam"), "m_useSteam", Environment.GetEnvironmentVariable("GAME_USE_STEAM") != "0"));
 			systems.Add(Util.Add<SystemNet>(Park("SystemNet")));
 			systems.Add(Util.Add<SystemInput>(Park("SystemInput")));
 			systems.Add(Util.Add<SystemPlayers>(Park("SystemPlayers")));
 			systems.Add(CreateAudio());
 			systems.Add(CreateAchievements());
+			// Replay speed by time from the goal: full speed until a second before it, slow motion through it; angle keys every 10 degrees
 			systems.Add(Util.Add<SystemReplay>(Park("SystemReplay"), "m_playbackSpeedCurve",
-				new AnimationCurve(new Keyframe(0f, 0.3f), new Keyframe(1.5f, 0.3f), new Keyframe(3f, 1f))));
+				new AnimationCurve(new Keyframe(-1f, 1f), new Keyframe(0f, 0.4f), new Keyframe(1.5f, 0.4f), new Keyframe(3f, 1f)),
+				"m_timingData", new SystemReplay.TimingData { m_angleDelta = 10f }));
 			systems.Add(Util.Add<SystemMatch>(Park("SystemMatch")));
 			systems.Add(CreateGuiManager());
 			return systems;
@@ -105,14 +108,29 @@ namespace Example
 			return Util.Add<SystemAudio>(go, "m_cues", new List<AudioCue>(s_cues.Values));
 		}
 
+		// One data component per achievement (AchievementProfile makes Achievement<X> from AchievementData<X>); Wins first, so its popup leads
 		static Component CreateAchievements()
 		{
 			var go = Park("SystemAchievements");
+			Transform t = go.transform;
 			var data = new List<AchievementData>
 			{
-				Util.Child<AchievementDataGoals>("Goals", go.transform, "m_name", "GOALS_5", "m_displayName", "Scorer", "m_description", "Score 5 goals", "m_goalsRequired", 5),
-				Util.Child<AchievementDataWins>("Wins", go.transform, "m_name", "WINS_1", "m_displayName", "Winner", "m_description", "Win a match"),
-				Util.Child<AchievementDataOwnGoal>("OwnGoal", go.transform, "m_name", "OWN_GOAL", "m_displayName", "Oops", "m_description", "Score an own goal"),
+				Util.Child<AchievementDataWins>("Wins", t, "m_name", "WINS_1", "m_displayName", "Winner", "m_description", "Win a match", "m_winsRequired", 1),
+				Util.Child<AchievementDataGoals>("Goals", t, "m_name", "GOALS_5", "m_displayName", "Scorer", "m_description", "Score 5 goals", "m_goalsRequired", 5, "m_displayProgress", true, "m_displayProgressMax", 5),
+				Util.Child<AchievementDataGoalsMatch>("GoalsMatch", t, "m_name", "GOALS_MATCH", "m_displayName", "Goal Rush", "m_description", "Score 5 goals in one match", "m_goalsRequired", 5),
+				Util.Child<AchievementDataOwnGoal>("OwnGoal", t, "m_name", "OWN_GOAL", "m_displayName", "Oops", "m_description", "Score an own goal"),
+				Util.Child<AchievementDataAutopilot>("Autopilot", t, "m_name", "AUTOPILOT", "m_displayName", "Autopilot", "m_description", "Score with a mech nobody has been in for 4 seconds"),
+				Util.Child<AchievementDataBuzzerBeater>("BuzzerBeater", t, "m_name", "BUZZER_BEATER", "m_displayName", "Buzzer Beater", "m_description", "Score as the clock runs out"),
+				Util.Child<AchievementDataScoreNoMagnet>("ScoreNoMagnet", t, "m_name", "SCORE_NO_MAGNET", "m_displayName", "Hands Free", "m_description", "Score without the magnet"),
+				Util.Child<AchievementDataWinNoMagnet>("WinNoMagnet", t, "m_name", "WIN_NO_MAGNET", "m_displayName", "No Strings", "m_description", "Win a match without the magnet"),
+				Util.Child<AchievementDataWinNoWheels>("WinNoWheels", t, "m_name", "WIN_NO_WHEELS", "m_displayName", "Legless", "m_description", "Win a match without the wheels"),
+				Util.Child<AchievementDataCapture>("Capture", t, "m_name", "CAPTURE", "m_displayName", "Hostile Takeover", "m_description", "Hold the enemy mech for 10 seconds"),
+				Util.Child<AchievementDataInvade>("Invade", t, "m_name", "INVADE", "m_displayName", "Invader", "m_description", "Board the enemy mech while its crew is inside"),
+				Util.Child<AchievementDataEjectEnemies>("EjectEnemies", t, "m_name", "EJECT_5", "m_displayName", "Bouncer", "m_description", "Eject 5 enemies", "m_requiredEnemies", 5, "m_displayProgress", true, "m_displayProgressMax", 5, "m_steamStatName", "ejects"),
+				Util.Child<AchievementDataSquishes>("Squishes", t, "m_name", "SQUISH_5", "m_displayName", "Flattened", "m_description", "Get squished 5 times", "m_squishesRequired", 5, "m_displayProgress", true, "m_displayProgressMax", 5),
+				Util.Child<AchievementDataSwitches>("Switches", t, "m_name", "SWITCHES_5", "m_displayName", "Flipper", "m_description", "Flip 5 switches", "m_switchesRequired", 5, "m_displayProgress", true, "m_displayProgressMax", 5),
+				Util.Child<AchievementDataUpsideDownDist>("UpsideDownDist", t, "m_name", "UPSIDE_DOWN_MILE", "m_displayName", "Topsy Turvy", "m_description", "Thrust a mile upside down", "m_displayProgress", true, "m_steamStatName", "upside_down_miles"),
+				Util.Child<AchievementDataUpsideDownTime>("UpsideDownTime", t, "m_name", "SIDE_TIME", "m_displayName", "Side Show", "m_description", "Spend 5 seconds on your side", "m_displayProgress", true),
 			};
 			return Util.Add<SystemAchievements>(go, "m_achievements", data);
 		}
@@ -121,20 +139,62 @@ namespace Example
 		// arena builders instantiate this prefab.
 		public static GameObject Commentator { get { return Get("SystemCommentator", () => CreateCommentator().gameObject); } }
 
+		// m_commentData: one entry per Comment.eCommentType, in enum order (the code indexes it by type).
+		// m_audioCues: "Comment<Type>_<pbp|col><focus>" per type that is called; a clip's last digit (1-7) picks the reply to it.
+		static readonly Comment.eCommentPriority[] COMMENT_PRIORITIES =
+		{
+			Comment.eCommentPriority.Dismiss,      // Null
+			Comment.eCommentPriority.Dismiss,      // General
+			Comment.eCommentPriority.GivePriority, // GameIntro
+			Comment.eCommentPriority.GivePriority, // GameStart
+			Comment.eCommentPriority.GivePriority, // GameEnd
+			Comment.eCommentPriority.Wait,         // ReplyAgree
+			Comment.eCommentPriority.Wait,         // ReplyDisagree
+			Comment.eCommentPriority.Wait,         // ReplyMisc
+			Comment.eCommentPriority.InstantOnly,  // Shooting
+			Comment.eCommentPriority.Interrupt,    // Score
+			Comment.eCommentPriority.Dismiss,      // GainPossession
+			Comment.eCommentPriority.Dismiss,      // LosePossession
+			Comment.eCommentPriority.Wait,         // Replay
+			Comment.eCommentPriority.Wait,         // ShotMissed
+			Comment.eCommentPriority.Interrupt,    // Dunk
+			Comment.eCommentPriority.Interrupt,    // OwnGoal
+			Comment.eCommentPriority.GivePriority, // DrawGame
+			Comment.eCommentPriority.Wait,         // Invade
+			Comment.eCommentPriority.Wait,         // Squish
+		};
+
 		static Component CreateCommentator()
 		{
 			var go = Park("SystemCommentator");
 			go.AddComponent<PhotonView>();
 			var data = new List<CommentData>();
 			for (int i = 0; i < (int)Comment.eCommentType.Count; ++i)
-				data.Add(new CommentData { m_name = ((Comment.eCommentType)i).ToString(), m_type = (Comment.eCommentType)i,
-					m_priority = Comment.eCommentPriority.Wait, m_chanceToPlay = 1f, m_chanceOfReply = 0.5f });
+			{
+				var type = (Comment.eCommentType)i;
+				bool reply = type == Comment.eCommentType.ReplyAgree || type == Comment.eCommentType.ReplyDisagree || type == Comment.eCommentType.ReplyMisc;
+				data.Add(new CommentData { m_name = type.ToString(), m_type = type, m_priority = COMMENT_PRIORITIES[i],
+					m_chanceToPlay = 1f, m_chanceOfReply = reply ? 0f : 0.5f });
+			}
 			var cues = new List<GameObject>();
-			foreach (var type in new[] { Comment.eCommentType.General, Comment.eCommentType.GameIntro, Comment.eCommentType.GameStart,
-				Comment.eCommentType.GameEnd, Comment.eCommentType.Score, Comment.eCommentType.OwnGoal, Comment.eCommentType.Replay })
+			for (int i = 0; i < (int)Comment.eCommentType.Count; ++i)
+			{
+				var type = (Comment.eCommentType)i;
+				if (type == Comment.eCommentType.Null || type == Comment.eCommentType.Dunk)
+					continue; // nothing calls these
+				bool reply = type == Comment.eCommentType.ReplyAgree || type == Comment.eCommentType.ReplyDisagree || type == Comment.eCommentType.ReplyMisc;
 				foreach (string who in Comment.CommentatorNames)
 					for (int focus = 0; focus < 3; ++focus)
-						cues.Add(MakeCue(go.transform, "Comment" + type + "_" + who + focus, AudioCue.eAudioType.Dialog, 2f, 2).gameObject);
+					{
+						string name = "Comment" + type + "_" + who + focus;
+						var cue = Util.Make(name, go.transform).AddComponent<AudioCue>();
+						var sounds = new List<AudioCue.ClipData>();
+						foreach (string clip in reply ? new[] { "_a", "_b" } : new[] { "_a4", "_b7" })
+							sounds.Add(new AudioCue.ClipData { m_sound = Util.Clip(name + clip, 2f) });
+						Util.Fill(cue, "m_type", AudioCue.eAudioType.Dialog, "m_sounds", sounds);
+						cues.Add(cue.gameObject);
+					}
+			}
 			return Util.Add<SystemCommentator>(go, "m_commentData", data.ToArray(), "m_audioCues", cues);
 		}
 
@@ -187,7 +247,7 @@ namespace Example
 
 		static GuiStackItem Wipe()
 		{
-			var item = StackItem<GuiWipe>("Wipe", 100, true, true);
+			var item = StackItem<GuiWipe>("Wipe", 100, true, false); // a wipe-in stays until the scene it covers unloads
 			Ui.States(item.gameObject, ("Out", null), ("In", null));
 			Ui.Lerp(item.gameObject, new Vector2(0, 0), new Vector2(2000, 0), 0.5f, new Vector2(-2000, 0), new Vector2(0, 0), 0.5f);
 			return item;

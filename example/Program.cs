@@ -68,20 +68,13 @@ namespace Example
 					Engine.Step(int.Parse(w[1]));
 					break;
 				case "press":
-				{
-					KeyCode key = Key(w[1]);
-					Input.SetKey(key, true);
-					Engine.Step(1);
-					Input.SetKey(key, false);
-					Engine.Step(1);
-					break;
-				}
 				case "hold":
 				{
-					KeyCode key = Key(w[1]);
-					Input.SetKey(key, true);
-					Engine.Step(int.Parse(w[2]));
-					Input.SetKey(key, false);
+					// KEY, or keys held together: BackQuote+D
+					KeyCode[] keys = Array.ConvertAll(w[1].Split('+'), Key);
+					Array.ForEach(keys, key => Input.SetKey(key, true));
+					Engine.Step(w[0].ToLowerInvariant() == "hold" ? int.Parse(w[2]) : 1);
+					Array.ForEach(keys, key => Input.SetKey(key, false));
 					Engine.Step(1);
 					break;
 				}
@@ -98,7 +91,7 @@ namespace Example
 				case "quit":
 					return false;
 				default:
-					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY, hold KEY N, show, load SCENE, move NAME X Y, quit)");
+					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, show, load SCENE, move NAME X Y, quit)");
 					break;
 			}
 			return true;

@@ -43,19 +43,26 @@ namespace Example
 			var canvasGo = Util.MakeUI("CanvasMenu", null);
 			Util.Add<Canvas>(canvasGo).worldCamera = Systems.Gui != null && Systems.Gui.GetCanvas() != null ? Systems.Gui.GetCanvas().worldCamera : cam;
 			Transform canvas = canvasGo.transform;
+			// A scene menu on the GUI stack: its menus take no input while a prompt or the wipe is on top
+			Util.Add<GuiStackItem>(canvasGo, "m_autoAddToManager", true, "m_actionOnDefocus", GuiStackItem.eActionOnDefocus.DisableInput);
 
 			var menuMainGo = Util.MakeUI("MenuMain", canvas);
 			menuMainGo.SetActive(false);
 			menuMainGo.AddComponent<ScreenShake2D>();
 
-			// Main menu list: items in the order of MenuMain.eMenu (m_useMatchTypeOption: Play and Type), then Options, Credits, Quit
-			var listMain = Ui.Menu("MenuList", canvas, menuMainGo,
+			// The Main state's panel: the main menu list and the party panel (the Type item hosts the party; no Party state)
+			var mainPanel = Util.MakeUI("MainPanel", canvas);
+			mainPanel.SetActive(false);
+
+			// Main menu list, the m_useMatchTypeOption layout: 5 items (Play, Type, Options, Credits, Quit), as MenuMain's
+			// MECH_HEIGHTS/MECH_MAGNET_LOOKAT; the Type item (Offline / Private / Public) doubles as the party button
+			var listMain = Ui.Menu("MenuList", mainPanel.transform, menuMainGo,
 				Ui.Item("Play", "Play", "Start a local match", "MsgPlay"),
 				Ui.Item("Type", "Type: Offline", "Play with: Local players only", "MsgToggleGameType"),
-				Ui.Item("Party", "Create Party", "Create a party to play with friends online", "MsgParty"),
 				Ui.Item("Options", "Options", "Change sound, match and screen settings", "MsgOptions"),
 				Ui.Item("Credits", "Credits", "See who made the game", "MsgCredits"),
 				Ui.Item("Quit", "Quit", "Leave the game", "MsgQuit"));
+			listMain.Go.SetActive(true);   // shown with mainPanel
 
 			var listPlay = Ui.Menu("MenuPlay", canvas, menuMainGo,
 				Ui.Item("Local", "Local", "Play a local match", "MsgPrivate"),
@@ -67,9 +74,8 @@ namespace Example
 			var options = Ui.Menu("MenuOptions", canvas, null, OptionItems());
 			options.Go.AddComponent<MenuOptions>();
 
-			// Party panel
-			var party = Util.MakeUI("MenuParty", canvas);
-			party.SetActive(false);
+			// Party panel (shown with mainPanel: the party's host and members, Invite/Leave keys)
+			var party = Util.MakeUI("MenuParty", mainPanel.transform);
 			var partyList = Util.MakeUI("Container", party.transform);
 			var friendPrefab = Util.Text("Friend", Prefabs.Park("MenuFriend").transform, "");
 			var invite = Util.MakeUI("Invite", partyList.transform);
@@ -86,11 +92,12 @@ namespace Example
 
 			var description = Util.Text("Description", canvas, "");
 
-			// Intro art
-			var cyleria = Util.MakeUI("ImgCyleria", canvas);
+			// Intro art, shown in the intro states only
+			var intro = Util.MakeUI("Intro", canvas).transform;
+			var cyleria = Util.MakeUI("ImgCyleria", intro);
 			Util.Text("Text", cyleria.transform, "CYLERIA");
 			cyleria.SetActive(false);
-			var title = Util.MakeUI("ImgTitle", canvas);
+			var title = Util.MakeUI("ImgTitle", intro);
 			Util.Text("Text", title.transform, "GARGANTUAR");
 			Ui.Lerp(title, new Vector2(0, 600), new Vector2(0, 0), 1f, new Vector2(0, 0), new Vector2(0, 600), 0.5f);
 			title.SetActive(false);
@@ -119,11 +126,11 @@ namespace Example
 
 			// States: each shows its panel and hides the others'
 			Ui.States(menuMainGo,
-				("Start", null),
-				("Cyleria", null),
-				("Title", null),
-				("Main", listMain.Go),
-				("Party", party),
+				("Start", intro.gameObject),
+				("Cyleria", intro.gameObject),
+				("Title", intro.gameObject),
+				("Main", mainPanel),
+				("Party", mainPanel),   // MsgParty's state (the Party item's; not in this layout)
 				("Options", options.Go),
 				("Play", listPlay.Go),
 				("Credits", creditsGo));

@@ -420,8 +420,8 @@ public class SystemCommentator : Singleton<SystemCommentator> {
 			if(m_commentData[(int)commentType].m_priority != Comment.eCommentPriority.InstantOnly) {
 				if(m_commentData[(int)commentType].m_priority == Comment.eCommentPriority.Interrupt) {
 					m_playing.Stop();
-					PlayClip(comment);
 					m_commentQueue.Clear();
+					PlayClip(comment);
 				} else {
 					if(m_commentQueue.Count == 0) {
 						m_commentQueue.Add(comment);
@@ -517,10 +517,10 @@ public class SystemCommentator : Singleton<SystemCommentator> {
   {
     public int Compare(Comment x, Comment y)
     {
-      if (x.GetPriority() > y.GetPriority()) return 1;
-      if (x.GetPriority() < y.GetPriority()) return -1;
-      if (x.TimeLeft < y.TimeLeft) return 1;
-      if (x.TimeLeft > y.TimeLeft) return -1;
+      if (x.GetPriority() > y.GetPriority()) return -1;
+      if (x.GetPriority() < y.GetPriority()) return 1;
+      if (x.TimeLeft < y.TimeLeft) return -1;
+      if (x.TimeLeft > y.TimeLeft) return 1;
       return 0;
     }
   }

@@ -40,10 +40,6 @@ namespace InControl
 		public bool IsPressed { get { return Value != 0f; } }
 		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
 		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }
-		public bool HasChanged { get { return Value != LastValue; } }
-
-		public static implicit operator bool(InputControl control) { return control.IsPressed; }
-		public static implicit operator float(InputControl control) { return control.Value; }
 	}
 
 	// A stick: raw X/Y set by the host; X, Y and Value have the circular dead zones applied.
@@ -85,7 +81,6 @@ namespace InControl
 
 		public string Name;
 		public string Meta;
-		public string SortOrder;
 		readonly Dictionary<InputControlType, InputControl> m_controls = new Dictionary<InputControlType, InputControl>();
 		public readonly TwoAxisInputControl LeftStick = new TwoAxisInputControl();
 		public readonly TwoAxisInputControl RightStick = new TwoAxisInputControl();
@@ -121,18 +116,6 @@ namespace InControl
 		public InputControl DPadLeft { get { return GetControl(InputControlType.DPadLeft); } }
 		public InputControl DPadRight { get { return GetControl(InputControlType.DPadRight); } }
 		public bool IsActive { get { return LastChangeTick > 0; } }
-
-		public bool AnyButtonIsPressed
-		{
-			get
-			{
-				foreach (var pair in m_controls)
-				{
-					if (pair.Key >= InputControlType.Action1 && pair.Key <= InputControlType.Command && pair.Value.IsPressed) return true;
-				}
-				return false;
-			}
-		}
 
 		// Host API: sets a control's value (buttons 0 or 1, sticks -1..1). Stick directions and axes move the stick.
 		public void SetControl(InputControlType type, float value)

@@ -74,8 +74,6 @@ namespace InControl
 			m_controls.Clear();
 		}
 
-		public int BindingCount { get { return m_keys.Count + m_controls.Count; } }
-
 		float ReadNow()
 		{
 			if (Owner == null || !Owner.Enabled) return 0f;
@@ -140,9 +138,6 @@ namespace InControl
 		public bool IsPressed { get { return Value != 0f; } }
 		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
 		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }
-		public bool HasChanged { get { return Value != LastValue; } }
-
-		public static implicit operator bool(PlayerAction action) { return action != null && action.IsPressed; }
 	}
 
 	public class PlayerTwoAxisAction

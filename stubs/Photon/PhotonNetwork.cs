@@ -100,26 +100,10 @@ public static class PhotonNetwork
 	public static bool connected { get { return s_offline || s_conn == Conn.Connected; } }
 	public static bool connecting { get { return !s_offline && s_conn == Conn.Connecting; } }
 	public static bool connectedAndReady { get { return connected && !s_busy && !s_leaving; } }
-	public static bool insideLobby { get { return !s_offline && s_inLobby && s_room == null; } }
 	public static bool inRoom { get { return s_room != null; } }
 	public static Room room { get { return s_room; } }
 	public static PhotonPlayer player { get { return s_player; } }
 	public static string playerName { get { return s_player.NickName; } set { s_player.NickName = value ?? ""; } }
-	public static int countOfRooms { get { return s_serverRooms.Count; } }
-
-	public static ClientState connectionStateDetailed
-	{
-		get
-		{
-			if (s_offline) return s_room != null ? ClientState.Joined : ClientState.ConnectedToMaster;
-			if (s_conn == Conn.Disconnected) return ClientState.Disconnected;
-			if (s_conn == Conn.Connecting) return ClientState.ConnectingToMasterserver;
-			if (s_room != null) return ClientState.Joined;
-			if (s_busy) return ClientState.Joining;
-			if (s_leaving) return ClientState.Leaving;
-			return s_inLobby ? ClientState.JoinedLobby : ClientState.ConnectedToMaster;
-		}
-	}
 
 	public static PhotonPlayer[] playerList
 	{
@@ -144,8 +128,6 @@ public static class PhotonNetwork
 	{
 		get { return s_offline || (s_room != null && s_room.m_masterClientId == s_player.ID); }
 	}
-
-	public static bool isNonMasterClientInRoom { get { return !isMasterClient && s_room != null; } }
 
 	// The region of the current connection (none when offline or not connected).
 	public static CloudRegionCode CloudRegion
@@ -212,7 +194,7 @@ public static class PhotonNetwork
 		}
 		if (s_conn != Conn.Disconnected)
 		{
-			Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'. Current state: " + connectionStateDetailed);
+			Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'.");
 			return false;
 		}
 		s_conn = Conn.Connecting;
@@ -599,13 +581,6 @@ public static class PhotonNetwork
 			return;
 		}
 		s_rpcBuffer.RemoveAll(b => b.senderId == targetPlayer.ID);
-	}
-
-	public static void RemoveRPCs(PhotonView targetPhotonView)
-	{
-		if (targetPhotonView == null) return;
-		int id = targetPhotonView.viewID;
-		s_rpcBuffer.RemoveAll(b => b.viewId == id);
 	}
 
 	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)

@@ -64,21 +64,6 @@ public class PhotonView : Photon.MonoBehaviour
 		PhotonNetwork.RPC(this, methodName, target, parameters);
 	}
 
-	public void RpcSecure(string methodName, PhotonTargets target, bool encrypt, params object[] parameters)
-	{
-		PhotonNetwork.RPC(this, methodName, target, parameters);
-	}
-
-	public static PhotonView Get(Component component)
-	{
-		return component.GetComponent<PhotonView>();
-	}
-
-	public static PhotonView Get(GameObject gameObj)
-	{
-		return gameObj.GetComponent<PhotonView>();
-	}
-
 	public override string ToString()
 	{
 		return "View " + viewID + " on " + (gameObject != null ? gameObject.name : "GO==null") + (isSceneView ? " (scene)" : "");
@@ -119,22 +104,6 @@ public class PhotonStream
 			return null;
 		}
 		return m_data.Dequeue();
-	}
-
-	public object PeekNext()
-	{
-		return m_write ? null : m_data.Peek();
-	}
-
-	public object[] ToArray()
-	{
-		return m_data.ToArray();
-	}
-
-	public void Serialize<T>(ref T value)
-	{
-		if (m_write) m_data.Enqueue(value);
-		else if (m_data.Count > 0) value = (T)m_data.Dequeue();
 	}
 }
 

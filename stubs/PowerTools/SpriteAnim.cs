@@ -1,4 +1,5 @@
-// Stand-in for PowerTools' SpriteAnim: plays an AnimationClip, its time advancing with the frames (normalised time reaches 1 after the clip's length).
+// Stand-in for PowerTools' SpriteAnim: plays an AnimationClip, its time advancing with the frames (normalised time reaches 1 after the clip's length);
+// the clip's events are sent to this GameObject as the time passes them.
 using UnityEngine;
 
 namespace PowerTools
@@ -20,7 +21,9 @@ namespace PowerTools
 		void Update()
 		{
 			if (!m_playing || m_paused || m_clip == null) return;
+			float prev = m_time;
 			m_time += UnityEngine.Time.deltaTime * m_speed;
+			SendEvents(prev, Mathf.Clamp(m_time, 0f, m_clip.length));
 			if (m_time >= m_clip.length)
 			{
 				m_time = m_clip.length;
@@ -30,6 +33,21 @@ namespace PowerTools
 			{
 				m_time = 0f;
 				m_playing = false;
+			}
+		}
+
+		// Events with a time in (from, to] (playing forward) or [to, from) (backward), with their one parameter if any
+		void SendEvents(float from, float to)
+		{
+			foreach (AnimationEvent evt in m_clip.events)
+			{
+				bool passed = to >= from ? evt.time > from && evt.time <= to : evt.time < from && evt.time >= to;
+				if (!passed || string.IsNullOrEmpty(evt.functionName)) continue;
+				object arg = evt.objectReferenceParameter != null ? (object)evt.objectReferenceParameter
+					: !string.IsNullOrEmpty(evt.stringParameter) ? evt.stringParameter
+					: evt.intParameter != 0 ? (object)evt.intParameter
+					: evt.floatParameter != 0f ? (object)evt.floatParameter : null;
+				gameObject.SendMessage(evt.functionName, arg, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 

@@ -55,12 +55,6 @@ namespace Steamworks
 			return File.Exists(path) ? (int)new FileInfo(path).Length : 0;
 		}
 
-		public static bool FileExists(string pchFile)
-		{
-			SteamAPI.Check();
-			return File.Exists(PathOf(pchFile));
-		}
-
 		public static bool FileDelete(string pchFile)
 		{
 			SteamAPI.Check();
@@ -69,14 +63,5 @@ namespace Steamworks
 			File.Delete(path);
 			return true;
 		}
-
-		public static int GetFileCount()
-		{
-			SteamAPI.Check();
-			return Directory.GetFiles(CloudFolder).Length;
-		}
-
-		public static bool IsCloudEnabledForAccount() { SteamAPI.Check(); return true; }
-		public static bool IsCloudEnabledForApp() { SteamAPI.Check(); return true; }
 	}
 }

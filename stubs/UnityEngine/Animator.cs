@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator and AnimationClip (plain: parameters and state names as data, nothing animated; see README).
+// Stand-in for Unity's UnityEngine.Animator, AnimationClip and AnimationEvent (plain: parameters and state names as data, nothing animated; see README).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -14,6 +14,21 @@ namespace UnityEngine
         // Unity's length is read-only (from the clip's curves); the stand-in lets the host set it.
         public float length { get => m_Length; set => m_Length = value; }
         public float frameRate { get => m_FrameRate; set => m_FrameRate = value; }
+
+        // Events a player of the clip sends to its GameObject when its time passes theirs (SpriteAnim does).
+        List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        public AnimationEvent[] events { get => m_Events.ToArray(); set => m_Events = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
+        public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
+    }
+
+    public class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; }
+        public Object objectReferenceParameter { get; set; }
+        public float floatParameter { get; set; }
+        public int intParameter { get; set; }
+        public string stringParameter { get; set; }
     }
 
     public class Animator : Behaviour

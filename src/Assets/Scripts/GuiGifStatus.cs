@@ -27,7 +27,7 @@ public class GuiGifStatus : GuiStackItem {
     }
 
     void OnReplayGifProgress( int id, float ratio ) {
-        m_text = "Saving Gif " + ( ratio * 100f ).ToString( "#" ) + "%";
+        m_text = "Saving Gif " + ( ratio * 100f ).ToString( "0" ) + "%";
     }
 
     void OnReplayGifSaved( int id, string path ) {

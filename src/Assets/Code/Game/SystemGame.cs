@@ -35,6 +35,7 @@ public class SystemGame : Singleton<SystemGame>
 	private bool m_afterGoalDone;
 	private bool m_matchCompleteShown;
 	private bool m_wasOwnGoal;
+	private bool m_timePaused;
 	private int m_lastMechWithBall = -1;
 	private float m_timeSinceGoal;
 	#endregion
@@ -312,6 +313,20 @@ public class SystemGame : Singleton<SystemGame>
 			m_timeSinceGoal += Time.deltaTime;
 		}
 
+		// The match clock stops while the game is paused
+		if (Systems.Time.Paused != m_timePaused)
+		{
+			m_timePaused = Systems.Time.Paused;
+			if (m_timePaused)
+			{
+				Systems.Match.PauseMatchTimer();
+			}
+			else if (GetGamePlaying())
+			{
+				Systems.Match.ResumeMatchTimer();
+			}
+		}
+
 		// Pause menu
 		if (Systems.Gui.GetGameHasFocus())
 		{
@@ -398,6 +413,7 @@ public class SystemGame : Singleton<SystemGame>
 			{
 				m_guiGame.OnStartReplay();
 			}
+			Moments.Recorder gif = StartReplayGif();
 			if (Systems.Commentator != null)
 			{
 				Systems.Commentator.SetIdleCommentaryState(SystemCommentator.eIdleCommentaryState.Replay);
@@ -409,8 +425,13 @@ public class SystemGame : Singleton<SystemGame>
 			{
 				yield return null;
 				timer += Time.deltaTime;
+				UpdateReplayGif(gif);
 			}
 			while (timer < m_replayMaxTime && !SystemReplay.GetPlaybackFinished() && Systems.Replay.GetPlaybackTimeRemaining() > replayEnd);
+			if (gif != null && gif.State == Moments.RecorderState.Recording)
+			{
+				gif.Pause();
+			}
 		}
 
 		m_afterGoalDone = true;
@@ -439,6 +460,36 @@ public class SystemGame : Singleton<SystemGame>
 		{
 			PhotonNetwork.LoadLevel(Systems.Match.GetArenaScene());
 		}
+	}
+
+	// The GIF option on: the game camera's recorder records the replay at the option's width
+	private Moments.Recorder StartReplayGif()
+	{
+		int width = Constants.GIF_SIZES[(int)Systems.OptionsData.GifRecordingType];
+		Moments.Recorder recorder = CameraGame.Get != null ? CameraGame.Get.GetComponent<Moments.Recorder>() : null;
+		if (width <= 0 || recorder == null)
+		{
+			return null;
+		}
+		recorder.Setup(true, width, width, 15, m_replayMaxTime, 0, 15);
+		recorder.Record();
+		return recorder;
+	}
+
+	// Save Gif during the replay: saves what the recorder holds (the replay so far), with its status on screen
+	private void UpdateReplayGif(Moments.Recorder recorder)
+	{
+		if (recorder == null || recorder.State != Moments.RecorderState.Recording || !SystemInput.GetMenuInputDown(eInputButton.SaveGif))
+		{
+			return;
+		}
+		recorder.Save();
+		if (recorder.State != Moments.RecorderState.PreProcessing)
+		{
+			return; // nothing recorded yet
+		}
+		(Systems.Gui.Add("GuiGifStatus") as GuiGifStatus).SetRecorder(recorder);
+		Systems.Main.ShowFolderOnDefocus(recorder.SaveFolder);
 	}
 	#endregion
 

@@ -475,7 +475,7 @@ public class SystemMatch : Singleton<SystemMatch>
 
 		if (Systems.OptionsData.ExhibitionMode || Application.isEditor)
 		{
-			if(Input.GetKey(KeyCode.F5))
+			if(Input.GetKeyDown(KeyCode.F5))
 			{
 				if (SystemMain.GetTestingGameScene())
 				{
@@ -488,7 +488,7 @@ public class SystemMatch : Singleton<SystemMatch>
 				}
 			}
 
-			if (Input.GetKey(KeyCode.F10))
+			if (Input.GetKeyDown(KeyCode.F10))
 			{
 				Rematch();
 			}

@@ -189,7 +189,7 @@ public class PlayerData
 
 	public bool GetReady()
 	{
-		return m_assigned && m_teamId >= 0;
+		return m_assigned && m_ready && m_teamId >= 0;
 	}
 
 	public Mech GetMech()

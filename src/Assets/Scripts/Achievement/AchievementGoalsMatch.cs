@@ -5,13 +5,13 @@ public class AchievementGoalsMatch : AchievementGenericBase<AchievementDataGoals
 {
     protected override bool ShouldUnlock()
     {
-        if ( Systems.Match.GetGoals()[0] > m_data.m_goalsRequired &&
+        if ( Systems.Match.GetGoals()[0] >= m_data.m_goalsRequired &&
             !GetTeamAchievementsDisabled( 0 ) )
         {
             return true;
         }
 
-        if ( Systems.Match.GetGoals()[1] > m_data.m_goalsRequired &&
+        if ( Systems.Match.GetGoals()[1] >= m_data.m_goalsRequired &&
             !GetTeamAchievementsDisabled( 1 ) )
         {
             return true;

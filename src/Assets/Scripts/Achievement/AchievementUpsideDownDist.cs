@@ -36,6 +36,7 @@ public class AchievementUpsideDownDist : AchievementGenericBase<AchievementDataU
         for ( int i = 0; i < 2; ++i )
         {
             m_mechPosLastX[i] = m_mechPosX[i];
+            m_mechUpsideDownAndInhabited[i] = false;
             m_mechPosX[i] = SystemGame.GetMech( i ).transform.position.x;
 
             Mech mech = SystemGame.GetMech( i );

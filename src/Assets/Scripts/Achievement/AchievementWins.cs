@@ -43,12 +43,12 @@ public class AchievementWins : AchievementGenericBase<AchievementDataWins>
             {
                 return;
             }
+        }
 
-            // Check this team had a player on it on our device
-            if ( SystemPlayers.GetNumLocalPlayersInTeam( winner ) <= 0 )
-            {
-                return;
-            }
+        // Check this team had a player on it on our device
+        if ( SystemPlayers.GetNumLocalPlayersInTeam( winner ) <= 0 )
+        {
+            return;
         }
 
         // Win!

@@ -41,7 +41,7 @@ public class MechBreakablePart : MonoBehaviour
         {
             return;
         }
-        Vector2 velAtWorld = m_mechBody.GetPointVelocity(transform.localPosition);
+        Vector2 velAtWorld = m_mechBody.GetPointVelocity(transform.position);
 
         float accel = (((m_prevVel - velAtWorld) / Time.fixedDeltaTime)).magnitude;
         if (accel > m_breakVelocity && UnityEngine.Random.value < m_breakChance)

@@ -893,7 +893,7 @@ public class Mech : MonoBehaviour, IPunObservable
         }
         m_magnetCurrRotateSpeed = Utils.AccelerateWithDampening(m_magnetCurrRotateSpeed, m_magnetRotateSpeed, magnetDirection != 0.0f ? m_magnetRotateAccel : m_magnetRotateDecel, Time.fixedDeltaTime, magnetDirection);
         float magnetArmAngle = m_magnetArm.localEulerAngles.z + m_magnetCurrRotateSpeed * Time.fixedDeltaTime;
-        SystemNet.ConvertAngle(SystemNet.ConvertAngle(magnetArmAngle));
+        magnetArmAngle = SystemNet.ConvertAngle(SystemNet.ConvertAngle(magnetArmAngle));
         m_magnetArm.localEulerAngles = m_magnetArm.localEulerAngles.WithZ(magnetArmAngle);
 
         Vector3 magnetArmPos = Vector2.zero.WithZ(m_magnetArm.localPosition.z);

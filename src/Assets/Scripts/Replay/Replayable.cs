@@ -508,7 +508,7 @@ public class Replayable : MonoBehaviour
                 float curVelocity = felocityDiff / dT;
                 velocityCached = curVelocity;
                 posCached = valueInMillisec;
-                timeCached = uTime;
+                timeCached = time;
             }
         }
         WriteTime(stream, uTime);

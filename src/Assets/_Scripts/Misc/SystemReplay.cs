@@ -189,6 +189,11 @@ public class SystemReplay : Singleton<SystemReplay>
             // Sample when entering or leaving record
             if(newState == eState.Record)
             {
+                // A recording starts its own clock at 0 (m_timeStart; ushort ticks), so drop what the last one kept
+                m_time = m_timeEnd = m_nextSampleTime = 0;
+                m_prevTimeS = 0;
+                m_data.RemoveAll( data => data.m_object == null );
+                m_data.ForEach( data => Array.ForEach( data.m_streams, stream => stream.SetLength( 0 ) ) );
                 Sample(ConvertTime(m_time));
                 m_goalTime = -1;
             }
@@ -234,7 +239,7 @@ public class SystemReplay : Singleton<SystemReplay>
         data.m_mask = dataMask;
 
         int maskCount = 0;
-        for(int i = 0; i < 10; ++i)
+        for(int i = 0; i < (int)eReplayData.Count; ++i)
         {
             if(BitMask.IsSet((int)dataMask, i))
                 ++maskCount;

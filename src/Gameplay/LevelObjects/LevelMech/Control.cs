@@ -70,10 +70,6 @@ public class Control : MonoBehaviour
 	{
 		var mech = GetComponentInParent<Mech>();
 		m_teamId = mech != null ? mech.GetTeam() : -1;
-	}
-
-	private void Start()
-	{
 		m_sprite = GetComponent<SpriteRenderer>();
 	}
 }

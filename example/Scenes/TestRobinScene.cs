@@ -1,0 +1,30 @@
+// Builder of SceneTestRobin, the Photon test scene: a camera and the object carrying MenuPhotonTest (its IMGUI menu
+// needs only the systems, which live across scenes).
+using UnityEngine;
+
+namespace Example
+{
+	public static class TestRobinScene
+	{
+		public static void Build()
+		{
+			var camGo = Util.Make("Camera", null);
+			camGo.transform.position = new Vector3(0, 0, -10);
+			var cam = camGo.AddComponent<Camera>();
+			cam.orthographic = true;
+			cam.orthographicSize = 10;
+
+			Util.Make("MenuPhotonTest", null, typeof(MenuPhotonTest), typeof(ImguiScreen));
+		}
+	}
+
+	// The host's screen for immediate-mode GUI: what OnGUI drew in the last frame (GUI.Drawn) is what is on screen, so the
+	// list is cleared each frame before OnGUI runs (LateUpdate comes just before it).
+	public class ImguiScreen : MonoBehaviour
+	{
+		void LateUpdate()
+		{
+			GUI.Drawn.Clear();
+		}
+	}
+}
