@@ -1,7 +1,6 @@
 // Unity's player part: registers the scenes, builds the system prefabs and Constants, creates the boot object
 // with SystemMain and opens the first scene.
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -44,48 +43,20 @@ namespace Example
 			Engine.Step(1);
 		}
 
-		// ---- Hooks for helper G --------------------------------------------------------------------------
-		// The other scenes' builders: LobbyScene.Build(), ArenaScene.Build(sceneName) for each Constants arena,
-		// LoadScene.Build(), TestRobinScene.Build(), MenuJoinScene.Build() for "SceneMenuJoin" (static classes in namespace Example). They are looked up
-		// by name so this compiles before they exist; G may replace these lines with direct calls.
+		// The other scenes the code loads (and SceneMenuJoin, which the example holds for MenuJoin)
 		static void RegisterOtherScenes()
 		{
 			SceneManager.RegisterScene("SceneLobby", LobbyScene.Build);
-			RegisterIfPresent("SceneLoad", "Example.LoadScene");
+			SceneManager.RegisterScene("SceneLoad", LoadScene.Build);
 			SceneManager.RegisterScene("SceneTestRobin", TestRobinScene.Build);
 			SceneManager.RegisterScene("SceneMenuJoin", MenuJoinScene.Build);
 			if (!Program.ShowExtras.Contains(LobbyScene.ShowPlayers))
 				Program.ShowExtras.Add(LobbyScene.ShowPlayers);
 			foreach (string arena in Prefabs.ARENA_SCENES)
 			{
-				MethodInfo build = Builder("Example.ArenaScene", typeof(string));
-				if (build != null)
-				{
-					string name = arena;
-					SceneManager.RegisterScene(name, () => build.Invoke(null, new object[] { name }));
-				}
+				string name = arena;
+				SceneManager.RegisterScene(name, () => ArenaScene.Build(name));
 			}
-		}
-
-		static void RegisterIfPresent(string scene, string typeName)
-		{
-			MethodInfo build = Builder(typeName);
-			if (build != null)
-				SceneManager.RegisterScene(scene, () => build.Invoke(null, null));
-		}
-
-		internal static MethodInfo Builder(string typeName, params Type[] args)
-		{
-			Type type = typeof(Boot).Assembly.GetType(typeName);
-			return type == null ? null : type.GetMethod("Build", BindingFlags.Public | BindingFlags.Static, null, args, null);
-		}
-
-		// Calls a static `Create` method of one of G's prefab classes (e.g. "Example.MechPrefab"), null if absent
-		internal static GameObject CreateIfPresent(string typeName, params object[] args)
-		{
-			Type type = typeof(Boot).Assembly.GetType(typeName);
-			MethodInfo create = type == null ? null : type.GetMethod("Create", BindingFlags.Public | BindingFlags.Static);
-			return create == null ? null : (GameObject)create.Invoke(null, args);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Example
 			return Util.Make(name, Root, components);
 		}
 
-		// A prefab made once per boot (e.g. by one of G's Create methods)
+		// A prefab made once per boot (e.g. by one of the Create methods)
 		public static GameObject Get(string key, Func<GameObject> create)
 		{
 			GameObject go;
@@ -214,17 +214,8 @@ namespace Example
 			{
 				GuiPrompt(), Wipe(), GuiAchievement(), GuiGifStatus(), MenuPause(), MenuPauseOptions(), MenuPartyItem(),
 			};
-			prefabs.AddRange(OtherGuiPrefabs());
+			prefabs.AddRange(GamePrefabs.CreateGuiPrefabs());
 			return Util.Add<GuiManager>(go, "m_guiPrefabs", prefabs);
-		}
-
-		// Hook for helper G: game GUI prefabs (GuiGoal, GuiMatchComplete, ...) from `Example.GamePrefabs.CreateGuiPrefabs()`
-		// (a static method returning IEnumerable<GuiStackItem>, prefabs made with Prefabs.Park), looked up by name.
-		static IEnumerable<GuiStackItem> OtherGuiPrefabs()
-		{
-			Type type = typeof(Prefabs).Assembly.GetType("Example.GamePrefabs");
-			var create = type == null ? null : type.GetMethod("CreateGuiPrefabs");
-			return create == null ? new GuiStackItem[0] : (IEnumerable<GuiStackItem>)create.Invoke(null, null);
 		}
 
 		static T StackItem<T>(string name, int sortOrder, bool takesFocus, bool dontDestroyOnLoad, int actionOnDefocus = 0) where T : GuiStackItem

@@ -39,7 +39,7 @@ namespace Example
 				"m_visualsTrans", visuals.transform,
 				"m_bounceSquishCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f),
 				"m_stuckCollider", stuckCollider);
-			ReplayScene.Add(go, eReplayDataMask.Active | ReplayScene.MOVE); // replayed after a goal (helper K)
+			ReplayScene.Add(go, eReplayDataMask.Active | ReplayScene.MOVE); // replayed after a goal
 			return go;
 		}
 	}

@@ -8,7 +8,7 @@ namespace Example
 {
 	public static class GamePrefabs
 	{
-		// Called by Prefabs.CreateGuiManager (F's hook), while the systems are built
+		// Called by Prefabs.CreateGuiManager while the systems are built
 		public static IEnumerable<GuiStackItem> CreateGuiPrefabs()
 		{
 			return new[] { GuiGoal(), GuiMatchComplete() };

@@ -210,7 +210,7 @@ namespace Example
 				"m_attachmentBody", attachmentBody,
 				"m_magnetArmAttachmentBody", armAttachmentBody,
 				"m_randomParts", randomParts.ToArray());
-			// Replayed after a goal: the body (its Mech off during the replay), the wheels, the limbs (helper K)
+			// Replayed after a goal: the body (its Mech off during the replay), the wheels, the limbs
 			ReplayScene.Add(go, ReplayScene.MOVE, go.GetComponent<Mech>());
 			foreach (GameObject part in new[] { wheels[0].gameObject, wheels[1].gameObject, thruster, arm })
 				ReplayScene.Add(part, ReplayScene.MOVE);

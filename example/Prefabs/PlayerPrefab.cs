@@ -81,7 +81,7 @@ namespace Example
 				"m_soundJump", Prefabs.Cue("SoundJump"),
 				"m_soundLandLobby", Prefabs.Cue("SoundLandLobby"),
 				"m_soundLandMech", Prefabs.Cue("SoundLandMech"));
-			// Replayed after a goal: place, facing, animation frame (its Player off during the replay) (helper K)
+			// Replayed after a goal: place, facing, animation frame (its Player off during the replay)
 			Util.Set(ReplayScene.Add(go, eReplayDataMask.Active | eReplayDataMask.PositionX | eReplayDataMask.PositionY | eReplayDataMask.FlipX
 				| eReplayDataMask.Sprite, go.GetComponent<Player>()), "m_sprite", sprite);
 			return go;

@@ -80,7 +80,7 @@ namespace Example
 			cam.orthographic = true;
 			cam.orthographicSize = 12f;
 			cam.aspect = 16f / 9f;
-			// The shake is replayed as a custom float (helper K; before CameraGame, which looks it up in Awake)
+			// The shake is replayed as a custom float (before CameraGame, which looks it up in Awake)
 			ReplayScene.Add(camGo, eReplayDataMask.CustomFloat, new Replayable.ReplayFloat { m_max = 5f, m_delta = 0.05f, m_accuracy = 0.02f });
 			camGo.AddComponent<Moments.Recorder>(); // records the replay GIF (SystemGame sets it up)
 			Util.Add<CameraGame>(camGo, "m_edgeLeft", -70f, "m_edgeRight", 70f, "m_edgeBottom", -2f, "m_orthographicSizeMin", 8f,

@@ -25,7 +25,7 @@ namespace Example
 			clouds.transform.position = new Vector3(0, 12, 0);
 			Util.Add<MenuClouds>(clouds);
 
-			// The menu mech: G's mech prefab driven by a MenuMech; inactive until the intro drops it
+			// The menu mech: the mech prefab driven by a MenuMech; inactive until the intro drops it
 			MenuMech mech = CreateMenuMech();
 
 			// Camera
@@ -166,7 +166,7 @@ namespace Example
 
 		static MenuMech CreateMenuMech()
 		{
-			GameObject prefab = Prefabs.Get("MenuMech", () => Boot.CreateIfPresent("Example.MechPrefab", 0) ?? BareMech());
+			GameObject prefab = Prefabs.Get("MenuMech", () => MechPrefab.Create(0));
 			GameObject go = UnityEngine.Object.Instantiate(prefab);
 			go.name = "MenuMech";
 			go.transform.position = new Vector3(-5, 40, 0);
@@ -181,29 +181,6 @@ namespace Example
 			};
 			UnityEngine.SceneManagement.SceneManager.sceneLoaded += hide;
 			return mech;
-		}
-
-		// Stop-gap until G's MechPrefab exists: a mech body with its arm, thruster and controls, no wheels or art
-		static GameObject BareMech()
-		{
-			Debug.LogWarning("Example.MechPrefab missing: the menu uses a bare mech");
-			var go = Prefabs.Park("BareMech");
-			go.AddComponent<Rigidbody2D>().mass = 50f;
-			go.AddComponent<PhotonView>();
-			Transform t = go.transform;
-			var arm = Util.Make("MagnetArm", t);
-			var curve = AnimationCurve.Linear(0, 0, 1, 1);
-			var controls = Util.Make("Controls", t);
-			for (int i = 0; i < (int)eControl.COUNT; ++i)
-				Util.Add<Control>(Util.Make(((eControl)i).ToString(), controls.transform, typeof(SpriteRenderer)), "m_control", (eControl)i, "m_linkedControls", new Control[0]);
-			var facade = Util.Make("Facade", t);
-			Util.Add<Mech>(go, "m_team", 0, "m_thruster", Util.Make("Thruster", t).transform, "m_magnetArm", arm.transform,
-				"m_magnetHand", Util.Make("MagnetHand", arm.transform).transform, "m_teleporter", Util.Make("Teleporter", t).transform,
-				"m_jetEffects", Util.Make("JetEffects", t), "m_magnetSuckEffect", Util.Make("MagnetSuck", t),
-				"m_ballCollisionSimulator", Util.Make("BallSim", t), "m_facadeContainers", new[] { facade }, "m_randomParts", new GameObject[0],
-				"m_wheelTorqueCurve", curve, "m_bodyHeightCurve", curve, "m_magnetAngleOffsetY", curve, "m_magnetOnOffset", curve,
-				"m_magnetOffOffset", curve, "m_magnetAngleMult", curve, "m_magnetDistanceMult", curve);
-			return go;
 		}
 
 		static CameraGameMenu.CameraPos CamPos(Vector2 offset, float size, float time)

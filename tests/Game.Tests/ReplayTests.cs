@@ -1,5 +1,5 @@
 // Issue 10: the goal replay (SystemReplay, Replayable) and saving it as a GIF. The recording rules on their own, then
-// the two jobs in an arena (helper H's Arena helper).
+// the two jobs in an arena (MatchTests' Arena helper).
 using System.Collections.Generic;
 using System.IO;
 using Example;
