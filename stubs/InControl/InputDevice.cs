@@ -25,33 +25,21 @@ namespace InControl
 
 	public class InputControl
 	{
-		public readonly InputControlType Target;
 		internal float m_raw;
 		FrameEdge m_edge;
 		public ulong LastChangeTick { get; internal set; }
 
-		public InputControl(InputControlType target)
-		{
-			Target = target;
-		}
-
 		public float Value { get { m_edge.Sync(m_raw); return m_edge.Current; } }
-		public float LastValue { get { m_edge.Sync(m_raw); return m_edge.Previous; } }
-		public bool IsPressed { get { return Value != 0f; } }
-		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
-		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }
 	}
 
 	// A stick: raw X/Y set by the host; X, Y and Value have the circular dead zones applied.
 	public class TwoAxisInputControl
 	{
 		float m_lower;
-		float m_upper = 1f;
 		internal float m_rawX, m_rawY;
 		internal System.Action m_onChanged;
 
 		public float LowerDeadZone { get { return m_lower; } set { m_lower = Mathf.Clamp01(value); Changed(); } }
-		public float UpperDeadZone { get { return m_upper; } set { m_upper = Mathf.Clamp01(value); Changed(); } }
 
 		void Changed()
 		{
@@ -64,15 +52,11 @@ namespace InControl
 			{
 				float magnitude = Mathf.Sqrt(m_rawX * m_rawX + m_rawY * m_rawY);
 				if (magnitude <= m_lower || magnitude == 0f) return new Vector2(0f, 0f);
-				float range = Mathf.Max(m_upper - m_lower, 0.0001f);
+				float range = Mathf.Max(1f - m_lower, 0.0001f);
 				float scale = Mathf.Clamp01((magnitude - m_lower) / range) / magnitude;
 				return new Vector2(m_rawX * scale, m_rawY * scale);
 			}
 		}
-
-		public float X { get { return Value.x; } }
-		public float Y { get { return Value.y; } }
-		public bool IsPressed { get { return X != 0f || Y != 0f; } }
 	}
 
 	public class InputDevice
@@ -80,7 +64,6 @@ namespace InControl
 		public static readonly InputDevice Null = new InputDevice("None");
 
 		public string Name;
-		public string Meta;
 		readonly Dictionary<InputControlType, InputControl> m_controls = new Dictionary<InputControlType, InputControl>();
 		public readonly TwoAxisInputControl LeftStick = new TwoAxisInputControl();
 		public readonly TwoAxisInputControl RightStick = new TwoAxisInputControl();
@@ -89,7 +72,6 @@ namespace InControl
 		public InputDevice(string name)
 		{
 			Name = name;
-			Meta = name;
 			LeftStick.m_onChanged = () => ApplyStick(LeftStick, InputControlType.LeftStickLeft, InputControlType.LeftStickRight, InputControlType.LeftStickUp, InputControlType.LeftStickDown);
 			RightStick.m_onChanged = () => ApplyStick(RightStick, InputControlType.RightStickLeft, InputControlType.RightStickRight, InputControlType.RightStickUp, InputControlType.RightStickDown);
 		}
@@ -99,23 +81,11 @@ namespace InControl
 			InputControl control;
 			if (!m_controls.TryGetValue(type, out control))
 			{
-				control = new InputControl(type);
+				control = new InputControl();
 				if (this != Null) m_controls[type] = control;
 			}
 			return control;
 		}
-
-		public InputControl this[InputControlType type] { get { return GetControl(type); } }
-
-		public InputControl Action1 { get { return GetControl(InputControlType.Action1); } }
-		public InputControl Action2 { get { return GetControl(InputControlType.Action2); } }
-		public InputControl Action3 { get { return GetControl(InputControlType.Action3); } }
-		public InputControl Action4 { get { return GetControl(InputControlType.Action4); } }
-		public InputControl DPadUp { get { return GetControl(InputControlType.DPadUp); } }
-		public InputControl DPadDown { get { return GetControl(InputControlType.DPadDown); } }
-		public InputControl DPadLeft { get { return GetControl(InputControlType.DPadLeft); } }
-		public InputControl DPadRight { get { return GetControl(InputControlType.DPadRight); } }
-		public bool IsActive { get { return LastChangeTick > 0; } }
 
 		// Host API: sets a control's value (buttons 0 or 1, sticks -1..1). Stick directions and axes move the stick.
 		public void SetControl(InputControlType type, float value)

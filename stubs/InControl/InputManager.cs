@@ -46,12 +46,5 @@ namespace InControl
 			s_devices.Add(device);
 			if (OnDeviceAttached != null) OnDeviceAttached(device);
 		}
-
-		// Host API: unplugs a pad.
-		public static void DetachDevice(InputDevice device)
-		{
-			if (!s_devices.Remove(device)) return;
-			if (OnDeviceDetached != null) OnDeviceDetached(device);
-		}
 	}
 }

@@ -1,42 +1,23 @@
 // Stand-in for InControl's PlayerActionSet, PlayerAction and PlayerTwoAxisAction (keys read the engine's keyboard, controls the set's device).
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using UnityEngine;
 
 namespace InControl
 {
 	public abstract class PlayerActionSet
 	{
-		readonly List<PlayerAction> m_actions = new List<PlayerAction>();
-		readonly List<PlayerTwoAxisAction> m_twoAxisActions = new List<PlayerTwoAxisAction>();
-		public bool Enabled = true;
-
 		// The pad this set reads; null: the active device (InputManager.ActiveDevice).
 		public InputDevice Device { get; set; }
-		public ReadOnlyCollection<PlayerAction> Actions { get { return m_actions.AsReadOnly(); } }
 
 		protected PlayerAction CreatePlayerAction(string name)
 		{
-			PlayerAction action = new PlayerAction(name, this);
-			m_actions.Add(action);
-			return action;
+			return new PlayerAction(this);
 		}
 
 		protected PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction, PlayerAction positiveYAction)
 		{
-			PlayerTwoAxisAction action = new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
-			m_twoAxisActions.Add(action);
-			return action;
-		}
-
-		public PlayerAction this[string actionName] { get { return m_actions.Find(a => a.Name == actionName); } }
-
-		public void Destroy()
-		{
-			m_actions.Clear();
-			m_twoAxisActions.Clear();
-			Enabled = false;
+			return new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
 		}
 
 		internal InputDevice ReadDevice { get { return Device ?? InputManager.ActiveDevice; } }
@@ -46,15 +27,13 @@ namespace InControl
 	{
 		static readonly Dictionary<Key, KeyCode[]> s_keyCodes = new Dictionary<Key, KeyCode[]>();
 
-		public readonly string Name;
 		public readonly PlayerActionSet Owner;
 		readonly List<Key> m_keys = new List<Key>();
 		readonly List<InputControlType> m_controls = new List<InputControlType>();
 		FrameEdge m_edge;
 
-		internal PlayerAction(string name, PlayerActionSet owner)
+		internal PlayerAction(PlayerActionSet owner)
 		{
-			Name = name;
 			Owner = owner;
 		}
 
@@ -68,15 +47,9 @@ namespace InControl
 			if (!m_controls.Contains(control)) m_controls.Add(control);
 		}
 
-		public void ClearBindings()
-		{
-			m_keys.Clear();
-			m_controls.Clear();
-		}
-
 		float ReadNow()
 		{
-			if (Owner == null || !Owner.Enabled) return 0f;
+			if (Owner == null) return 0f;
 			float value = 0f;
 			foreach (Key key in m_keys)
 			{
@@ -133,7 +106,6 @@ namespace InControl
 		}
 
 		public float Value { get { m_edge.Sync(ReadNow()); return m_edge.Current; } }
-		public float RawValue { get { return Value; } }
 		public float LastValue { get { m_edge.Sync(ReadNow()); return m_edge.Previous; } }
 		public bool IsPressed { get { return Value != 0f; } }
 		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
@@ -156,7 +128,5 @@ namespace InControl
 		// Y = positive Y action minus negative Y action, in the order the caller passed them.
 		public float Y { get { return Mathf.Clamp(m_posY.Value - m_negY.Value, -1f, 1f); } }
 		public Vector2 Vector { get { return new Vector2(X, Y); } }
-		public Vector2 Value { get { return Vector; } }
-		public bool IsPressed { get { return X != 0f || Y != 0f; } }
 	}
 }

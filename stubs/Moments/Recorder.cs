@@ -17,7 +17,6 @@ namespace Moments
 		[SerializeField] bool m_AutoAspect = true;
 		[SerializeField] int m_FramePerSecond = 15;
 		[SerializeField] int m_Repeat = 0;       // -1: play once, 0: loop forever, n: loop n times
-		[SerializeField] int m_Quality = 15;
 		[SerializeField] float m_BufferSize = 3f; // seconds kept
 		[SerializeField] string m_SaveFolder;
 
@@ -52,11 +51,6 @@ namespace Moments
 		public int FrameCount { get { return m_Frames.Count; } }
 		int MaxFrames { get { return Mathf.Max(1, Mathf.RoundToInt(m_BufferSize * m_FramePerSecond)); } }
 
-		public float EstimatedMemoryUse
-		{
-			get { return MaxFrames * (float)(m_Width * Height * 4) / (1024f * 1024f); }
-		}
-
 		public void Setup(bool autoAspect, int width, int height, int fps, float bufferSize, int repeat, int quality)
 		{
 			if (State == RecorderState.PreProcessing)
@@ -71,7 +65,6 @@ namespace Moments
 			m_FramePerSecond = Mathf.Clamp(fps, 1, 30);
 			m_BufferSize = Mathf.Max(0.1f, bufferSize);
 			m_Repeat = Mathf.Max(-1, repeat);
-			m_Quality = Mathf.Clamp(quality, 1, 100);
 		}
 
 		public void Record()

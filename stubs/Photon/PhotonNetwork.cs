@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -16,20 +15,16 @@ public static class PhotonNetwork
 	public static PhotonLogLevel logLevel = PhotonLogLevel.ErrorsOnly;
 	public static bool autoJoinLobby = true;
 	public static bool automaticallySyncScene;
-	public static int sendRate = 20;
-	public static int sendRateOnSerialize = 10;
 	public static ServerSettings PhotonServerSettings = new ServerSettings();
 	public static NetworkingPeer networkingPeer = new NetworkingPeer();
 	public static AuthenticationValues AuthValues;
 	public static List<FriendInfo> Friends;
-	public static string gameVersion;
 
 	enum Conn { Disconnected, Connecting, Connected }
 	static Conn s_conn;
 	static bool s_offline;
 	static bool s_busy;            // a create/join operation waits for the server's answer
 	static bool s_leaving;         // left a room, OnLeftRoom not delivered yet
-	static bool s_inLobby;
 	static Room s_room;            // the room the local player is in (the offline room or one on the server)
 	static string s_lastRoomName;
 	static CloudRegionCode s_region = CloudRegionCode.none;
@@ -38,11 +33,9 @@ public static class PhotonNetwork
 	static int s_epoch;            // bumped on disconnect / offline switch: answers queued before are dropped
 	static readonly List<Room> s_serverRooms = new List<Room>();
 	static readonly List<PendingCall> s_pending = new List<PendingCall>();
-	static readonly List<BufferedRpc> s_rpcBuffer = new List<BufferedRpc>();
 	static PhotonHandler s_handler;
 
 	struct PendingCall { public int epoch; public int frame; public Action call; }
-	struct BufferedRpc { public int viewId; public string method; public object[] args; public int senderId; }
 
 	static PhotonNetwork()
 	{
@@ -55,15 +48,12 @@ public static class PhotonNetwork
 		logLevel = PhotonLogLevel.ErrorsOnly;
 		autoJoinLobby = true;
 		automaticallySyncScene = false;
-		sendRate = 20;
-		sendRateOnSerialize = 10;
 		PhotonServerSettings = new ServerSettings();
 		networkingPeer = new NetworkingPeer();
 		AuthValues = null;
 		Friends = null;
-		gameVersion = null;
 		s_conn = Conn.Disconnected;
-		s_offline = s_busy = s_leaving = s_inLobby = false;
+		s_offline = s_busy = s_leaving = false;
 		s_room = null;
 		s_lastRoomName = null;
 		s_region = CloudRegionCode.none;
@@ -72,7 +62,6 @@ public static class PhotonNetwork
 		s_epoch++;
 		s_serverRooms.Clear();
 		s_pending.Clear();
-		s_rpcBuffer.Clear();
 		s_handler = null;
 	}
 
@@ -99,7 +88,6 @@ public static class PhotonNetwork
 
 	public static bool connected { get { return s_offline || s_conn == Conn.Connected; } }
 	public static bool connecting { get { return !s_offline && s_conn == Conn.Connecting; } }
-	public static bool connectedAndReady { get { return connected && !s_busy && !s_leaving; } }
 	public static bool inRoom { get { return s_room != null; } }
 	public static Room room { get { return s_room; } }
 	public static PhotonPlayer player { get { return s_player; } }
@@ -172,20 +160,15 @@ public static class PhotonNetwork
 	public static bool ConnectUsingSettings(string gameVersion)
 	{
 		CloudRegionCode region = PhotonServerSettings.PreferredRegion;
-		return StartConnect(region == CloudRegionCode.none ? BestRegion() : region, gameVersion);
+		return StartConnect(region == CloudRegionCode.none ? BestRegion() : region);
 	}
 
 	public static bool ConnectToRegion(CloudRegionCode region, string gameVersion)
 	{
-		return StartConnect(region == CloudRegionCode.none ? BestRegion() : region, gameVersion);
+		return StartConnect(region == CloudRegionCode.none ? BestRegion() : region);
 	}
 
-	public static bool ConnectToBestCloudServer(string gameVersion)
-	{
-		return StartConnect(BestRegion(), gameVersion);
-	}
-
-	static bool StartConnect(CloudRegionCode region, string version)
+	static bool StartConnect(CloudRegionCode region)
 	{
 		if (s_offline)
 		{
@@ -199,7 +182,6 @@ public static class PhotonNetwork
 		}
 		s_conn = Conn.Connecting;
 		s_region = region;
-		gameVersion = version;
 		Deliver(() =>
 		{
 			s_conn = Conn.Connected;
@@ -214,7 +196,6 @@ public static class PhotonNetwork
 	{
 		if (autoJoinLobby)
 		{
-			s_inLobby = true;
 			SendToAll("OnJoinedLobby");
 		}
 		else
@@ -246,7 +227,7 @@ public static class PhotonNetwork
 		bool wasInRoom = s_room != null || s_leaving;
 		if (s_room != null) LeaveServerRoom();
 		s_conn = Conn.Disconnected;
-		s_busy = s_leaving = s_inLobby = false;
+		s_busy = s_leaving = false;
 		s_epoch++;
 		s_pending.Clear();
 		if (wasInRoom) SendToAll("OnLeftRoom");
@@ -322,11 +303,6 @@ public static class PhotonNetwork
 	public static bool CreateRoom(string roomName)
 	{
 		return CreateRoom(roomName, null, null, null);
-	}
-
-	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
-	{
-		return CreateRoom(roomName, roomOptions, typedLobby, null);
 	}
 
 	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers)
@@ -447,8 +423,7 @@ public static class PhotonNetwork
 		{
 			s_room = null;
 			s_player.ID = -1;
-			s_rpcBuffer.Clear();
-			SendToAll("OnLeftRoom");
+				SendToAll("OnLeftRoom");
 			return true;
 		}
 		LeaveServerRoom();
@@ -466,7 +441,6 @@ public static class PhotonNetwork
 	{
 		s_room = new Room(roomName, options);
 		s_player.ID = 1;
-		s_player.m_room = s_room;
 		s_room.m_players.Add(s_player);
 		s_room.m_masterClientId = 1;
 		s_room.m_nextActorId = 2;
@@ -476,26 +450,22 @@ public static class PhotonNetwork
 
 	static void EnterRoom(Room target)
 	{
-		s_inLobby = false;
 		s_player.ID = target.m_nextActorId++;
-		s_player.m_room = target;
 		target.m_players.Add(s_player);
 		if (target.m_players.Count == 1) target.m_masterClientId = s_player.ID;
 		s_room = target;
 		s_lastRoomName = target.Name;
 	}
 
-	// Takes the local player out of its server room; an empty room ends (EmptyRoomTtl is not kept: nobody could come back).
+	// Takes the local player out of its server room; an empty room ends (nobody could come back).
 	static void LeaveServerRoom()
 	{
 		Room left = s_room;
 		left.m_players.Remove(s_player);
 		if (left.m_players.Count == 0) s_serverRooms.Remove(left);
 		else if (left.m_masterClientId == s_player.ID) left.m_masterClientId = left.m_players[0].ID;
-		s_player.m_room = null;
 		s_player.ID = -1;
 		s_room = null;
-		s_rpcBuffer.Clear();
 	}
 
 	public static void LoadLevel(string levelName)
@@ -574,13 +544,9 @@ public static class PhotonNetwork
 
 	public static void RemoveRPCs(PhotonPlayer targetPlayer)
 	{
-		if (targetPlayer == null) return;
-		if (!isMasterClient && targetPlayer != s_player)
-		{
+		// Buffered RPCs are not kept (no other client can join later), so there is nothing to remove.
+		if (targetPlayer != null && !isMasterClient && targetPlayer != s_player)
 			Debug.LogError("Error; Only the MasterClient can call RemoveRPCs for other players.");
-			return;
-		}
-		s_rpcBuffer.RemoveAll(b => b.senderId == targetPlayer.ID);
 	}
 
 	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)
@@ -592,10 +558,6 @@ public static class PhotonNetwork
 		}
 		object[] args = parameters == null ? new object[0] : (object[])parameters.Clone();
 		PhotonPlayer sender = s_player;
-		if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
-		{
-			s_rpcBuffer.Add(new BufferedRpc { viewId = view.viewID, method = methodName, args = args, senderId = sender.ID });
-		}
 		switch (target)
 		{
 			case PhotonTargets.All:
@@ -631,7 +593,7 @@ public static class PhotonNetwork
 					{
 						callArgs = new object[ps.Length];
 						Array.Copy(args, callArgs, args.Length);
-						callArgs[args.Length] = new PhotonMessageInfo(sender, Time.time, view);
+						callArgs[args.Length] = new PhotonMessageInfo(sender, Time.time);
 					}
 					else if (ps.Length != args.Length)
 					{
@@ -693,7 +655,6 @@ public class NetworkingPeer
 {
 	public byte QuickResendAttempts;
 	public int SentCountAllowance = 7;
-	public int DisconnectTimeout = 10000;
 
 	public void OnStatusChanged(StatusCode statusCode)
 	{

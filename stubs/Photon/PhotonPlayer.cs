@@ -8,7 +8,6 @@ public class PhotonPlayer
 	public string NickName = "";
 	public string UserId;
 	public Hashtable CustomProperties { get; internal set; }
-	internal Room m_room;
 
 	public PhotonPlayer(bool isLocal, int actorId, string nickName)
 	{
@@ -17,12 +16,7 @@ public class PhotonPlayer
 		NickName = nickName ?? "";
 		CustomProperties = new Hashtable();
 	}
-
-	public bool isLocal { get { return IsLocal; } }
-	public string name { get { return NickName; } set { NickName = value; } }
-	public Hashtable customProperties { get { return CustomProperties; } }
 	public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
-	public bool isMasterClient { get { return IsMasterClient; } }
 
 	// Merges the properties (null values remove keys) and sends OnPhotonPlayerPropertiesChanged(object[] { player, props }).
 	public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)

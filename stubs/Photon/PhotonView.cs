@@ -11,14 +11,10 @@ public interface IPunObservable
 	void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
 }
 
-public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
-
 public class PhotonView : Photon.MonoBehaviour
 {
 	public int ownerId;
 	public int viewIdField;
-	public ViewSynchronization synchronization;
-	public List<Component> ObservedComponents = new List<Component>();
 
 	// Setting the id also sets the owner: ids are ownerActorId * 1000 + n (owner 0: a scene view).
 	public int viewID
@@ -49,16 +45,6 @@ public class PhotonView : Photon.MonoBehaviour
 		get { return ownerId == PhotonNetwork.player.ID || (!isOwnerActive && PhotonNetwork.isMasterClient); }
 	}
 
-	public void TransferOwnership(PhotonPlayer newOwner)
-	{
-		ownerId = newOwner == null ? 0 : newOwner.ID;
-	}
-
-	public void TransferOwnership(int newOwnerId)
-	{
-		ownerId = newOwnerId;
-	}
-
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
 		PhotonNetwork.RPC(this, methodName, target, parameters);
@@ -76,15 +62,8 @@ public class PhotonStream
 	readonly bool m_write;
 	readonly Queue<object> m_data;
 
-	public PhotonStream(bool write, object[] incomingData)
-	{
-		m_write = write;
-		m_data = incomingData == null ? new Queue<object>() : new Queue<object>(incomingData);
-	}
-
 	public bool isWriting { get { return m_write; } }
 	public bool isReading { get { return !m_write; } }
-	public int Count { get { return m_data.Count; } }
 
 	public void SendNext(object obj)
 	{
@@ -111,13 +90,11 @@ public struct PhotonMessageInfo
 {
 	readonly double m_timestamp;
 	public readonly PhotonPlayer sender;
-	public readonly PhotonView photonView;
 
-	public PhotonMessageInfo(PhotonPlayer player, double timestamp, PhotonView view)
+	public PhotonMessageInfo(PhotonPlayer player, double timestamp)
 	{
 		sender = player;
 		m_timestamp = timestamp;
-		photonView = view;
 	}
 
 	public double timestamp { get { return m_timestamp; } }

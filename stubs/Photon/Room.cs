@@ -1,5 +1,4 @@
 // Stand-in for Photon PUN classic's Room, RoomOptions, TypedLobby, RaiseEventOptions, FriendInfo, AuthenticationValues.
-using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 
@@ -10,7 +9,6 @@ public class RoomInfo
 	public bool IsVisible = true;
 	public Hashtable CustomProperties { get; internal set; }
 	public virtual int PlayerCount { get { return 0; } }
-	public string name { get { return Name; } }
 }
 
 public class Room : RoomInfo
@@ -21,9 +19,6 @@ public class Room : RoomInfo
 	internal string[] m_expectedUsers = new string[0];
 	internal readonly List<object[]> m_eventCache = new List<object[]>();  // { eventCode, content, senderId }
 	public int MaxPlayers;  // 0: no limit
-	public bool PublishUserId;
-	public int PlayerTtl;
-	public int EmptyRoomTtl;
 
 	internal Room(string name, RoomOptions options)
 	{
@@ -32,17 +27,11 @@ public class Room : RoomInfo
 		if (options != null)
 		{
 			MaxPlayers = options.MaxPlayers;
-			IsOpen = options.IsOpen;
 			IsVisible = options.IsVisible;
-			PublishUserId = options.PublishUserId;
-			PlayerTtl = options.PlayerTtl;
-			EmptyRoomTtl = options.EmptyRoomTtl;
-			CustomProperties.MergeProps(options.CustomRoomProperties);
 		}
 	}
 
 	public override int PlayerCount { get { return m_players.Count; } }
-	public string[] ExpectedUsers { get { return m_expectedUsers; } }
 
 	// Free slots for a user: expected users that are not in the room yet keep a slot reserved (except the user's own).
 	internal bool HasSlotFor(string userId)
@@ -92,33 +81,20 @@ public class RoomOptions
 {
 	public byte MaxPlayers;
 	public bool IsVisible = true;
-	public bool IsOpen = true;
 	public bool PublishUserId;
 	public int PlayerTtl;
-	public int EmptyRoomTtl;
-	public Hashtable CustomRoomProperties;
-	public string[] CustomRoomPropertiesForLobby = new string[0];
 }
 
 public class TypedLobby
 {
-	public string Name;
-	public LobbyType Type;
-	public static readonly TypedLobby Default = new TypedLobby();
-	public TypedLobby() { Name = ""; Type = LobbyType.Default; }
-	public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
 }
 
 public class RaiseEventOptions
 {
 	public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 	public EventCaching CachingOption;
-	public byte InterestGroup;
 	public int[] TargetActors;
 	public ReceiverGroup Receivers;
-	public byte SequenceChannel;
-	public bool ForwardToWebhook;
-	public bool Encrypt;
 }
 
 public class FriendInfo
@@ -127,7 +103,6 @@ public class FriendInfo
 	public bool IsOnline { get; internal set; }
 	public string Room { get; internal set; }
 	public bool IsInRoom { get { return IsOnline && !string.IsNullOrEmpty(Room); } }
-	public string Name { get { return UserId; } }
 	public override string ToString()
 	{
 		return UserId + "\t is: " + (!IsOnline ? "offline" : (IsInRoom ? "playing" : "on master"));
@@ -137,7 +112,6 @@ public class FriendInfo
 public class AuthenticationValues
 {
 	public string UserId;
-	public AuthenticationValues() { }
 	public AuthenticationValues(string userId) { UserId = userId; }
 	public override string ToString() { return "AuthenticationValues UserId: " + UserId; }
 }
@@ -145,6 +119,5 @@ public class AuthenticationValues
 // PhotonServerSettings asset: the region used by ConnectUsingSettings (none = best region by ping).
 public class ServerSettings
 {
-	public string AppID = "";
 	public CloudRegionCode PreferredRegion = CloudRegionCode.none;
 }

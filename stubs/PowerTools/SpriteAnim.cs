@@ -11,7 +11,6 @@ namespace PowerTools
 		float m_time;
 		float m_speed = 1f;
 		bool m_playing;
-		bool m_paused;
 
 		void Start()
 		{
@@ -20,7 +19,7 @@ namespace PowerTools
 
 		void Update()
 		{
-			if (!m_playing || m_paused || m_clip == null) return;
+			if (!m_playing || m_clip == null) return;
 			float prev = m_time;
 			m_time += UnityEngine.Time.deltaTime * m_speed;
 			SendEvents(prev, Mathf.Clamp(m_time, 0f, m_clip.length));
@@ -55,7 +54,6 @@ namespace PowerTools
 		{
 			m_clip = anim;
 			m_speed = speed;
-			m_paused = false;
 			m_time = speed < 0f && anim != null ? anim.length : 0f;
 			m_playing = anim != null && anim.length > 0f;
 		}
@@ -63,12 +61,7 @@ namespace PowerTools
 		public void Stop()
 		{
 			m_playing = false;
-			m_paused = false;
 		}
-
-		public void Pause() { m_paused = true; }
-		public void Resume() { m_paused = false; }
-		public bool IsPaused() { return m_paused; }
 
 		public bool IsPlaying(AnimationClip clip = null)
 		{
@@ -76,12 +69,6 @@ namespace PowerTools
 		}
 
 		public AnimationClip Clip { get { return m_clip; } }
-		public AnimationClip GetCurrentAnimation() { return m_clip; }
-		public float Speed { get { return m_speed; } set { m_speed = value; } }
-		public float GetSpeed() { return m_speed; }
-		public void SetSpeed(float speed) { m_speed = speed; }
-		public float GetTime() { return m_time; }
-		public void SetTime(float time) { if (m_clip != null) m_time = Mathf.Clamp(time, 0f, m_clip.length); }
 
 		public float GetNormalisedTime()
 		{
@@ -93,7 +80,5 @@ namespace PowerTools
 		{
 			if (m_clip != null) m_time = Mathf.Clamp01(ratio) * m_clip.length;
 		}
-
-		public float NormalizedTime { get { return GetNormalisedTime(); } set { SetNormalizedTime(value); } }
 	}
 }

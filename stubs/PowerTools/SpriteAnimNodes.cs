@@ -1,4 +1,4 @@
-// Stand-in for PowerTools' SpriteAnimNodes: up to 10 attach points (local offsets and angles) that animations would move; kept as data.
+// Stand-in for PowerTools' SpriteAnimNodes: up to 10 attach points (local offsets) that animations would move; kept as data.
 using UnityEngine;
 
 namespace PowerTools
@@ -7,7 +7,6 @@ namespace PowerTools
 	{
 		public const int NUM_NODES = 10;
 		[SerializeField] public Vector2[] m_nodePositions = new Vector2[NUM_NODES];
-		[SerializeField] public float[] m_nodeAngles = new float[NUM_NODES];
 
 		// World position of a node: its local offset moved with the transform (without the transform's scale when ignoreOwnerScale).
 		public Vector3 GetPosition(int nodeId, bool ignoreOwnerScale = false)
@@ -25,14 +24,6 @@ namespace PowerTools
 			return (nodeId >= 0 && nodeId < m_nodePositions.Length) ? m_nodePositions[nodeId] : Vector2.zero;
 		}
 
-		// World angle of a node in degrees: its local angle plus the transform's.
-		public float GetAngle(int nodeId)
-		{
-			float local = (nodeId >= 0 && nodeId < m_nodeAngles.Length) ? m_nodeAngles[nodeId] : 0f;
-			return local + transform.eulerAngles.z;
-		}
-
 		public void SetPosition(int nodeId, Vector2 localPosition) { m_nodePositions[nodeId] = localPosition; }
-		public void SetAngle(int nodeId, float angle) { m_nodeAngles[nodeId] = angle; }
 	}
 }

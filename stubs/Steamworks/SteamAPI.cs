@@ -5,16 +5,12 @@ namespace Steamworks
 {
 	public struct CSteamID : IEquatable<CSteamID>
 	{
-		public static readonly CSteamID Nil = new CSteamID();
 		public ulong m_SteamID;
 		public CSteamID(ulong id) { m_SteamID = id; }
-		public bool IsValid() { return m_SteamID != 0; }
 		public bool Equals(CSteamID other) { return m_SteamID == other.m_SteamID; }
 		public override bool Equals(object other) { return other is CSteamID && Equals((CSteamID)other); }
 		public override int GetHashCode() { return m_SteamID.GetHashCode(); }
 		public override string ToString() { return m_SteamID.ToString(); }
-		public static bool operator ==(CSteamID a, CSteamID b) { return a.m_SteamID == b.m_SteamID; }
-		public static bool operator !=(CSteamID a, CSteamID b) { return a.m_SteamID != b.m_SteamID; }
 	}
 
 	public static class SteamAPI

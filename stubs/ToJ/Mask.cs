@@ -6,21 +6,15 @@ namespace ToJ
 	public class Mask : MonoBehaviour
 	{
 		[SerializeField] bool m_isMaskingEnabled = true;
-		[SerializeField] bool m_clearAlpha;
-		int m_updateCount;
 		int m_lastUpdateFrame = -1;
 
 		public bool IsMaskingEnabled { get { return m_isMaskingEnabled; } set { m_isMaskingEnabled = value; } }
-		public bool ClearAlpha { get { return m_clearAlpha; } set { m_clearAlpha = value; } }
 
 		// Re-applies the mask to the masked renderers; here it records when (forced, or when enabled and not done this frame).
 		public void UpdateMasking(bool forced)
 		{
 			if (!forced && (!m_isMaskingEnabled || m_lastUpdateFrame == Time.frameCount)) return;
 			m_lastUpdateFrame = Time.frameCount;
-			m_updateCount++;
 		}
-
-		public int UpdateCount { get { return m_updateCount; } }
 	}
 }

@@ -30,30 +30,11 @@ namespace UnityEngine
             set { var list = new List<Keyframe>(value ?? new Keyframe[0]); list.Sort((a, b) => a.time.CompareTo(b.time)); m_keys = list.ToArray(); }
         }
 
-        public int length => m_keys.Length;
-        public Keyframe this[int index] => m_keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            var list = new List<Keyframe>(m_keys);
-            foreach (var k in list) if (k.time == key.time) return -1;
-            list.Add(key);
-            keys = list.ToArray();
-            return Array.FindIndex(m_keys, k => k.time == key.time);
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float t = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 
         // Cubic Hermite between neighbouring keys using their tangents; clamped outside the keys.
         public float Evaluate(float time)

@@ -6,29 +6,15 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
-        WindowsPlayer = 2,
         OSXDashboardPlayer = 4,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
         LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
-        PS4 = 25,
-        XboxOne = 27,
-        Switch = 32,
     }
 
     public static class Application
     {
         public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
 
         // Env var GAME_DATA_PATH, default <cwd>/SaveData; the folder is created.
         public static string persistentDataPath
@@ -41,8 +27,6 @@ namespace UnityEngine
                 return path;
             }
         }
-
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         public static void OpenURL(string url) => Console.Out.WriteLine("OpenURL: " + url);
 

@@ -6,12 +6,7 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         int m_Samples;
-        int m_Channels = 1;
         int m_Frequency = 44100;
-
-        public int samples => m_Samples;
-        public int channels => m_Channels;
-        public int frequency => m_Frequency;
         public float length => m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f;
 
         // Unity's factory; the host uses it to make clips of a given length (lengthSamples / frequency seconds).
@@ -20,7 +15,7 @@ namespace UnityEngine
             if (lengthSamples < 0) throw new ArgumentException("Length of created clip must be larger than 0");
             if (channels <= 0) throw new ArgumentException("Number of channels in created clip must be greater than 0");
             if (frequency <= 0) throw new ArgumentException("Frequency in created clip must be greater than 0");
-            return new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
+            return new AudioClip { name = name, m_Samples = lengthSamples, m_Frequency = frequency };
         }
     }
 
@@ -30,26 +25,16 @@ namespace UnityEngine
         float m_Volume = 1f;
         float m_Pitch = 1f;
         bool m_Loop;
-        bool m_Mute;
-        bool m_PlayOnAwake = true;
-        float m_SpatialBlend;
-        int m_Priority = 128;
 
         // Play state: m_Playing from Play until the clip ends (unless looping); position = m_Offset + elapsed * |pitch|.
         bool m_Playing;
-        bool m_Paused;
         float m_StartTime;
         float m_Offset;
-        float m_OneShotEnd = -1f;
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public float pitch { get => m_Pitch; set { float t = time; m_Pitch = Mathf.Clamp(value, -3f, 3f); Restart(t); } }
         public bool loop { get => m_Loop; set => m_Loop = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-        public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = Mathf.Clamp01(value); }
-        public int priority { get => m_Priority; set => m_Priority = value; }
 
         static float Now => Time.unscaledTime;
         float ClipLength => m_Clip != null ? m_Clip.length : 0f;
@@ -60,8 +45,7 @@ namespace UnityEngine
         {
             get
             {
-                if (m_OneShotEnd >= 0f && Now < m_OneShotEnd) return true;
-                if (!m_Playing || m_Paused || m_Clip == null) return false;
+                if (!m_Playing || m_Clip == null) return false;
                 if (m_Loop) return ClipLength > 0f;
                 if (Position < ClipLength) return true;
                 m_Playing = false;
@@ -77,7 +61,6 @@ namespace UnityEngine
             {
                 float len = ClipLength;
                 if (len <= 0f) return 0f;
-                if (m_Paused) return m_Offset;
                 if (!m_Playing) return Math.Min(m_Offset, len);
                 float p = Position;
                 return m_Loop ? Math.Max(0f, p) % len : (p < len ? Math.Max(0f, p) : 0f);
@@ -90,43 +73,13 @@ namespace UnityEngine
             if (m_Clip == null) return;
             float start = m_Playing ? 0f : m_Offset; // time set before Play is kept
             m_Playing = true;
-            m_Paused = false;
             Restart(start);
-        }
-
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            m_Offset = -delay * Math.Abs(m_Pitch);
         }
 
         public void Stop()
         {
             m_Playing = false;
-            m_Paused = false;
             m_Offset = 0f;
-            m_OneShotEnd = -1f;
-        }
-
-        public void Pause()
-        {
-            if (!m_Playing || m_Paused) return;
-            m_Offset = time;
-            m_Paused = true;
-        }
-
-        public void UnPause()
-        {
-            if (!m_Paused) return;
-            m_Paused = false;
-            Restart(m_Offset);
-        }
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null || m_Pitch == 0f) return;
-            m_OneShotEnd = Math.Max(m_OneShotEnd, Now + clip.length / Math.Abs(m_Pitch));
         }
     }
 }

@@ -4,36 +4,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         float m_OrthographicSize = 5f;
         bool m_Orthographic = true;
         float m_FieldOfView = 60f;
         float m_Aspect = -1f;
-        float m_NearClipPlane = 0.3f;
-        float m_FarClipPlane = 1000f;
         float m_Depth;
-        int m_CullingMask = -1;
         Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        CameraClearFlags m_ClearFlags = CameraClearFlags.SolidColor;
         Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
         public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-        public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
-        public Rect rect { get => m_Rect; set => m_Rect = value; }
 
         public Rect pixelRect => new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height);
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
 
         // Width over height of the pixel rect unless set; ResetAspect goes back to that.
         public float aspect
@@ -41,7 +26,6 @@ namespace UnityEngine
             get { if (m_Aspect > 0f) return m_Aspect; Rect r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; }
             set => m_Aspect = value;
         }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // Enabled cameras on active objects, by depth.
         public static Camera[] allCameras
@@ -54,7 +38,6 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
-        public static int allCamerasCount => allCameras.Length;
 
         // First enabled camera tagged "MainCamera"; if none is tagged, the first enabled camera (Unity gives null).
         public static Camera main

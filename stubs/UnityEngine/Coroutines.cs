@@ -65,7 +65,6 @@ namespace UnityEngine
         enum Wait { NextFrame, Seconds, Fixed, EndOfFrame, Routine }
 
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_root;
         readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
         Wait m_wait;
@@ -74,7 +73,7 @@ namespace UnityEngine
         int m_frame;
         long m_serial;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_root = routine; m_stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_stack.Push(routine); }
 
         internal void Finish()
         {

@@ -1,7 +1,6 @@
 // Stand-in for the Unity player loop (host API: Step runs frames, Reset clears everything; see README).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -92,7 +91,6 @@ namespace UnityEngine
         }
 
         public static void SendApplicationQuit() => MonoBehaviour.CallAllAwoken("OnApplicationQuit", null);
-        public static void SendApplicationFocus(bool focus) => MonoBehaviour.CallAllAwoken("OnApplicationFocus", focus);
 
         // Destroys every object (DontDestroyOnLoad ones too), stops coroutines and invokes, resets time and the
         // active scene (registered scene builders are kept), then raises OnReset.

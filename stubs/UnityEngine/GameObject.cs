@@ -39,7 +39,6 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> AllLive() => s_all.Where(g => !g.m_destroyed).ToArray();
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public string tag { get => m_tag; set => m_tag = value; }
         public bool CompareTag(string tag) => m_tag == tag;
         public int layer { get => m_layer; set => m_layer = value; }
@@ -81,9 +80,8 @@ namespace UnityEngine
             }
             foreach (object a in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                var rc = (RequireComponent)a;
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) is null) AddComponent(req);
+                Type req = ((RequireComponent)a).m_Type0;
+                if (req != null && GetComponent(req) is null) AddComponent(req);
             }
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
@@ -119,13 +117,10 @@ namespace UnityEngine
             foreach (Component c in m_components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_components.Where(c => c is T).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_components.Where(type.IsInstanceOfType).ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -138,12 +133,6 @@ namespace UnityEngine
             var list = new List<Component>();
             Collect(this, typeof(T), includeInactive, list, false);
             return list.Cast<T>().ToArray();
-        }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            Collect(this, type, includeInactive, list, false);
-            return list.ToArray();
         }
 
         static bool Collect(GameObject go, Type type, bool includeInactive, List<Component> list, bool first)
@@ -158,7 +147,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (Transform t = m_transform; t is not null; t = t.m_parent)
@@ -170,13 +158,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = m_transform; t is not null; t = t.m_parent)
-                if (includeInactive || t.m_gameObject.activeInHierarchy) list.AddRange(t.m_gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
         // ---- messages ----
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.DontRequireReceiver);
@@ -187,20 +168,6 @@ namespace UnityEngine
             bool found = MonoBehaviour.Send(this, methodName, value, false);
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver! (" + m_name + ")");
-        }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.DontRequireReceiver)
-        {
-            bool found = false;
-            foreach (GameObject g in Tree(this)) found |= MonoBehaviour.Send(g, methodName, parameter, false);
-            if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver! (" + m_name + ")");
-        }
-
-        static IEnumerable<GameObject> Tree(GameObject go)
-        {
-            yield return go;
-            foreach (Transform ch in go.m_transform.m_children.ToArray())
-                foreach (GameObject g in Tree(ch.m_gameObject)) yield return g;
         }
 
         // ---- find ----
@@ -221,10 +188,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            s_all.Where(g => !g.m_destroyed && g.m_tag == tag && g.activeInHierarchy).ToArray();
 
         // ---- lifecycle ----
         // Brings Awake/OnEnable/OnDisable of the behaviours under `go` in line with their activation. While the

@@ -35,29 +35,5 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => s_held.Contains(key) || (s_down.Contains(key) && s_up.Contains(key));
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-
-        public static bool anyKey => s_held.Count > 0 || s_down.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
-
-        public static Vector3 mousePosition => Vector3.zero;
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-
-        // "Horizontal" and "Vertical" from the arrow keys and WASD; no smoothing.
-        public static float GetAxisRaw(string axisName)
-        {
-            switch (axisName)
-            {
-                case "Horizontal": return Axis(KeyCode.LeftArrow, KeyCode.A, KeyCode.RightArrow, KeyCode.D);
-                case "Vertical": return Axis(KeyCode.DownArrow, KeyCode.S, KeyCode.UpArrow, KeyCode.W);
-                default: throw new System.ArgumentException("Input Axis " + axisName + " is not setup.");
-            }
-        }
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
-
-        static float Axis(KeyCode neg1, KeyCode neg2, KeyCode pos1, KeyCode pos2) =>
-            (GetKey(pos1) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg1) || GetKey(neg2) ? 1f : 0f);
     }
 }

@@ -136,10 +136,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_owner == this) routine.Finish(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in m_routines.ToArray()) if (co.m_root == routine) co.Finish();
-        }
         public void StopAllCoroutines() { foreach (Coroutine co in m_routines.ToArray()) co.Finish(); }
 
         // ---- Invoke ----
@@ -152,9 +148,6 @@ namespace UnityEngine
             s_invokes.Add(new PendingInvoke { mb = this, method = methodName, at = Time.time + Math.Max(0f, time), repeat = repeatRate, frame = Time.frameCount });
         }
         public void CancelInvoke() => s_invokes.RemoveAll(i => ReferenceEquals(i.mb, this));
-        public void CancelInvoke(string methodName) => s_invokes.RemoveAll(i => ReferenceEquals(i.mb, this) && i.method == methodName);
-        public bool IsInvoking() => s_invokes.Exists(i => ReferenceEquals(i.mb, this));
-        public bool IsInvoking(string methodName) => s_invokes.Exists(i => ReferenceEquals(i.mb, this) && i.method == methodName);
 
         internal static void RunInvokes()
         {

@@ -50,7 +50,6 @@ namespace UnityEngine
             else if (!s_destroyQueue.Contains(obj)) s_destroyQueue.Add(obj);
         }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
         // End of frame: run the queued destroys (and timed ones that are due).
         internal static void ProcessDestroys()
@@ -135,7 +134,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Find(typeof(T), includeInactive, false).Cast<T>().ToArray();
         public static Object FindObjectOfType(Type type) => Find(type, false, true).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Find(type, false, false).ToArray();
 
         static List<Object> Find(Type type, bool includeInactive, bool first)
         {
@@ -153,14 +151,10 @@ namespace UnityEngine
         // ---- instantiate ----
         public static Object Instantiate(Object original) => Clone(original, null, false, false, default, default);
         public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, false, default, default);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, false, default, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
         static Object Clone(Object original, Transform parent, bool worldStays, bool setPose, Vector3 pos, Quaternion rot)
         {

@@ -4,25 +4,19 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene : IEquatable<Scene>
     {
         internal string m_name;
-        internal int m_buildIndex;
         internal int m_handle;
 
         public string name => m_name;
-        public int buildIndex => m_name == null ? -1 : m_buildIndex;
-        public int handle => m_handle;
-        public bool isLoaded => m_name != null;
         public bool IsValid() => m_name != null;
 
         public bool Equals(Scene other) => m_handle == other.m_handle;
         public override bool Equals(object other) => other is Scene s && Equals(s);
         public override int GetHashCode() => m_handle;
-        public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
         public override string ToString() => m_name ?? "(no scene)";
     }
 
@@ -45,19 +39,10 @@ namespace UnityEngine.SceneManagement
             if (i >= 0) s_scenes[i] = (name, build);
             else s_scenes.Add((name, build));
         }
-
-        public static int sceneCountInBuildSettings => s_scenes.Count;
-        public static int sceneCount => s_active.IsValid() ? 1 : 0;
         public static Scene GetActiveScene() => s_active;
 
         // As in Unity, the load happens at the end of the current frame; called outside a frame it loads at once.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_scenes.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded."); return; }
-            LoadScene(s_scenes[sceneBuildIndex].name, mode);
-        }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (s_scenes.FindIndex(s => s.name == sceneName) < 0)
@@ -86,7 +71,7 @@ namespace UnityEngine.SceneManagement
                 GameObject.s_all.RemoveAll(g => g.m_destroyed);
                 if (old.IsValid()) Raise(() => sceneUnloaded?.Invoke(old));
             }
-            var scene = new Scene { m_name = name, m_buildIndex = index, m_handle = ++s_nextHandle };
+            var scene = new Scene { m_name = name, m_handle = ++s_nextHandle };
             if (mode == LoadSceneMode.Single || !s_active.IsValid())
             {
                 s_active = scene;

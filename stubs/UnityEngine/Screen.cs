@@ -29,12 +29,8 @@ namespace UnityEngine
 
         public static int width => s_width;
         public static int height => s_height;
-        public static float dpi => 96f;
         public static bool fullScreen { get => s_fullScreen; set => s_fullScreen = value; }
         public static Resolution[] resolutions => (Resolution[])s_resolutions.Clone();
-        public static Resolution currentResolution => s_fullScreen
-            ? new Resolution { width = s_width, height = s_height, refreshRate = 60 }
-            : s_resolutions[s_resolutions.Length - 1];
 
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
@@ -49,16 +45,12 @@ namespace UnityEngine
     public class Display
     {
         public static Display[] displays = { new Display() };
-        public static Display main => displays[0];
 
         public bool active { get; private set; } = true;
         public int systemWidth => 1920;
         public int systemHeight => 1080;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
 
         public void Activate() { active = true; }
-        public void Activate(int width, int height, int refreshRate) { active = true; }
     }
 
     public static class QualitySettings
@@ -68,11 +60,10 @@ namespace UnityEngine
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         public static int vSyncCount { get; set; } = 1;
         public static int GetQualityLevel() => s_level;
-        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_level = Mathf.Clamp(index, 0, names.Length - 1); }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0 }
 
     public static class Cursor
     {

@@ -8,28 +8,22 @@ namespace UnityEngine
         internal static double s_time, s_unscaledTime, s_fixedTime, s_levelLoadTime;
         internal static float s_deltaTime = FrameLength;
         internal static bool s_inFixedStep;
-        static float s_timeScale = 1f;
 
         // Inside FixedUpdate (a fixed step), deltaTime is fixedDeltaTime and time is fixedTime, as in Unity.
         public static float deltaTime => s_inFixedStep ? fixedDeltaTime : s_deltaTime;
-        public static float smoothDeltaTime => deltaTime;
         public static float unscaledDeltaTime { get; private set; } = FrameLength;
         public static float fixedDeltaTime { get; set; } = FrameLength;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float timeScale { get => s_timeScale; set => s_timeScale = value < 0f ? 0f : value; }
         public static float time => (float)(s_inFixedStep ? s_fixedTime : s_time);
         public static float unscaledTime => (float)s_unscaledTime;
         public static float fixedTime => (float)s_fixedTime;
         public static float timeSinceLevelLoad => (float)(s_time - s_levelLoadTime);
-        public static float realtimeSinceStartup => (float)s_unscaledTime;
         public static int frameCount { get; private set; }
 
         internal static void BeginFrame()
         {
             frameCount++;
             unscaledDeltaTime = FrameLength;
-            s_deltaTime = FrameLength * s_timeScale;
+            s_deltaTime = FrameLength;
             s_time += s_deltaTime;
             s_unscaledTime += FrameLength;
         }
@@ -39,7 +33,6 @@ namespace UnityEngine
             s_time = s_unscaledTime = s_fixedTime = s_levelLoadTime = 0;
             s_deltaTime = FrameLength;
             s_inFixedStep = false;
-            s_timeScale = 1f;
             unscaledDeltaTime = FrameLength;
             fixedDeltaTime = FrameLength;
             frameCount = 0;

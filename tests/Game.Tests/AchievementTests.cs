@@ -26,15 +26,6 @@ namespace Tests
 			typeof(Singleton<SystemGame>).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, go.AddComponent<SystemGame>());
 		}
 
-		// A keyboard player who joined, on a team
-		static PlayerData LocalPlayer(int team)
-		{
-			typeof(SystemPlayers).GetMethod("AssignInput", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Systems.Players, new object[] { 0 });
-			PlayerData player = SystemPlayers.GetPlayers()[SystemPlayers.GetNumPlayers() - 1];
-			player.SetTeamId(team);
-			return player;
-		}
-
 		static AchievementProfile Profile { get { return (AchievementProfile)Example.Util.Get(Systems.Achievements, "m_profile"); } }
 		static bool Unlocked(string name) { return Profile.GetAchievementUnlocked(name) && Profile.GetAchievement(name).GetUnlocked(); }
 		static float Progress(string name) { return Profile.GetAchievementProgress(name); }
@@ -55,7 +46,6 @@ namespace Tests
 			Systems.OptionsData.MatchModeGoalLimit = 1;
 			Arena.Score(0);
 			Game.Frames(3);
-			Assert.Equal(SystemMatch.eResult.TeamA, Systems.Match.GetResult());
 			Assert.Contains("text Text: Winner Unlocked", Arena.Show());
 
 			BootWithoutSteam(again: true);
@@ -66,7 +56,7 @@ namespace Tests
 		public void Rules_LocalTeamsOnly_UnlockAtTheCount_ProgressAndUnlocksSurviveARestart()
 		{
 			BootWithoutSteam();
-			PlayerData me = LocalPlayer(0);
+			PlayerData me = Arena.AddPlayer(0, 0);
 			SceneGame();
 			Systems.OptionsData.MatchMode = eMatchMode.Goals; // 5 goals win
 

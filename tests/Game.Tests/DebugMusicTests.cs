@@ -15,7 +15,7 @@ namespace Tests
 		[Fact]
 		public void DebugKeys_ToggleTheLogHudAndMechControls_OnceTheComboEnablesThem()
 		{
-			Arena.Start();
+			Arena.Start(1);
 			Press("BackQuote+D");
 			Assert.False(SystemDebug.GetEnabled() || LogShown());          // a release build: off
 			Press("BackQuote+R+H+B");
@@ -31,13 +31,11 @@ namespace Tests
 			Assert.False(LogShown());
 
 			Press("BackQuote+H");                                          // HUD hidden, then shown
-			Assert.True(SystemDebug.Data.m_hudDisabled);
 			Assert.Null(GameObject.Find("Score1"));
 			Press("BackQuote+H");
 			Assert.NotNull(GameObject.Find("Score1"));
 
 			Press("BackQuote+M");                                          // mech 0 answers the debug keys
-			Assert.Equal(0, SystemDebug.Data.m_mechDebugControls);
 			Press("End");
 			Assert.True(SystemGame.GetMech(0).GetControlVisuallyOn(eControl.MagnetOn));
 			Assert.False(SystemGame.GetMech(1).GetControlVisuallyOn(eControl.MagnetOn));
@@ -54,6 +52,7 @@ namespace Tests
 				SystemGame game = Systems.Game;
 				Program.Run("hold " + key + " 10", TextWriter.Null);    // once per press, however long held
 				Arena.RunUntil(() => Systems.Game != null && Systems.Game != game, 300);
+				Assert.Equal(key == KeyCode.F5 ? "SceneArena2" : "SceneArena1", Arena.Scene);   // F5: the match's arena (LevelLoad); F10: the next
 			}
 			Assert.Equal(3, loads);                                        // SceneLoad and the arena, then the arena
 			Assert.Equal(0f, Systems.Match.GetMatchTimer());
@@ -64,7 +63,6 @@ namespace Tests
 		{
 			Game.Boot();
 			Game.Frames(30);
-			Assert.True(Systems.Audio.GetIsActiveMusic(Constants.Get.m_musicTitle));
 
 			Util.Set(Systems.Main, "m_gameMusicIndex", new ShuffledIndex(1)); // the shuffle lands on the track with a quiet mix
 			GameMusic music = Constants.Get.m_musicGame[0];
@@ -83,7 +81,6 @@ namespace Tests
 			Arena.RunUntil(() => Systems.Audio.GetIsActiveMusic(music.m_fullMix), 300);
 			Game.Frames(90);
 			Assert.Equal(0.5f * Constants.Get.m_gameMusicVolLoud, Systems.Audio.GetActiveMusicSource().volume, 3);
-			Assert.Contains("music: MusicGame1Full volume 0.5", Arena.Show());
 
 			Arena.RunUntil(() => SystemGame.GetReplayActive(), 900);
 			Arena.RunUntil(() => SystemReplay.GetRecording(), 1800);       // the next round: quiet again

@@ -17,14 +17,6 @@ namespace Tests
 			Engine.Step(1);
 		}
 
-		static void Hold(KeyCode key, int frames)
-		{
-			Input.SetKey(key, true);
-			Engine.Step(frames);
-			Input.SetKey(key, false);
-			Engine.Step(1);
-		}
-
 		// Puts a player's avatar on the floor at x, as a hand in the editor would
 		static void Place(PlayerData player, float x)
 		{
@@ -32,12 +24,6 @@ namespace Tests
 			go.transform.position = new Vector3(x, LobbyScene.FLOOR_TOP, 0f);
 			go.GetComponent<Rigidbody2D>().position = new Vector2(x, LobbyScene.FLOOR_TOP);
 			Engine.Step(1);
-		}
-
-		static string Text(string name)
-		{
-			var text = Object.FindObjectsOfType<UnityEngine.UI.Text>().FirstOrDefault(t => t.name == name);
-			return text == null ? null : text.text;
 		}
 
 		[Fact]
@@ -87,7 +73,7 @@ namespace Tests
 		public void Join_JumpOnAFreeKeyboard_AddsAPlayerWhoSpawnsWithRandomParts()
 		{
 			OpenLobby();
-			Assert.Contains("JUMP</color> TO JOIN", Text("Status"));
+			Assert.Contains("JUMP</color> TO JOIN", Arena.Text("Status"));
 
 			Game.Press(KeyCode.UpArrow);
 			Game.Press(KeyCode.UpArrow); // now P1's own jump: no second player
@@ -105,16 +91,12 @@ namespace Tests
 				Assert.True(avatar.GetComponent<PhotonView>().viewID > 0);
 				List<PlayerPartData> parts = p.GetPlayerParts();
 				Assert.Equal(6, parts.Count);
-				Assert.Contains(parts[0], c.m_playerBodies);
-				Assert.Contains(parts[1], c.m_playerHeads);
-				Assert.Contains(parts[2], c.m_playerLegs);
-				Assert.Contains(parts[3], c.m_playerArms);
-				Assert.Contains(parts[4], c.m_playerHats);
-				Assert.Contains(parts[5], c.m_playerBelts);
+				for (int i = 0; i < 6; ++i)
+					Assert.Contains(parts[i], new[] { c.m_playerBodies, c.m_playerHeads, c.m_playerLegs, c.m_playerArms, c.m_playerHats, c.m_playerBelts }[i]);
 				Assert.InRange(p.GetPlayerScale(), 0.89f, 1.12f);
 			}
 			Assert.Equal(2, Object.FindObjectsOfType<Player>().Length);
-			Assert.Contains("CHOOSE</color> YOUR", Text("Status"));
+			Assert.Contains("CHOOSE</color> YOUR", Arena.Text("Status"));
 		}
 
 		[Fact]
@@ -127,19 +109,19 @@ namespace Tests
 			GameObject avatar = p1.GetGameObject();
 
 			Place(p1, LobbyScene.TEAM_A_POS.x + 2.5f);
-			Hold(KeyCode.LeftArrow, 20);
+			Arena.Hold(KeyCode.LeftArrow, 20);
 			Assert.True(avatar.transform.position.x < LobbyScene.TEAM_A_POS.x + 1f);
 			Assert.True(Mathf.Abs(avatar.transform.position.y - LobbyScene.FLOOR_TOP) < 0.5f);
 			Assert.Equal(0, p1.GetTeamId());
 
 			Place(p1, LobbyScene.PARTS_POS.x + 2.5f);
 			float scale = p1.GetPlayerScale();
-			Hold(KeyCode.LeftArrow, 20);
+			Arena.Hold(KeyCode.LeftArrow, 20);
 			Assert.NotEqual(scale, p1.GetPlayerScale());
 			Assert.Equal(6, p1.GetPlayerParts().Count);
 
 			Place(p1, LobbyScene.CRUSHER_POS.x - 2.5f);
-			Hold(KeyCode.RightArrow, 20);
+			Arena.Hold(KeyCode.RightArrow, 20);
 			Engine.Step(15);
 			Assert.Empty(SystemPlayers.GetPlayers());
 			Assert.True(avatar == null);
@@ -156,7 +138,7 @@ namespace Tests
 			p1.SetTeamId(0);
 			p2.SetTeamId(1);
 			Engine.Step(2);
-			Assert.Contains("READY UP", Text("Status"));
+			Assert.Contains("READY UP", Arena.Text("Status"));
 
 			// Lever C turns the wheel 90 degrees a second: 80 frames point it at the second arena
 			Place(p1, LobbyScene.WHEEL_LEVER_C_POS.x);
@@ -171,11 +153,11 @@ namespace Tests
 			Game.Press(KeyCode.DownArrow);
 			Engine.Step(1);
 			Assert.Equal(SystemLobby.eReadyState.ReadyTimer, Systems.Lobby.GetReadyState());
-			Assert.Equal("3", Text("Countdown"));
+			Assert.Equal("3", Arena.Text("Countdown"));
 			Engine.Step(120);
-			Assert.Equal("1", Text("Countdown"));
+			Assert.Equal("1", Arena.Text("Countdown"));
 			Engine.Step(65);
-			Assert.Equal("STARTING\nMATCH", Text("Ready"));
+			Assert.Equal("STARTING\nMATCH", Arena.Text("Ready"));
 			Assert.True(Systems.Gui.HasItem("Wipe"));
 			Engine.Step(45);
 			Assert.Equal(Prefabs.ARENA_SCENES[1], SceneManager.GetActiveScene().name);
@@ -187,20 +169,20 @@ namespace Tests
 			Game.Boot();
 			SceneManager.LoadScene("SceneMenuJoin");
 			Engine.Step(2);
-			Assert.Equal("Press JUMP to join", Text("Status"));
+			Assert.Equal("Press JUMP to join", Arena.Text("Status"));
 
 			Game.Press(KeyCode.UpArrow, KeyCode.W);
 			Game.Press(KeyCode.LeftArrow, KeyCode.D);
 			List<PlayerData> players = SystemPlayers.GetPlayers();
 			Assert.Equal(new[] { 0, 1 }, players.Select(p => p.GetTeamId()));
 			Assert.All(players, p => Assert.False(p.GetReady()));
-			Assert.Equal("Choose your teams", Text("Status"));
+			Assert.Equal("Choose your teams", Arena.Text("Status"));
 
 			Game.Press(KeyCode.UpArrow, KeyCode.W);
 			Assert.All(players, p => Assert.True(p.GetReady()));
-			Assert.Equal("Ready...", Text("Status"));
+			Assert.Equal("Ready...", Arena.Text("Status"));
 			Engine.Step(50);
-			Assert.Equal("Play a random arena", Text("Status"));
+			Assert.Equal("Play a random arena", Arena.Text("Status"));
 			Assert.Equal(new[] { "Random", "Docks", "Factory" },
 				GameObject.Find("Arenas").GetComponentsInChildren<ListMenuItem>().Select(i => i.GetText()));
 

@@ -10,9 +10,6 @@ namespace Tests
 	// Gets players into an arena as the lobby would: local players on the keyboards, teams set, then StartMatch
 	internal static class Arena
 	{
-		public const int KEYBOARD_PRIMARY = 0;   // arrows; Up jumps (ButtonA), Down works switches (ButtonB)
-		public const int KEYBOARD_B = 1;         // A/D; W jumps, S works switches
-
 		// Boots, adds one keyboard player per team given (team of input 0, input 1, ...), starts the match in the arena
 		// and runs to kick-off (players may move) unless told not to
 		public static void Start(int arena = 0, bool toKickOff = true, params int[] teams)
@@ -144,18 +141,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SceneLoad_LevelLoadLoadsTheMatchsArena()
-		{
-			Arena.Start(1);
-			SceneManager.LoadScene("SceneLoad");   // (the host loads at once outside a frame)
-			Assert.Equal("SceneLoad", Arena.Scene);
-			Assert.NotNull(Object.FindObjectOfType<LevelLoad>());
-			Game.Frames(2);
-			Assert.Equal("SceneArena2", Arena.Scene);
-			Assert.NotNull(Systems.Game);
-		}
-
-		[Fact]
 		public void Clock_RunsFromKickOffAndTheHudShowsTheTimeLeft()
 		{
 			Arena.Start();
@@ -201,9 +186,7 @@ namespace Tests
 			Arena.Start();
 			int ownGoalBy = -1;
 			Systems.Match.CallbackOnOwnGoal += team => ownGoalBy = team;
-			Arena.Mech(0).NetSetControl(eControl.MagnetOn, true);
-			Arena.Move(Arena.Ball, Arena.Mech(0).transform.Find("MagnetArm/MagnetHand").position);
-			Arena.RunUntil(() => Arena.Mech(0).GetHasBall(), 60);
+			Play.TakeBall(Arena.Mech(0));
 			Arena.Score(1);   // into the goal where team 1 scores, last held by mech 0
 			Game.Frames(30);
 			Assert.Equal(new[] { 0, 1 }, Systems.Match.GetGoals());
@@ -314,13 +297,9 @@ namespace Tests
 		[Fact]
 		public void GoalLimit_InGoalsModeTheGoalThatReachesTheLimitEndsTheMatch()
 		{
-			Game.Boot();
+			Arena.Start();
 			Systems.OptionsData.MatchMode = eMatchMode.Goals;
 			Systems.OptionsData.MatchModeGoalLimit = 2;
-			Arena.AddPlayer(0, 0);
-			Arena.AddPlayer(1, 1);
-			Systems.Match.StartMatch(0);
-			Arena.RunUntil(() => SystemGame.GetGameStarted(), 600);
 			Arena.Score(0);
 			Arena.RunToNextRound();
 			Assert.False(Systems.Match.GetMatchComplete());
@@ -354,9 +333,7 @@ namespace Tests
 			Arena.Start();
 			// a shot: mech 1 takes the ball and lets it go in the air
 			Mech mech = Arena.Mech(1);
-			mech.NetSetControl(eControl.MagnetOn, true);
-			Arena.Move(Arena.Ball, mech.transform.Find("MagnetArm/MagnetHand").position);
-			Arena.RunUntil(() => mech.GetHasBall(), 60);
+			Play.TakeBall(mech);
 			Game.Frames(20);
 			mech.NetSetControl(eControl.MagnetOn, false);
 			Arena.RunUntil(() => !mech.GetHasBall(), 60);

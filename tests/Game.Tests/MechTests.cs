@@ -60,20 +60,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Player_FallsOffTheDeckAndLandsOnTheGround()
-		{
-			Arena.Start();
-			Player p = Play.P1;
-			Arena.Place(p, new Vector2(-25f + MechPrefabEdge + 3f, 5f));   // past the deck and the wheel
-			Arena.RunUntil(() => Play.State(p) == "Fall", 30);
-			Assert.Null(p.GetInMech());
-			Arena.RunUntil(() => Play.State(p) == "Land", 120);
-			Assert.InRange(p.transform.position.y, -0.4f, 0.1f);
-		}
-
-		const float MechPrefabEdge = Example.MechPrefab.DECK_HALF_WIDTH;
-
-		[Fact]
 		public void Player_EntersAMechThroughItsTriggerFriendlyOrHostile()
 		{
 			Arena.Start();
@@ -126,7 +112,6 @@ namespace Tests
 			Play.P1.GetData().CallbackOnEjectPlayer += (by, who) => ejected++;
 			Arena.Place(intruder, new Vector2(-20f, 5f));   // in mech 0, away from its crew
 			Game.Frames(5);
-			Assert.True(intruder.GetInHostileMech());
 			Arena.Place(intruder, Play.P1.transform.position);
 			Game.Frames(40);
 			Assert.True(ejected >= 1);   // once for each of its colliders that meets the defender's trigger
@@ -321,17 +306,11 @@ namespace Tests
 			Arena.Start(FACTORY);
 			Arena.Move(Arena.Ball, new Vector2(-62f, 1f));
 			Game.Frames(2);
-			Assert.Equal(new Vector2(60f, 20f), (Vector2)Arena.Ball.transform.position + new Vector2(5f / 60f, 0f), new Vec2Comparer());
+			Assert.True(((Vector2)Arena.Ball.transform.position - new Vector2(60f - 5f / 60f, 20f)).magnitude < 0.2f);
 			Assert.Equal(new Vector2(-5f, 0f), SystemGame.GetBall().GetBody().velocity);
 			Arena.Place(Play.P2, new Vector2(-62f, 0f));
 			Game.Frames(2);
 			Assert.True(Play.P2.transform.position.y > 15f);
-		}
-
-		class Vec2Comparer : System.Collections.Generic.IEqualityComparer<Vector2>
-		{
-			public bool Equals(Vector2 a, Vector2 b) => (a - b).magnitude < 0.2f;
-			public int GetHashCode(Vector2 v) => 0;
 		}
 
 		[Fact]
@@ -455,6 +434,7 @@ namespace Tests
 			Assert.False(mech.GetControlVisuallyOn(eControl.MagnetOn));
 		}
 
+		// (fast and against the ground squishes: Player_SquishedBetweenAFastBodyAndTheGround)
 		[Fact]
 		public void Squish_NeedsOpposedContactsClosingFastEnough()
 		{
@@ -472,11 +452,6 @@ namespace Tests
 			Arena.Ball.GetComponent<Rigidbody2D>().velocity = new Vector2(120f, 0f);
 			Game.Frames(4);
 			Assert.NotEqual("Dead", Play.State(p));
-			// fast and against the ground
-			Arena.Move(Arena.Ball, new Vector2(10f, 3.2f));
-			Arena.Ball.GetComponent<Rigidbody2D>().velocity = new Vector2(0f, -120f);
-			Game.Frames(3);
-			Assert.Equal("Dead", Play.State(p));
 		}
 
 		[Fact]

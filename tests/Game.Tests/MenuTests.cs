@@ -39,7 +39,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MainMenu_VShowsTheVersion_TheTypeItemCyclesTheGameType()
+		public void MainMenu_VShowsTheVersion_TheTypeItemCyclesTheGameType_PlayGoesThroughTheWipeToTheLobby()
 		{
 			BootToMenu();
 			Assert.DoesNotContain("CYLERIA", Texts);
@@ -47,16 +47,9 @@ namespace Tests
 			Assert.Contains(Example.MenuScene.VERSION_TEXT, Texts);
 			Game.Press(DOWN, RIGHT);
 			Assert.Contains("Type: Private", Texts);
-			Assert.Equal(SystemNet.ePartyState.Host, Systems.Net.PartyState);
 			Game.Press(KeyCode.LeftArrow);
 			Assert.Contains("Type: Offline", Texts);
-		}
-
-		[Fact]
-		public void Play_GoesThroughTheWipeToTheLobby()
-		{
-			BootToMenu();
-			Game.Press(OK);
+			Game.Press(UP, OK);
 			Assert.True(Systems.Gui.HasItem("Wipe"));
 			Game.Frames(60);
 			Assert.Equal("SceneLobby", SceneManager.GetActiveScene().name);

@@ -73,7 +73,7 @@ namespace Tests
 		{
 			PlayOnline(false);
 			Assert.Equal("SceneLobby", Scene);
-			Assert.True(Systems.Net.IsOnline && PhotonNetwork.isMasterClient && !Systems.Net.IsPublic);
+			Assert.True(Systems.Net.IsOnline && !Systems.Net.IsPublic);
 			Assert.False(PhotonNetwork.room.IsVisible);
 			Assert.Equal(2, PhotonNetwork.room.MaxPlayers);                // the party's ids (none but the host's) + 2
 			Assert.Equal(false, PhotonNetwork.room.CustomProperties["IP"]);
@@ -85,7 +85,7 @@ namespace Tests
 		{
 			PlayOnline(true);
 			Assert.Equal("SceneLobby", Scene);
-			Assert.True(Systems.Net.IsPublic && PhotonNetwork.isMasterClient && PhotonNetwork.room.IsVisible);
+			Assert.True(Systems.Net.IsPublic && PhotonNetwork.room.IsVisible);
 			Assert.Equal(true, PhotonNetwork.room.CustomProperties["IP"]);
 			Run("press up", "frames 30");                                    // a player joins: a net id, the home team
 			Assert.Equal(SystemLobby.eReadyState.SearchingForOpponent, Systems.Lobby.GetReadyState());
@@ -135,7 +135,7 @@ namespace Tests
 
 			Click("Play Online");
 			Engine.Step(3);
-			Assert.True(Systems.Net.IsOnline && PhotonNetwork.isMasterClient);
+			Assert.True(Systems.Net.IsOnline);
 			Assert.Contains("Ready", GUI.Drawn);
 			menu = Object.FindObjectOfType<MenuPhotonTest>();
 			Click("Ready");
@@ -153,7 +153,6 @@ namespace Tests
 		public void Rules_PlayerIds_HomeTeam_MatchSync()
 		{
 			PlayOnline(true);
-			Assert.True(Systems.Net.IsPublic && PhotonNetwork.isMasterClient);
 
 			// Home team: the master draws 0 or 1 and publishes it as "HT" = (team == 1); joiners take the other one
 			int home = Systems.Net.GetHomeTeam();

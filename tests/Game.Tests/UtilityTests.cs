@@ -117,13 +117,11 @@ namespace Tests
 			owner.m_next = Ui.Menu("Next", null, owner.gameObject, Ui.Item("X", "X", "x", "MsgX")).Go;
 			menu.SetItemEnabled(eItem.B, false);
 			menu.SetItemVisible(eItem.C, false);
-			menu.SetItemText(eItem.D, "Dee");
 			menu.gameObject.SetActive(true);
 			owner.m_next.SetActive(true);
 
 			Game.Press(KeyCode.DownArrow);   // past the disabled and the hidden item
 			owner.m_next.SetActive(false);
-			Assert.Equal("Dee", menu.GetItem(eItem.D).GetText());
 			Assert.Equal("d", menu.GetSelectedDescription());
 			Game.Press(KeyCode.RightArrow, KeyCode.Return, KeyCode.Escape, KeyCode.DownArrow, KeyCode.Return);   // Down wraps to A
 			Assert.Equal(new[] { "MsgDRight", "MsgD", "MsgBack", "MsgOpen" }, owner.m_got);

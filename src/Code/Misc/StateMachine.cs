@@ -133,11 +133,6 @@ public class StateMachine : MonoBehaviour
         return m_state >= 0 && GetStateName() == state.ToString();
     }
 
-    public bool GetInState( string name )
-    {
-        return m_state >= 0 && GetStateName() == name;
-    }
-
     // Name of the current state, "" if none
     public string GetStateName()
     {

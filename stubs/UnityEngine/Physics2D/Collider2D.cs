@@ -1,40 +1,15 @@
-// Stand-in for Unity's UnityEngine.Collider2D, CircleCollider2D, BoxCollider2D, EdgeCollider2D, PolygonCollider2D and PhysicsMaterial2D (plain 2D physics; see README).
+// Stand-in for Unity's UnityEngine.Collider2D, CircleCollider2D, BoxCollider2D, EdgeCollider2D and PolygonCollider2D (plain 2D physics; see README).
 namespace UnityEngine
 {
-    public class PhysicsMaterial2D : Object
-    {
-        public float bounciness { get; set; }
-        public float friction { get; set; } = 0.4f;
-    }
-
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
 
         // The first Rigidbody2D on this GameObject or its parents.
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
-        public Bounds bounds
-        {
-            get
-            {
-                PhysicsShape2D s = GetShape();
-                if (s == null) return new Bounds(transform.position, Vector3.zero);
-                return new Bounds((Vector3)((s.min + s.max) * 0.5f), (Vector3)(s.max - s.min));
-            }
-        }
-
-        public bool IsTouching(Collider2D collider) => Physics2D.IsTouching(this, collider);
-
         public bool IsTouchingLayers(int layerMask = Physics2D.AllLayers) => Physics2D.IsTouchingLayers(this, layerMask);
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            PhysicsShape2D s = GetShape();
-            return s != null && s.Contains(point);
-        }
 
         // World-space shape from the transform (position, rotation, lossyScale) and offset; null if none.
         internal virtual PhysicsShape2D GetShape() => null;
@@ -75,7 +50,6 @@ namespace UnityEngine
     public class EdgeCollider2D : Collider2D
     {
         public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-        public int pointCount => points != null ? points.Length : 0;
 
         internal override PhysicsShape2D GetShape() => ShapeFromLocalPoints(points, false);
     }

@@ -4,32 +4,24 @@ namespace UnityEngine
     // A contact as seen by the receiver (otherCollider): normal points from collider (the other one) towards the receiver.
     public struct ContactPoint2D
     {
-        internal Vector2 m_point, m_normal, m_relativeVelocity;
-        internal Collider2D m_collider, m_otherCollider;
+        internal Vector2 m_point, m_normal;
 
         public Vector2 point => m_point;
         public Vector2 normal => m_normal;
-        public Vector2 relativeVelocity => m_relativeVelocity;
-        public Collider2D collider => m_collider;
-        public Collider2D otherCollider => m_otherCollider;
-        public Rigidbody2D rigidbody => m_collider != null ? m_collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => m_otherCollider != null ? m_otherCollider.attachedRigidbody : null;
     }
 
     // Sent with OnCollisionEnter2D/Stay2D/Exit2D: collider is the other collider, otherCollider the receiver's.
     public class Collision2D
     {
         internal Collider2D m_collider, m_otherCollider;
-        internal Rigidbody2D m_rigidbody, m_otherRigidbody;
+        internal Rigidbody2D m_rigidbody;
         internal ContactPoint2D[] m_contacts;
         internal Vector2 m_relativeVelocity;
 
         public Collider2D collider => m_collider;
         public Collider2D otherCollider => m_otherCollider;
         public Rigidbody2D rigidbody => m_rigidbody;
-        public Rigidbody2D otherRigidbody => m_otherRigidbody;
         public ContactPoint2D[] contacts => m_contacts;
-        public int contactCount => m_contacts.Length;
         // Velocity of the other body relative to the receiver's at the contact point.
         public Vector2 relativeVelocity => m_relativeVelocity;
         public Transform transform => m_rigidbody != null ? m_rigidbody.transform : (m_collider != null ? m_collider.transform : null);
@@ -39,7 +31,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         internal Vector2 m_centroid, m_point, m_normal;
-        internal float m_distance, m_fraction;
+        internal float m_distance;
         internal Collider2D m_collider;
 
         // Centre of the swept circle where it hit (the point itself for a ray).
@@ -47,20 +39,7 @@ namespace UnityEngine
         public Vector2 point { get => m_point; set => m_point = value; }
         public Vector2 normal { get => m_normal; set => m_normal = value; }
         public float distance { get => m_distance; set => m_distance = value; }
-        public float fraction { get => m_fraction; set => m_fraction = value; }
         public Collider2D collider => m_collider;
-        public Rigidbody2D rigidbody => m_collider != null ? m_collider.attachedRigidbody : null;
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody2D body = rigidbody;
-                if (body != null) return body.transform;
-                return m_collider != null ? m_collider.transform : null;
-            }
-        }
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public struct ContactFilter2D

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Joint2D, AnchoredJoint2D, WheelJoint2D, HingeJoint2D, SpringJoint2D, JointMotor2D, JointSuspension2D and JointAngleLimits2D (data only, no joint solver; see README).
+// Stand-in for Unity's UnityEngine.Joint2D, AnchoredJoint2D, WheelJoint2D, HingeJoint2D, SpringJoint2D, JointMotor2D and JointSuspension2D (data only, no joint solver; see README).
 namespace UnityEngine
 {
     public struct JointMotor2D
@@ -14,19 +14,11 @@ namespace UnityEngine
         public float angle { get; set; }
     }
 
-    public struct JointAngleLimits2D
-    {
-        public float min { get; set; }
-        public float max { get; set; }
-    }
-
     // Joints hold their data for the code to read and write; nothing constrains the bodies.
     public class Joint2D : Behaviour
     {
         public Rigidbody2D connectedBody { get; set; }
         public bool enableCollision { get; set; }
-        public float breakForce { get; set; } = float.PositiveInfinity;
-        public float breakTorque { get; set; } = float.PositiveInfinity;
         public Rigidbody2D attachedRigidbody => GetComponent<Rigidbody2D>();
     }
 
@@ -70,10 +62,6 @@ namespace UnityEngine
 
     public class HingeJoint2D : AnchoredJoint2D
     {
-        public bool useMotor { get; set; }
-        public JointMotor2D motor { get; set; } = new JointMotor2D { motorSpeed = 0f, maxMotorTorque = 10000f };
-        public bool useLimits { get; set; }
-        public JointAngleLimits2D limits { get; set; }
     }
 
     public class SpringJoint2D : AnchoredJoint2D

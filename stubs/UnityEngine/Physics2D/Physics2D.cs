@@ -12,9 +12,6 @@ namespace UnityEngine
         public const int AllLayers = -1;
 
         static Vector2 s_gravity = new Vector2(0f, -9.81f);
-        static bool s_queriesHitTriggers = true;
-        static bool s_queriesStartInColliders = true;
-        static readonly int[] s_layerMasks = NewLayerMasks();
         // Colliders touching since the last step, keyed by the pair of colliders.
         static Dictionary<PairKey, Pair> s_pairs = new Dictionary<PairKey, Pair>();
 
@@ -24,42 +21,14 @@ namespace UnityEngine
         }
 
         public static Vector2 gravity { get => s_gravity; set => s_gravity = value; }
-        public static bool queriesHitTriggers { get => s_queriesHitTriggers; set => s_queriesHitTriggers = value; }
-        public static bool queriesStartInColliders { get => s_queriesStartInColliders; set => s_queriesStartInColliders = value; }
 
-        // ---- layer collision matrix (every layer collides with every layer by default) ----
+        // ---- layer collision matrix (every layer collides with every layer) ----
 
-        public static int GetLayerCollisionMask(int layer) => s_layerMasks[layer];
-
-        public static void SetLayerCollisionMask(int layer, int layerMask)
-        {
-            for (int other = 0; other < 32; other++)
-                SetCollide(layer, other, (layerMask & (1 << other)) != 0);
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => SetCollide(layer1, layer2, !ignore);
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (s_layerMasks[layer1] & (1 << layer2)) == 0;
-
-        static void SetCollide(int a, int b, bool collide)
-        {
-            if (collide) { s_layerMasks[a] |= 1 << b; s_layerMasks[b] |= 1 << a; }
-            else { s_layerMasks[a] &= ~(1 << b); s_layerMasks[b] &= ~(1 << a); }
-        }
-
-        static int[] NewLayerMasks()
-        {
-            var masks = new int[32];
-            for (int i = 0; i < 32; i++) masks[i] = AllLayers;
-            return masks;
-        }
+        public static int GetLayerCollisionMask(int layer) => AllLayers;
 
         static void ResetState()
         {
             s_gravity = new Vector2(0f, -9.81f);
-            s_queriesHitTriggers = true;
-            s_queriesStartInColliders = true;
-            for (int i = 0; i < 32; i++) s_layerMasks[i] = AllLayers;
             s_pairs = new Dictionary<PairKey, Pair>();
         }
 
@@ -96,12 +65,6 @@ namespace UnityEngine
             return Cast(origin, radius, direction, distance, c => MaskAccepts(c, layerMask)).ToArray();
         }
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            List<Collider2D> found = Overlap(PhysicsShape2D.MakeCircle(point, radius), c => MaskAccepts(c, layerMask));
-            return found.Count > 0 ? found[0] : null;
-        }
-
         public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results)
         {
             List<Collider2D> found = Overlap(PhysicsShape2D.MakeCircle(point, radius), contactFilter.Accepts);
@@ -115,20 +78,8 @@ namespace UnityEngine
             return Overlap(PhysicsShape2D.MakeCircle(point, radius), c => MaskAccepts(c, layerMask)).ToArray();
         }
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            foreach (Collider2D c in LiveColliders())
-            {
-                if (!MaskAccepts(c, layerMask)) continue;
-                PhysicsShape2D s = c.GetShape();
-                if (s != null && s.Contains(point)) return c;
-            }
-            return null;
-        }
-
         static bool MaskAccepts(Collider2D c, int layerMask)
         {
-            if (c.isTrigger && !s_queriesHitTriggers) return false;
             return (layerMask & (1 << c.gameObject.layer)) != 0;
         }
 
@@ -143,12 +94,11 @@ namespace UnityEngine
                 if (!accept(c)) continue;
                 PhysicsShape2D s = c.GetShape();
                 if (s == null) continue;
-                if (!s.Cast(origin, dir, distance, radius, s_queriesStartInColliders, out float d, out Vector2 point, out Vector2 normal)) continue;
+                if (!s.Cast(origin, dir, distance, radius, out float d, out Vector2 point, out Vector2 normal)) continue;
                 hits.Add(new RaycastHit2D
                 {
                     m_collider = c,
                     m_distance = d,
-                    m_fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : d / distance,
                     m_point = point,
                     m_normal = normal,
                     m_centroid = origin + dir * d
@@ -185,12 +135,6 @@ namespace UnityEngine
         }
 
         // ---- contacts ----
-
-        internal static bool IsTouching(Collider2D a, Collider2D b)
-        {
-            if (a == null || b == null) return false;
-            return s_pairs.ContainsKey(new PairKey(a, b));
-        }
 
         internal static bool IsTouchingLayers(Collider2D c, int layerMask)
         {
@@ -264,15 +208,13 @@ namespace UnityEngine
                     move.rotation = angle + turn;
                     move.rotate = turn != 0f;
                 }
-                else if (!b.m_hasMovePosition && !b.m_hasMoveRotation)
+                else if (!b.m_hasMovePosition)
                 {
                     continue;
                 }
 
                 if (b.m_hasMovePosition) move.position = b.m_movePosition;
-                if (b.m_hasMoveRotation) { move.rotation = b.m_moveRotation; move.rotate = true; }
                 b.m_hasMovePosition = false;
-                b.m_hasMoveRotation = false;
                 for (Transform p = t.parent; p != null; p = p.parent) move.depth++;
                 moves.Add(move);
             }
@@ -297,7 +239,6 @@ namespace UnityEngine
             public Collider2D collider;
             public PhysicsShape2D shape;
             public Rigidbody2D body;
-            public int layer;
         }
 
         sealed class Pair
@@ -323,7 +264,7 @@ namespace UnityEngine
             foreach (Collider2D c in LiveColliders())
             {
                 PhysicsShape2D s = c.GetShape();
-                if (s != null) entries.Add(new Entry { collider = c, shape = s, body = c.attachedRigidbody, layer = c.gameObject.layer });
+                if (s != null) entries.Add(new Entry { collider = c, shape = s, body = c.attachedRigidbody });
             }
 
             // Bodies joined by an enabled joint without enableCollision don't touch each other.
@@ -348,7 +289,6 @@ namespace UnityEngine
                     Entry eb = entries[j];
                     if (ea.body != null && ReferenceEquals(ea.body, eb.body)) continue;
                     if (ea.body != null && eb.body != null && joined.TryGetValue(ea.body, out List<Rigidbody2D> partners) && partners.Exists(x => ReferenceEquals(x, eb.body))) continue;
-                    if ((s_layerMasks[ea.layer] & (1 << eb.layer)) == 0) continue;
                     bool trigger = ea.collider.isTrigger || eb.collider.isTrigger;
                     // As in Unity: triggers need a body on one side, collisions a dynamic body on one side.
                     if (trigger ? (ea.body == null && eb.body == null) : !(IsDynamic(ea.body) || IsDynamic(eb.body))) continue;
@@ -414,13 +354,12 @@ namespace UnityEngine
             Vector2 vSelf = selfBody != null ? selfBody.GetPointVelocity(point) : Vector2.zero;
             Vector2 vOther = otherBody != null ? otherBody.GetPointVelocity(point) : Vector2.zero;
             Vector2 rel = vOther - vSelf;
-            var contact = new ContactPoint2D { m_point = point, m_normal = normal, m_relativeVelocity = rel, m_collider = other, m_otherCollider = self };
+            var contact = new ContactPoint2D { m_point = point, m_normal = normal };
             return new Collision2D
             {
                 m_collider = other,
                 m_otherCollider = self,
                 m_rigidbody = otherBody,
-                m_otherRigidbody = selfBody,
                 m_contacts = new[] { contact },
                 m_relativeVelocity = rel
             };

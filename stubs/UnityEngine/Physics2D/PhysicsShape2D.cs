@@ -95,14 +95,6 @@ namespace UnityEngine
             return best;
         }
 
-        // Distance from p to the shape (0 inside a solid shape).
-        internal float Distance(Vector2 p)
-        {
-            if (Contains(p)) return 0f;
-            if (kind == Circle) return (p - center).magnitude - radius;
-            return ClosestOnBoundary(p, out _, out _);
-        }
-
         // Overlap test; point = a contact point, normal = unit normal pointing from b towards a.
         internal static bool Overlap(PhysicsShape2D a, PhysicsShape2D b, out Vector2 point, out Vector2 normal)
         {
@@ -178,7 +170,7 @@ namespace UnityEngine
 
         // Sweeps a circle of the given radius (0: a ray) from origin along the unit direction dir, up to maxDist.
         // A sweep that starts overlapping hits at distance 0 with normal -dir.
-        internal bool Cast(Vector2 origin, Vector2 dir, float maxDist, float r, bool startInside,
+        internal bool Cast(Vector2 origin, Vector2 dir, float maxDist, float r,
             out float dist, out Vector2 point, out Vector2 normal)
         {
             dist = 0f;
@@ -188,7 +180,6 @@ namespace UnityEngine
                 : (kind == Polygon && Contains(origin)) || (r > 0f && ClosestOnBoundary(origin, out _, out _) < r);
             if (inside)
             {
-                if (!startInside) return false;
                 if (r > 0f && !Contains(origin)) ClosestOnBoundary(origin, out point, out _);
                 return true;
             }

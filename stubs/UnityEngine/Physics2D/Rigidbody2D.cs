@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
+    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1 }
 
     public enum ForceMode2D { Force = 0, Impulse = 1 }
 
@@ -14,9 +14,7 @@ namespace UnityEngine
         None = 0,
         FreezePositionX = 1,
         FreezePositionY = 2,
-        FreezePosition = 3,
-        FreezeRotation = 4,
-        FreezeAll = 7
+        FreezeRotation = 4
     }
 
     // Integrated by Physics2D.Simulate each fixed step; forces and torques accumulate until then, impulses act at once.
@@ -31,8 +29,6 @@ namespace UnityEngine
         internal float m_torque;
         internal bool m_hasMovePosition;
         internal Vector2 m_movePosition;
-        internal bool m_hasMoveRotation;
-        internal float m_moveRotation;
 
         public Vector2 velocity { get; set; }
         // Degrees per second.
@@ -151,26 +147,6 @@ namespace UnityEngine
         {
             m_hasMovePosition = true;
             m_movePosition = position;
-        }
-
-        public void MoveRotation(float angle)
-        {
-            m_hasMoveRotation = true;
-            m_moveRotation = angle;
-        }
-
-        public bool IsTouching(Collider2D collider)
-        {
-            foreach (Collider2D c in AttachedColliders())
-                if (Physics2D.IsTouching(c, collider)) return true;
-            return false;
-        }
-
-        public bool IsTouchingLayers(int layerMask = Physics2D.AllLayers)
-        {
-            foreach (Collider2D c in AttachedColliders())
-                if (Physics2D.IsTouchingLayers(c, layerMask)) return true;
-            return false;
         }
 
         // Enabled colliders (on this GameObject or its children) whose attached body is this one.

@@ -9,8 +9,6 @@ public struct BitMask
     [SerializeField]
     private int m_value;
 
-    public BitMask( int value ) { m_value = value; }
-
     public int Value { get { return m_value; } set { m_value = value; } }
 
     public void Clear() { m_value = 0; }
