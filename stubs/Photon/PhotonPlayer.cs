@@ -19,16 +19,9 @@ public class PhotonPlayer
 	public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
 
 	// Merges the properties (null values remove keys) and sends OnPhotonPlayerPropertiesChanged(object[] { player, props }).
-	public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+	public bool SetCustomProperties(Hashtable propertiesToSet)
 	{
 		if (propertiesToSet == null) return false;
-		if (expectedValues != null)
-		{
-			foreach (var pair in expectedValues)
-			{
-				if (!Equals(CustomProperties[pair.Key], pair.Value)) return false;
-			}
-		}
 		CustomProperties.MergeProps(propertiesToSet);
 		Hashtable changed = propertiesToSet.Copy();
 		PhotonNetwork.Deliver(() => PhotonNetwork.SendToAll("OnPhotonPlayerPropertiesChanged", new object[] { this, changed }));

@@ -45,16 +45,9 @@ public class Room : RoomInfo
 		return m_players.Count + reserved < MaxPlayers;
 	}
 
-	public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+	public bool SetCustomProperties(Hashtable propertiesToSet)
 	{
 		if (propertiesToSet == null) return false;
-		if (expectedValues != null)
-		{
-			foreach (var pair in expectedValues)
-			{
-				if (!Equals(CustomProperties[pair.Key], pair.Value)) return false;
-			}
-		}
 		CustomProperties.MergeProps(propertiesToSet);
 		Hashtable changed = propertiesToSet.Copy();
 		PhotonNetwork.Deliver(() => PhotonNetwork.SendToAll("OnPhotonCustomRoomPropertiesChanged", changed));
