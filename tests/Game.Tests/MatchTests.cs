@@ -218,11 +218,14 @@ namespace Tests
 		public void Rematch_GoesBackToTheLobbyWithTheSamePlayersReady()
 		{
 			Arena.Start();
-			Arena.SetClock(Systems.Match.GetTimeLimit());
+			Systems.OptionsData.MatchMode = eMatchMode.Goals;
+			Systems.OptionsData.MatchModeGoalLimit = 1;
+			Arena.Score(0);                                   // a match that ends on a goal: the prompt comes during its replay
 			Arena.RunToPrompt();
 			Game.Press(KeyCode.Return);
 			Game.Frames(3);
 			Assert.Equal("SceneLobby", Arena.Scene);
+			Assert.False(SystemReplay.GetReplaying());        // the replay went with the arena
 			Assert.Equal(SystemMatch.eMatchCompleteOption.Rematch, Systems.Match.GetMatchCompleteOption());
 			Assert.Equal(2, SystemPlayers.GetNumPlayers());
 			Assert.True(SystemPlayers.GetPlayers().TrueForAll(p => p.GetReady()));
@@ -244,13 +247,14 @@ namespace Tests
 		[Fact]
 		public void PauseMenu_PausesResumesOpensOptionsAndQuits()
 		{
-			Arena.Start();
-			Mech mech = Arena.Mech(0);
-			mech.NetSetControl(eControl.ThrusterOn, true);
-			Game.Frames(30);
-			Game.Press(KeyCode.Escape);
+			Arena.Start(toKickOff: false);
+			Arena.RunUntil(() => Arena.GuiGameState == "Countdown", 200);
+			Game.Press(KeyCode.Escape);                       // during the kick-off countdown
 			Assert.True(Arena.HasGui("MenuPause"));
 			Assert.True(Systems.Time.Paused);
+			Arena.RunUntil(() => SystemGame.GetGameStarted(), 300);
+			Mech mech = Arena.Mech(0);
+			mech.NetSetControl(eControl.ThrusterOn, true);
 			float y = mech.transform.position.y, clock = Systems.Match.GetMatchTimer();
 			Game.Frames(30);
 			Assert.Equal(y, mech.transform.position.y);      // the world and the clock stand still

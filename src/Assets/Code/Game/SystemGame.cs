@@ -161,34 +161,24 @@ public class SystemGame : Singleton<SystemGame>
 
 	public Vector2 GetPlayerSpawnPosition(PlayerData playerData)
 	{
-		int team = playerData == null ? -1 : playerData.GetTeamId();
+		int team = playerData.GetTeamId();
 
 		// Place of this player among its team
 		int index = 0;
-		if (playerData != null)
+		foreach (PlayerData other in SystemPlayers.GetPlayers())
 		{
-			foreach (PlayerData other in SystemPlayers.GetPlayers())
+			if (other == playerData)
 			{
-				if (other == playerData)
-				{
-					break;
-				}
-				if (other.GetTeamId() == team)
-				{
-					index++;
-				}
+				break;
+			}
+			if (other.GetTeamId() == team)
+			{
+				index++;
 			}
 		}
 
-		Transform spawn = team >= 0 && team < m_playerSpawnPoints.Length ? m_playerSpawnPoints[team] : null;
-		if (spawn != null)
-		{
-			return (Vector2)spawn.position + (Vector2)spawn.right * (index * m_playerSpawnSpacing);
-		}
-
-		Mech mech = GetMech(team);
-		Vector2 basePos = mech != null ? (Vector2)mech.transform.position + Vector2.up * 2.0f : Vector2.up;
-		return basePos + Vector2.right * (index * m_playerSpawnSpacing);
+		Transform spawn = m_playerSpawnPoints[team];
+		return (Vector2)spawn.position + (Vector2)spawn.right * (index * m_playerSpawnSpacing);
 	}
 	#endregion
 
@@ -200,25 +190,10 @@ public class SystemGame : Singleton<SystemGame>
 
 		m_net = GetComponent<PhotonView>();
 
-		if (m_ball == null)
-		{
-			m_ball = FindObjectOfType<Ball>();
-		}
-		if (m_guiGame == null)
-		{
-			m_guiGame = FindObjectOfType<GuiGame>();
-		}
-
 		// Mechs register themselves in Start; have them early so Start of others (camera) can read them
 		foreach (Mech mech in FindObjectsOfType<Mech>())
 		{
 			RegisterMech(mech.gameObject, mech.GetTeam());
-		}
-
-		// A replay left playing by the last round must not freeze this one
-		if (Systems.Replay != null)
-		{
-			SystemReplay.StopRecording();
 		}
 	}
 
@@ -268,7 +243,11 @@ public class SystemGame : Singleton<SystemGame>
 			m_guiGame.ShowGame();
 		}
 		m_gameStarted = true;
-		Systems.Match.ResumeMatchTimer();
+		SystemAudio.Play(Constants.Get.m_soundGameStart);
+		if (!Systems.Time.Paused)
+		{
+			Systems.Match.ResumeMatchTimer();
+		}
 
 		if (Systems.Replay != null)
 		{
@@ -290,6 +269,12 @@ public class SystemGame : Singleton<SystemGame>
 		if (Systems.Match != null)
 		{
 			Systems.Match.CallbackOnWin -= OnMatchComplete;
+		}
+
+		// A replay left playing (the goal that ended the match) must not hold the next scene's objects
+		if (Systems.Replay != null)
+		{
+			SystemReplay.StopRecording();
 		}
 	}
 
@@ -369,6 +354,7 @@ public class SystemGame : Singleton<SystemGame>
 			Systems.Match.OnOwnGoal(scoringMech);
 		}
 		Systems.Match.PauseMatchTimer();
+		SystemAudio.Play(Constants.Get.m_soundGoal);
 
 		if (Systems.Replay != null)
 		{
@@ -535,19 +521,16 @@ public class SystemGame : Singleton<SystemGame>
 		}
 
 		AddComment(Systems.Match.GetResult() == SystemMatch.eResult.Draw ? Comment.eCommentType.DrawGame : Comment.eCommentType.GameEnd);
+		if (Systems.Commentator != null)
+		{
+			Systems.Commentator.SetIdleCommentaryState(SystemCommentator.eIdleCommentaryState.None);
+		}
 
 		GuiMatchComplete.Show(wasInReplay, OnMatchCompleteFinished);
 	}
 
 	private void OnMatchCompleteFinished()
 	{
-		// Showcase machines go straight into the next match
-		if (Systems.OptionsData.ExhibitionMode)
-		{
-			Rematch();
-			return;
-		}
-
 		GuiPrompt.Show("Match Complete", "Play again?", "Rematch", Rematch, "Quit", QuitMatch);
 	}
 
@@ -597,6 +580,10 @@ public class SystemGame : Singleton<SystemGame>
 		{
 			if (playerData.GetNeedsGameObject() && playerData.GetLocal())
 			{
+				if (playerData.GetPlayerParts().Count == 0)
+				{
+					playerData.SelectRandomBodyParts();
+				}
 				playerData.OnCreatingGameObject();
 				m_net.RPC("RpcSpawnPlayer", PhotonTargets.All, new object[] { playerData.GetId(), PhotonNetwork.AllocateViewID() });
 			}
