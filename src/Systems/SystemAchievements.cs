@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Steamworks;
 
 // Keeps the local user's achievements (an AchievementProfile built from m_achievements), updates them,
 // and keeps what is unlocked and each achievement's progress in the save.
-// Unlocks are announced through CallbackOnUnlock (GuiManager shows them).
+// Unlocks are announced through CallbackOnUnlock (GuiManager shows them); with Steam, unlocks and stats go to Steam's user stats.
 public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 {
 	[SerializeField] private List<AchievementData> m_achievements = new List<AchievementData>();
@@ -12,9 +13,6 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 	public Action<AchievementData> CallbackOnUnlock;
 
 	AchievementProfile m_profile = null;
-	// Latest progress (0..1) and platform stat submitted by each achievement, by name
-	Dictionary<string, float> m_progress = new Dictionary<string, float>();
-	Dictionary<string, float> m_stats = new Dictionary<string, float>();
 
 	static readonly string SAVE_PREFIX = "ach";
 
@@ -25,8 +23,12 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 			return;
 		}
 		m_profile.Unlock(data.m_name);
-		m_progress[data.m_name] = 1.0f;
 		Debug.Log("Achievement unlocked: " + data.m_name + " (" + userId + ")");
+		if (SystemSteam.Initialized)
+		{
+			SteamUserStats.SetAchievement(data.m_name);
+			SteamUserStats.StoreStats();
+		}
 
 		if (CallbackOnUnlock != null)
 		{
@@ -38,19 +40,17 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 		}
 	}
 
+	// Steam shows an achievement's progress from its stat (SetStat); the game's own progress is the profile's
 	public void SetProgress(AchievementData data, string userId, float progress)
 	{
-		if (data != null)
-		{
-			m_progress[data.m_name] = progress;
-		}
 	}
 
 	public void SetStat(AchievementData data, string userId, float stat)
 	{
-		if (data != null)
+		if (SystemSteam.Initialized)
 		{
-			m_stats[data.m_steamStatName] = stat;
+			SteamUserStats.SetStat(data.m_steamStatName, stat);
+			SteamUserStats.StoreStats();
 		}
 	}
 
@@ -79,10 +79,6 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 			{
 				achievement.SetUnlocked(true);
 			}
-		}
-		foreach (AchievementBase achievement in m_profile.GetAchievements())
-		{
-			m_progress[achievement.GetData().m_name] = achievement.GetProgressSanitised();
 		}
 	}
 

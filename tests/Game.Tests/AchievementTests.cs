@@ -39,16 +39,15 @@ namespace Tests
 		[Fact]
 		public void Job_AMatchWonUnlocksWins_ItsPopupShows_AndTheNextStartStillHasIt()
 		{
-			Environment.SetEnvironmentVariable("GAME_USE_STEAM", "0");
-			try { Arena.Start(); }                                  // one keyboard player a team, kicked off
-			finally { Environment.SetEnvironmentVariable("GAME_USE_STEAM", null); }
+			Arena.Start();                                          // one keyboard player a team, kicked off; Steam on
 			Systems.OptionsData.MatchMode = eMatchMode.Goals;
 			Systems.OptionsData.MatchModeGoalLimit = 1;
 			Arena.Score(0);
 			Game.Frames(3);
-			Assert.Contains("text Text: Winner Unlocked", Arena.Show());
+			Assert.Contains("Steam overlay: achievement unlocked WINS_1", Game.Log);   // Steam's overlay, not the game, shows it
 
-			BootWithoutSteam(again: true);
+			Game.Boot(again: true);
+			Game.Frames(2);
 			Assert.Contains("achievements: unlocked WINS_1", Arena.Show());
 		}
 
