@@ -41,6 +41,7 @@ public class SystemSteam : Singleton<SystemSteam>
 	bool m_menuGamePublic = false;
 	string m_partyRegion = string.Empty;
 	int m_partyHomeTeam = -1;
+	bool m_inviteOnCreated = false;
 
 	//
 	// User
@@ -99,14 +100,17 @@ public class SystemSteam : Singleton<SystemSteam>
 		}
 	}
 
+	// Steam's overlay opens its invite dialog for the lobby (one still being created: once it is)
 	public static void InviteFriends()
 	{
-		if (GetLobbyState() == eLobbyState.None)
+		if (GetLobbyState() == eLobbyState.Creating)
 		{
-			return;
+			m_instance.m_inviteOnCreated = true;
 		}
-		// Steam's invite dialog lists the user's friends; this user has none online
-		Debug.Log("Steam: invite friends to party lobby (friends online: 0)");
+		else if (GetLobbyState() != eLobbyState.None)
+		{
+			SteamFriends.ActivateGameOverlayInviteDialog(new CSteamID(ulong.Parse(m_instance.m_ownerId)));
+		}
 	}
 
 	// Everyone in the lobby, this user included
@@ -272,6 +276,11 @@ public class SystemSteam : Singleton<SystemSteam>
 			{
 				CallbackOnPartySizeChanged();
 			}
+			if (m_inviteOnCreated)
+			{
+				m_inviteOnCreated = false;
+				InviteFriends();
+			}
 		}
 	}
 
@@ -292,5 +301,6 @@ public class SystemSteam : Singleton<SystemSteam>
 		m_partyRegion = string.Empty;
 		m_partyHomeTeam = -1;
 		m_dontAllowJoin = false;
+		m_inviteOnCreated = false;
 	}
 }

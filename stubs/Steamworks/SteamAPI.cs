@@ -1,5 +1,7 @@
-// Stand-in for Steamworks.NET's SteamAPI, SteamUser, SteamFriends and CSteamID: one signed-in local user (STEAM_USER_NAME, default "Player"), no friends.
+// Stand-in for Steamworks.NET's SteamAPI, SteamUser, SteamFriends and CSteamID: one signed-in local user (STEAM_USER_NAME, default "Player"), no friends;
+// the overlay's invite dialog is printed.
 using System;
+using System.Collections.Generic;
 
 namespace Steamworks
 {
@@ -67,6 +69,17 @@ namespace Steamworks
 
 	public static class SteamFriends
 	{
+		// The signed-in user's friends: this user has none
+		static readonly List<string> s_friendNames = new List<string>();
+
 		public static string GetPersonaName() { SteamAPI.Check(); return SteamAPI.UserName; }
+
+		// The overlay's dialog to invite friends into the lobby: it lists the user's friends
+		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby)
+		{
+			SteamAPI.Check();
+			Console.WriteLine("Steam overlay: invite friends to lobby " + steamIDLobby + " (friends of " + SteamAPI.UserName + ": "
+				+ (s_friendNames.Count > 0 ? string.Join(", ", s_friendNames) : "none") + ")");
+		}
 	}
 }

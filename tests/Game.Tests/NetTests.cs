@@ -56,8 +56,8 @@ namespace Tests
 			var texts = party.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).Where(t => t != "").OrderBy(t => t);
 			Assert.Equal(new[] { "CANCEL", "Invite Friends", "Player (Leader)" }, texts);
 			Assert.Empty(SystemSteam.GetLobbyMemberNames());
-			Run("press tab", "frames 2");                                  // invite: nobody to invite, still one party
-			Assert.Equal(1, Systems.Net.GetPartySize());
+			Run("press tab", "frames 2");                                  // invite: Steam's dialog, nobody to invite
+			Assert.Contains("Steam overlay: invite friends to lobby " + SystemSteam.GetSteamId() + " (friends of Player: none)", Game.Log);
 
 			Systems.Net.SetPartyAllowJoin(false);                           // Options "Party Join" item
 			Assert.False(SystemSteam.GetFriendsCanJoin());
