@@ -161,8 +161,6 @@ public class ListMenu : MonoBehaviour
             return;
 
         EnsureSelection();
-        if ( m_selected >= 0 && ( m_items[m_selected] == null || !m_items[m_selected].GetSelectable() ) )
-            MoveSelection( 1 );
 
         if ( SystemInput.GetMenuInputDown( eInputButton.Up ) )
             MoveSelection( -1 );
