@@ -73,6 +73,7 @@ namespace Tests
 			Assert.False(Screen.fullScreen);
 			Game.Press(BACK);   // applied: Back now saves without asking
 			Assert.Equal("Main", State);
+			Game.Press(OK, UP, UP, UP, UP, OK, BACK);   // Options again (on Display): Party Join, the only change
 			Game.Press(DOWN, DOWN);   // Quit, the 5th item: the menu mech's tables have 5 entries
 			Game.Frames(5);
 			Assert.DoesNotContain("Exception", Game.Log);
@@ -83,6 +84,7 @@ namespace Tests
 			Game.Boot(again: true);
 			Game.Press(BACK, DOWN, DOWN, OK);
 			Assert.Contains("Match Type: Goals", Texts);
+			Assert.Contains("Invite Only", Texts);
 			Assert.Equal(7, Systems.OptionsData.MatchModeTimeLimit);
 		}
 

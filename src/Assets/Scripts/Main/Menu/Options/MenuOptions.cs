@@ -288,6 +288,7 @@ public class MenuOptions : MonoBehaviour
 
     private void MsgPartyJoin()
     {
+        m_dirty = true;
         var on = !Systems.Net.GetPartyAllowJoin();
         Systems.Net.SetPartyAllowJoin( on );
         UpdateText( eMenu.PartyJoin );
