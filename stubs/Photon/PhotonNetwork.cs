@@ -511,7 +511,7 @@ public static class PhotonNetwork
 		object content = eventContent is object[] ? ((object[])eventContent).Clone() : eventContent;
 		if (options.CachingOption == EventCaching.RemoveFromRoomCache)
 		{
-			s_room.m_eventCache.RemoveAll(e => (byte)e[0] == eventCode && (int)e[2] == senderId && (content == null || Equals(e[1], content)));
+			s_room.m_eventCache.RemoveAll(e => (byte)e[0] == eventCode && (content == null || Equals(e[1], content)));
 			return true;
 		}
 		if (options.CachingOption == EventCaching.AddToRoomCache || options.CachingOption == EventCaching.AddToRoomCacheGlobal)
