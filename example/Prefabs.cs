@@ -359,7 +359,7 @@ namespace Example
 		{
 			var list = new List<PlayerPartData>();
 			for (int i = 0; i < count; ++i)
-				list.Add(new PlayerPartData { m_name = kind + (i + 1), m_color = color, m_depth = i, m_weight = 100f / (i + 1), m_node = node });
+				list.Add(new PlayerPartData { m_name = kind + (i + 1), m_color = color, m_depth = i, m_weight = 100f / (i + 1), m_node = node, m_linkedParts = new PlayerPartDataBase[0] });
 			return list;
 		}
 	}

@@ -63,7 +63,7 @@ public class PlayerParts : MonoBehaviour
 		foreach ( PlayerPartData data in plrData.GetPlayerParts() )
 		{
 			AddPart( plrData, teamId, data );
-			for ( int linkedIter = 0; data.m_linkedParts != null && linkedIter < data.m_linkedParts.Length; linkedIter++ )
+			for ( int linkedIter = 0; linkedIter < data.m_linkedParts.Length; linkedIter++ )
 			{
 				AddPart( plrData, teamId, data.m_linkedParts[ linkedIter ] );
 			}
