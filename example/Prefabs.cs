@@ -81,7 +81,8 @@ namespace Example
 			systems.Add(Util.Add<SystemPool>(Park("SystemPool")));
 			// GAME_USE_STEAM=0: a build without Steam (no party; achievements pop up in game instead of in Steam's overlay)
 			systems.Add(Util.Add<SystemSteam>(Park("SystemSteam"), "m_useSteam", Environment.GetEnvironmentVariable("GAME_USE_STEAM") != "0"));
-			systems.Add(Util.Add<SystemNet>(Park("SystemNet")));
+			// with PUN's lag simulation overlay (debug key BackQuote+N), hidden like the cursor until then
+			systems.Add(Util.Add<SystemNet>(Util.Add<PhotonLagSimulationGui>(Park("SystemNet"), "Visible", false).gameObject));
 			systems.Add(Util.Add<SystemInput>(Park("SystemInput")));
 			systems.Add(Util.Add<SystemPlayers>(Park("SystemPlayers")));
 			systems.Add(CreateAudio());
