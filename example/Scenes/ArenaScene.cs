@@ -24,24 +24,14 @@ namespace Example
 			bool factory = sceneName == Prefabs.ARENA_SCENES[1];
 
 			// Environment
-			var ground = Util.Make("Ground", null);
-			ground.layer = (int)eLayers.Environment;
-			ground.transform.position = new Vector3(0f, -1f, 0f);
-			Util.Add<BoxCollider2D>(ground).size = new Vector2(160f, 2f);
+			var ground = Surface("Ground", new Vector3(0f, -1f, 0f), new Vector2(160f, 2f));
 			Util.Add<SpriteRenderer>(ground).sprite = Util.Sprite("Ground");
 			ground.AddComponent<SpriteMaskHelper>();
-			var crossbar = Util.Make("Crossbar", null);
-			crossbar.layer = (int)eLayers.Environment;
-			crossbar.transform.position = new Vector3(0f, 26f, 0f);
-			Util.Add<BoxCollider2D>(crossbar).size = new Vector2(12f, 1f);
+			Surface("Crossbar", new Vector3(0f, 26f, 0f), new Vector2(12f, 1f));
 			float ballY = BallPrefab.RADIUS - 0.05f;
 			if (factory)
 			{
-				var platform = Util.Make("Platform", null);
-				platform.layer = (int)eLayers.Environment;
-				platform.transform.position = new Vector3(0f, 3f, 0f);
-				Util.Add<BoxCollider2D>(platform).size = new Vector2(14f, 2f);
-				platform.AddComponent<SpriteMaskHelper>();
+				Surface("Platform", new Vector3(0f, 3f, 0f), new Vector2(14f, 2f)).AddComponent<SpriteMaskHelper>();
 				ballY += 4f;
 			}
 			var background = Util.Make("Background", null);
@@ -102,6 +92,20 @@ namespace Example
 
 			if (factory)
 				LevelObjects();
+		}
+
+		// A surface on Environment, which the mechs' and the camera's rays read, with a twin collider on Level, the layer the
+		// ball takes its ground normal from
+		static GameObject Surface(string name, Vector3 pos, Vector2 size)
+		{
+			var go = Util.Make(name, null);
+			go.layer = (int)eLayers.Environment;
+			go.transform.position = pos;
+			Util.Add<BoxCollider2D>(go).size = size;
+			var level = Util.Make(name + "Level", go.transform);
+			level.layer = (int)eLayers.Level;
+			Util.Add<BoxCollider2D>(level).size = size;
+			return go;
 		}
 
 		// A hoop: two sensors the ball passes through from above, a blocker under it, rims and a net
