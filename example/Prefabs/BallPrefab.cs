@@ -28,6 +28,7 @@ namespace Example
 			stuck.transform.localPosition = new Vector3(0f, RADIUS * 0.8f, 0f);
 			var stuckCollider = stuck.AddComponent<CircleCollider2D>();
 			stuckCollider.radius = RADIUS * 0.3f;
+			go.AddComponent<RigidBodyCenter>(); // the centre of mass back in the middle, where the stuck detector's collider moved it from
 
 			Util.Add<VelocitySound>(go, "m_data", new[]
 			{

@@ -1,7 +1,7 @@
 // The mech prefab, as Mech and its parts look it up: the body (Rigidbody2D, two WheelJoint2Ds whose connected
 // bodies are the wheels, PhotonView, VelocitySound, TeamId), the interior (floor, walls, the trigger tagged Mech,
 // the ten switches tagged Control, a spawn point), thruster and magnet arm with their AnimStateMachines, the magnet
-// hand trigger (MechMagnetBallTrigger), attachment bodies, facade, random parts and a few moving parts.
+// hand trigger (MechMagnetBallTrigger), attachment bodies, facade, head, random parts and a few moving parts.
 // Local units: the body's origin is the interior floor's top; the wheels hang 3 below it (6 when raised).
 using System.Collections.Generic;
 using UnityEngine;
@@ -146,9 +146,15 @@ namespace Example
 			hull.AddComponent<SpriteRenderer>().sprite = Util.Sprite("Hull");
 			Util.Add<TeamSprite>(hull, "m_colours", new[] { new Color(0.8f, 0.2f, 0.2f), new Color(0.2f, 0.4f, 0.9f), Color.grey }, "m_sprites", new Sprite[0]);
 
-			// Facade (the outer shell that hides the interior while nobody is inside)
+			// Facade (the outer shell that hides the interior while nobody is inside; a replay shows it, drawn over the players)
 			var facade = Util.Make("Facade", t);
 			facade.AddComponent<SpriteRenderer>().sprite = Util.Sprite("Facade");
+			Util.Add<ReplaySpriteOrderOverride>(facade, "m_replaySortOrder", 50);
+			// The head, kept in place while a replay plays
+			var head = Util.Make("Head", t);
+			head.transform.localPosition = new Vector3(0f, INTERIOR_HEIGHT + 1.5f, 0f);
+			head.AddComponent<SpriteRenderer>().sprite = Util.Sprite("Head");
+			head.AddComponent<MechHeadReplayFix>();
 			var facadeMask = Util.Child<ToJ.Mask>("FacadeMask", t);
 
 			// Random parts: one that shows by chance, a slot that shows one of its groups

@@ -409,6 +409,7 @@ namespace Example
 				o.WriteLine("  thruster " + thruster.GetComponent<AnimStateMachine>().GetStateName() + " angle " + F(thruster.eulerAngles.z)
 					+ "  magnet " + (mech.GetMagnetOn() ? "On" : "Off") + " angle " + F(arm.eulerAngles.z) + " hand " + Program.Pos(((Transform)Util.Get(mech, "m_magnetHand")).position)
 					+ "  has ball " + mech.GetHasBall() + "  height " + F(mech.MenuGetBodyHeightRatio()) + "  wheels: " + wheels);
+				o.WriteLine("  facade order " + go.transform.Find("Facade").GetComponent<SpriteRenderer>().sortingOrder + "  head " + Program.Pos(go.transform.Find("Head").localPosition));
 			}
 
 			Ball ball = SystemGame.GetBall();
