@@ -75,7 +75,7 @@ namespace Example
 		public static List<Component> CreateSystems()
 		{
 			var systems = new List<Component>();
-			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug", typeof(ImguiScreen)), "m_data", new SystemDebug.DebugData())); // + the host's screen for its OnGUI log
+			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug"), "m_data", new SystemDebug.DebugData()));
 			systems.Add(Util.Add<SystemSave>(Park("SystemSave")));
 			systems.Add(Util.Add<SystemTime>(Park("SystemTime")));
 			systems.Add(Util.Add<SystemPool>(Park("SystemPool")));

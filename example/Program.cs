@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using InControl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -78,6 +79,19 @@ namespace Example
 					Engine.Step(1);
 					break;
 				}
+				case "pad":
+					Pad(w);
+					break;
+				case "click":
+				{
+					// the IMGUI button that shows TEXT returns true when the next frame draws it
+					string text = string.Join(" ", w, 1, w.Length - 1);
+					GUI.PendingClicks.Add(text);
+					Engine.Step(1);
+					if (GUI.PendingClicks.Remove(text))
+						output.WriteLine("? no button " + text);
+					break;
+				}
 				case "show":
 					Show(output);
 					break;
@@ -91,10 +105,39 @@ namespace Example
 				case "quit":
 					return false;
 				default:
-					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, show, load SCENE, move NAME X Y, quit)");
+					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES, click TEXT, show, load SCENE, move NAME X Y, quit)");
 					break;
 			}
 			return true;
+		}
+
+		// Pads are numbered from 1 in the order they were attached; CONTROL is an InControl InputControlType name
+		static void Pad(string[] w)
+		{
+			string verb = w[1].ToLowerInvariant();
+			if (verb == "attach")
+			{
+				InputManager.AttachDevice(new InputDevice("Pad " + (InputManager.Devices.Count + 1)));
+				return;
+			}
+			InputDevice pad = InputManager.Devices[int.Parse(w[2]) - 1];
+			Action<float> set;
+			if (verb == "stick")
+			{
+				float x = Num(w[3]), y = Num(w[4]);
+				set = v => pad.SetLeftStick(x * v, y * v);
+			}
+			else if (verb == "press" || verb == "hold")
+			{
+				var control = (InputControlType)Enum.Parse(typeof(InputControlType), w[3], true);
+				set = v => pad.SetControl(control, v);
+			}
+			else
+				throw new ArgumentException("pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES");
+			set(1f);
+			Engine.Step(verb == "press" ? 1 : int.Parse(w[verb == "stick" ? 5 : 4]));
+			set(0f);
+			Engine.Step(1);
 		}
 
 		static void Move(string name, float x, float y, TextWriter output)

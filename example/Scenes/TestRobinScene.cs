@@ -14,17 +14,7 @@ namespace Example
 			cam.orthographic = true;
 			cam.orthographicSize = 10;
 
-			Util.Make("MenuPhotonTest", null, typeof(MenuPhotonTest), typeof(ImguiScreen));
-		}
-	}
-
-	// The host's screen for immediate-mode GUI: what OnGUI drew in the last frame (GUI.Drawn) is what is on screen, so the
-	// list is cleared each frame before OnGUI runs (LateUpdate comes just before it).
-	public class ImguiScreen : MonoBehaviour
-	{
-		void LateUpdate()
-		{
-			GUI.Drawn.Clear();
+			Util.Make("MenuPhotonTest", null, typeof(MenuPhotonTest));
 		}
 	}
 }

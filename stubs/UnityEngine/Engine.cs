@@ -51,6 +51,7 @@ namespace UnityEngine
                 MonoBehaviour.RunInvokes();
                 Coroutine.Run(Coroutine.Phase.Update);
                 MonoBehaviour.CallAll(m => m.LateUpdate);
+                GUI.Drawn.Clear();
                 MonoBehaviour.CallAll(m => m.OnGUI);
                 Coroutine.Run(Coroutine.Phase.EndOfFrame);
                 Object.ProcessDestroys();

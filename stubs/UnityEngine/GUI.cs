@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class GUI
     {
-        // Host API: texts of labels, buttons and fields drawn since the host last cleared the list.
+        // Host API: texts of labels, buttons and fields drawn by the last frame's OnGUI.
         public static readonly List<string> Drawn = new List<string>();
         // Host API: button texts to "click": the next Button drawn with that text returns true once.
         public static readonly List<string> PendingClicks = new List<string>();
