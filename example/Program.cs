@@ -120,6 +120,8 @@ namespace Example
 				InputManager.AttachDevice(new InputDevice("Pad " + (InputManager.Devices.Count + 1)));
 				return;
 			}
+			if (verb != "press" && verb != "hold" && verb != "stick")
+				throw new ArgumentException("pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES");
 			InputDevice pad = InputManager.Devices[int.Parse(w[2]) - 1];
 			Action<float> set;
 			if (verb == "stick")
@@ -127,13 +129,11 @@ namespace Example
 				float x = Num(w[3]), y = Num(w[4]);
 				set = v => pad.SetLeftStick(x * v, y * v);
 			}
-			else if (verb == "press" || verb == "hold")
+			else
 			{
 				var control = (InputControlType)Enum.Parse(typeof(InputControlType), w[3], true);
 				set = v => pad.SetControl(control, v);
 			}
-			else
-				throw new ArgumentException("pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES");
 			set(1f);
 			Engine.Step(verb == "press" ? 1 : int.Parse(w[verb == "stick" ? 5 : 4]));
 			set(0f);
