@@ -75,13 +75,14 @@ namespace Example
 		public static List<Component> CreateSystems()
 		{
 			var systems = new List<Component>();
-			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug", typeof(ImguiScreen)), "m_data", new SystemDebug.DebugData())); // + the host's screen for its OnGUI log
+			systems.Add(Util.Add<SystemDebug>(Park("SystemDebug"), "m_data", new SystemDebug.DebugData()));
 			systems.Add(Util.Add<SystemSave>(Park("SystemSave")));
 			systems.Add(Util.Add<SystemTime>(Park("SystemTime")));
 			systems.Add(Util.Add<SystemPool>(Park("SystemPool")));
 			// GAME_USE_STEAM=0: a build without Steam (no party; achievements pop up in game instead of in Steam's overlay)
 			systems.Add(Util.Add<SystemSteam>(Park("SystemSteam"), "m_useSteam", Environment.GetEnvironmentVariable("GAME_USE_STEAM") != "0"));
-			systems.Add(Util.Add<SystemNet>(Park("SystemNet")));
+			// with PUN's lag simulation overlay (debug key BackQuote+N), hidden like the cursor until then
+			systems.Add(Util.Add<SystemNet>(Util.Add<PhotonLagSimulationGui>(Park("SystemNet"), "Visible", false).gameObject));
 			systems.Add(Util.Add<SystemInput>(Park("SystemInput")));
 			systems.Add(Util.Add<SystemPlayers>(Park("SystemPlayers")));
 			systems.Add(CreateAudio());
@@ -359,7 +360,7 @@ namespace Example
 		{
 			var list = new List<PlayerPartData>();
 			for (int i = 0; i < count; ++i)
-				list.Add(new PlayerPartData { m_name = kind + (i + 1), m_color = color, m_depth = i, m_weight = 100f / (i + 1), m_node = node });
+				list.Add(new PlayerPartData { m_name = kind + (i + 1), m_color = color, m_depth = i, m_weight = 100f / (i + 1), m_node = node, m_linkedParts = new PlayerPartDataBase[0] });
 			return list;
 		}
 	}
