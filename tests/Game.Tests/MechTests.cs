@@ -79,8 +79,8 @@ namespace Tests
 		[Fact]
 		public void Player_SquishedBetweenAFastBodyAndTheGround_RespawnsAfterTheRespawnTime()
 		{
-			Arena.Start();
-			Player p = Play.P2;
+			Arena.Start(0, true, 0, 1, 1);
+			Player p = Arena.Player(2);    // the second player of team 1
 			int squishes = 0;
 			p.GetData().CallbackOnSquished += d => squishes++;
 			Arena.Place(p, new Vector2(10f, 0f));
@@ -97,7 +97,8 @@ namespace Tests
 			Assert.Equal("4", countdown.GetComponentInChildren<TextMesh>().text);
 			Arena.RunUntil(() => Play.State(p) == "Idle", 300);
 			Assert.InRange(Time.timeSinceLevelLoad, 10f, 11f);            // 5 s dead
-			Assert.True(((Vector2)p.transform.position - Systems.Game.GetPlayerSpawnPosition(p.GetData())).magnitude < 0.1f);
+			Vector2 spawn = (Vector2)Example.MechPrefab.SpawnPoint(SystemGame.GetMechs()[1]).position + Vector2.right;   // second of its team: one along
+			Assert.True(((Vector2)p.transform.position - spawn).magnitude < 0.1f);
 			Game.Frames(2);
 			Assert.Equal(Arena.Mech(1), p.GetInMech());
 		}
@@ -452,22 +453,6 @@ namespace Tests
 			Arena.Ball.GetComponent<Rigidbody2D>().velocity = new Vector2(120f, 0f);
 			Game.Frames(4);
 			Assert.NotEqual("Dead", Play.State(p));
-		}
-
-		[Fact]
-		public void Respawn_AtTheTeamsSpawnPointAfterTheRespawnTime()
-		{
-			Arena.Start(0, true, 0, 1, 1);
-			Player second = Arena.Player(2);
-			Vector2 spawn = Systems.Game.GetPlayerSpawnPosition(second.GetData());
-			Assert.Equal((Vector2)Example.MechPrefab.SpawnPoint(SystemGame.GetMechs()[1]).position + Vector2.right, spawn);   // second of its team: one along
-			second.SendMessage("RfcSquish");
-			Assert.Equal("Dead", Play.State(second));
-			Game.Frames(295);
-			Assert.Equal("Dead", Play.State(second));
-			Game.Frames(10);
-			Assert.Equal("Idle", Play.State(second));
-			Assert.True(((Vector2)second.transform.position - spawn).magnitude < 0.1f);
 		}
 	}
 }
