@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// A singleton that creates its own object the first time it is asked for and none exists
+// A Singleton<T> by another name (SystemLobby reaches SystemAudio as SingletonAuto<SystemAudio>); it creates no object of its own
 public class SingletonAuto<T> : Singleton<T> where T : MonoBehaviour
 {
 }

@@ -184,7 +184,7 @@ namespace Tests
 			Engine.Step(50);
 			Assert.Equal("Play a random arena", Arena.Text("Status"));
 			Assert.Equal(new[] { "Random", "Docks", "Factory" },
-				GameObject.Find("Arenas").GetComponentsInChildren<ListMenuItem>().Select(i => i.GetText()));
+				GameObject.Find("Arenas").GetComponentsInChildren<ListMenuItem>().Select(i => i.GetComponentInChildren<UnityEngine.UI.Text>().text));
 
 			Game.Press(KeyCode.DownArrow, KeyCode.Return);
 			Engine.Step(1);

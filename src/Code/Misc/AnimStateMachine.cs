@@ -1,16 +1,9 @@
 using System;
 using UnityEngine;
 
-// A StateMachine for animated objects: each state may play an animation clip on the object's SpriteAnim.
-// It starts in its first state (scripts read its state without ever setting one).
+// A StateMachine for animated objects. It starts in its first state (scripts read its state without ever setting one).
 public class AnimStateMachine : StateMachine
 {
-    // Optional clip played when entering the state of the same index (null: none)
-    [SerializeField]
-    private AnimationClip[] m_stateAnims = new AnimationClip[0];
-
-    private PowerTools.SpriteAnim m_anim;
-
     public void RegisterCallbacks( Action<string, string> onEnter, Action<string, string> onExit, Action<string> onUpdate )
     {
         m_actionsOnEnterState += onEnter;
@@ -47,17 +40,6 @@ public class AnimStateMachine : StateMachine
         base.Update();
     }
 
-    protected override void OnEnterState( int index )
-    {
-        AnimationClip clip = m_stateAnims.IsIndexValid( index ) ? m_stateAnims[index] : null;
-        if ( clip == null )
-            return;
-        if ( m_anim == null )
-            m_anim = GetComponentInChildren<PowerTools.SpriteAnim>();
-        if ( m_anim != null )
-            m_anim.Play( clip );
-    }
-
     // Takes the first state (quietly: callbacks are registered later) if none was set
     private void EnsureState()
     {
@@ -65,7 +47,6 @@ public class AnimStateMachine : StateMachine
         {
             m_state = 0;
             m_stateTime = 0f;
-            OnEnterState( 0 );
         }
     }
 }

@@ -35,11 +35,6 @@ public class StateMachine : MonoBehaviour
         m_actionsOnEnterState += onEnter;
     }
 
-    public void RegisterExitCallback( Action<string, string> onExit )
-    {
-        m_actionsOnExitState += onExit;
-    }
-
     public void RegisterUpdateCallback( Action<string> onUpdate )
     {
         m_actionsUpdateState += onUpdate;
@@ -87,7 +82,6 @@ public class StateMachine : MonoBehaviour
         m_state = index;
         m_stateTime = 0f;
         UpdateStateObjects();
-        OnEnterState( index );
 
         if ( m_actionsOnEnterState != null )
             m_actionsOnEnterState( oldName, newName );
@@ -169,10 +163,6 @@ public class StateMachine : MonoBehaviour
     //--------------------
     // Local
     //--------------------
-    protected virtual void OnEnterState( int index )
-    {
-    }
-
     private void UpdateStateObjects()
     {
         if ( m_stateObjects == null )

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 // A vertical menu of ListMenuItems driven by menu input: Up/Down move the selection over visible, enabled items,
 // MenuOk sends the selected item's message, Left/Right send its message + "Left"/"Right", MenuBack sends "MsgBack".
@@ -13,7 +12,7 @@ public class ListMenu : MonoBehaviour
 
     [SerializeField] private List<ListMenuItem> m_items = new List<ListMenuItem>();  // empty: the child items
     [SerializeField] private GameObject m_owner;
-    [SerializeField] private ListMenuItem m_itemPrefab;    // cloned by AddItem (none: a plain item with a Text)
+    [SerializeField] private ListMenuItem m_itemPrefab;    // cloned by AddItem
     [SerializeField] private bool m_menuActive = true;
 
     private bool m_initialised;
@@ -37,18 +36,8 @@ public class ListMenu : MonoBehaviour
     public void AddItem( ListMenuItemData data, bool select )
     {
         Initialise();
-        GameObject go;
-        if ( m_itemPrefab != null )
-        {
-            go = Instantiate( m_itemPrefab.gameObject );
-            go.SetActive( true );
-        }
-        else
-        {
-            go = new GameObject();
-            go.AddComponent<Text>();
-            go.AddComponent<ListMenuItem>();
-        }
+        GameObject go = Instantiate( m_itemPrefab.gameObject );
+        go.SetActive( true );
         go.name = data.m_text;
         go.transform.SetParent( transform, false );
 

@@ -2,10 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // An entry of a ListMenu: a label, the message sent when it is chosen, and a description of it.
-// Its id (for the owner's enum) is m_id, or the object's name when that is empty.
+// Its id (for the owner's enum) is the object's name.
 public class ListMenuItem : MonoBehaviour
 {
-    [SerializeField] protected string m_id = string.Empty;
     [SerializeField] protected Text m_text;
     [SerializeField] protected string m_message = string.Empty;
     [SerializeField] protected string m_description = string.Empty;
@@ -17,7 +16,7 @@ public class ListMenuItem : MonoBehaviour
 
     protected bool m_selected;
 
-    public string GetId() { return string.IsNullOrEmpty( m_id ) ? gameObject.name : m_id; }
+    public string GetId() { return gameObject.name; }
 
     public virtual bool GetEnabled() { return m_enabled; }
     public virtual void SetEnabled( bool enabled ) { m_enabled = enabled; UpdateVisuals(); }
@@ -31,7 +30,6 @@ public class ListMenuItem : MonoBehaviour
     public bool GetSelected() { return m_selected; }
     public void SetSelected( bool selected ) { m_selected = selected; UpdateVisuals(); }
 
-    public string GetText() { return m_text != null ? m_text.text : string.Empty; }
     public void SetText( string text )
     {
         if ( m_text != null )

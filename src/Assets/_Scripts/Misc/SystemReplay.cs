@@ -239,7 +239,7 @@ public class SystemReplay : Singleton<SystemReplay>
         data.m_mask = dataMask;
 
         int maskCount = 0;
-        for(int i = 0; i < (int)eReplayData.Count; ++i)
+        for(int i = 0; i < 10; ++i)
         {
             if(BitMask.IsSet((int)dataMask, i))
                 ++maskCount;

@@ -3,11 +3,11 @@ using UnityEngine;
 // Yield instructions for coroutines
 public static class Wait
 {
-    private static readonly WaitForEndOfFrame s_endOfFrame = new WaitForEndOfFrame();
+    private static readonly WaitForEndOfFrame m_endOfFrame = new WaitForEndOfFrame();
 
     public static WaitForEndOfFrame ForEndOfFrame()
     {
-        return s_endOfFrame;
+        return m_endOfFrame;
     }
 
     public static WaitForSeconds ForTime( float seconds )
