@@ -4,23 +4,12 @@ public enum CloudRegionCode { eu = 0, us = 1, asia = 2, jp = 3, none = 4, au = 5
 
 public enum PhotonLogLevel { ErrorsOnly, Informational }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, Others, AllBuffered }
 
 public enum ReceiverGroup : byte { Others = 0, All = 1, MasterClient = 2 }
 
 public enum EventCaching : byte { AddToRoomCache = 4, AddToRoomCacheGlobal = 5, RemoveFromRoomCache = 6 }
 
-public enum StatusCode
-{
-	SecurityExceptionOnConnect = 1022, ExceptionOnConnect = 1023, Disconnect = 1025, Exception = 1026, ExceptionOnReceive = 1039,
-	TimeoutDisconnect = 1040, DisconnectByServer = 1041, DisconnectByServerUserLimit = 1042, DisconnectByServerLogic = 1043
-}
+public enum StatusCode { Disconnect }
 
-public enum DisconnectCause
-{
-	DisconnectByServerUserLimit = StatusCode.DisconnectByServerUserLimit,
-	DisconnectByServerTimeout = StatusCode.DisconnectByServer,
-	DisconnectByServerLogic = StatusCode.DisconnectByServerLogic,
-	MaxCcuReached = 32757,
-	InvalidRegion = 32756
-}
+public enum DisconnectCause { DisconnectByServerUserLimit, DisconnectByServerTimeout, DisconnectByServerLogic, MaxCcuReached, InvalidRegion }

@@ -74,7 +74,7 @@ public static class PhotonNetwork
 			if (value == s_offline) return;
 			if (value && s_conn != Conn.Disconnected)
 			{
-				Debug.LogError("Can't start OFFLINE mode while connected!");
+				Debug.LogError("offlineMode: disconnect first");
 				return;
 			}
 			s_offline = value;
@@ -170,16 +170,8 @@ public static class PhotonNetwork
 
 	static bool StartConnect(CloudRegionCode region)
 	{
-		if (s_offline)
-		{
-			Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline.");
-			offlineMode = false;
-		}
-		if (s_conn != Conn.Disconnected)
-		{
-			Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'.");
-			return false;
-		}
+		if (s_offline) offlineMode = false;
+		if (s_conn != Conn.Disconnected) return false;
 		s_conn = Conn.Connecting;
 		s_region = region;
 		Deliver(() =>
@@ -233,33 +225,6 @@ public static class PhotonNetwork
 		if (wasInRoom) SendToAll("OnLeftRoom");
 	}
 
-	// A status the connection layer reports: Disconnect ends the connection; timeouts and server disconnects are failures.
-	internal static void StatusChanged(StatusCode status)
-	{
-		if (s_offline || s_conn == Conn.Disconnected) return;
-		switch (status)
-		{
-			case StatusCode.Disconnect:
-				DropConnection();
-				SendToAll("OnDisconnectedFromPhoton");
-				break;
-			case StatusCode.ExceptionOnConnect:
-			case StatusCode.SecurityExceptionOnConnect:
-			case StatusCode.Exception:
-			case StatusCode.ExceptionOnReceive:
-			case StatusCode.TimeoutDisconnect:
-			case StatusCode.DisconnectByServer:
-			case StatusCode.DisconnectByServerUserLimit:
-			case StatusCode.DisconnectByServerLogic:
-				DisconnectCause cause = status == StatusCode.DisconnectByServer ? DisconnectCause.DisconnectByServerTimeout : (DisconnectCause)(int)status;
-				bool wasConnecting = s_conn == Conn.Connecting;
-				DropConnection();
-				SendToAll(wasConnecting ? "OnFailedToConnectToPhoton" : "OnConnectionFail", cause);
-				SendToAll("OnDisconnectedFromPhoton");
-				break;
-		}
-	}
-
 	public static bool ReconnectAndRejoin()
 	{
 		if (s_offline || s_conn != Conn.Disconnected || s_lastRoomName == null) return false;
@@ -272,14 +237,7 @@ public static class PhotonNetwork
 			s_conn = Conn.Connected;
 			s_busy = false;
 			SendToAll("OnConnectedToPhoton");
-			Room found = s_serverRooms.Find(r => r.Name == roomName);
-			if (found == null)
-			{
-				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" });
-				return;
-			}
-			EnterRoom(found);
-			SendToAll("OnJoinedRoom");
+			JoinServerRoom(s_serverRooms.Find(r => r.Name == roomName), "OnPhotonJoinRoomFailed");
 		});
 		return true;
 	}
@@ -294,7 +252,7 @@ public static class PhotonNetwork
 	{
 		if (s_conn != Conn.Connected || s_room != null || s_busy || s_leaving)
 		{
-			Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations. Wait for callback: OnJoinedLobby or OnConnectedToMaster.");
+			Debug.LogError(operation + ": not connected, or in a room or on the way to one");
 			return false;
 		}
 		return true;
@@ -307,16 +265,7 @@ public static class PhotonNetwork
 
 	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers)
 	{
-		if (s_offline)
-		{
-			if (s_room != null)
-			{
-				Debug.LogError("CreateRoom failed. In offline mode you still have to leave a room to enter another.");
-				return false;
-			}
-			EnterOfflineRoom(roomName, roomOptions, true);
-			return true;
-		}
+		if (s_offline) return EnterOfflineRoom("CreateRoom", roomName, roomOptions);
 		if (!CanCallServer("CreateRoom")) return false;
 		s_busy = true;
 		string[] expected = expectedUsers == null ? null : (string[])expectedUsers.Clone();
@@ -326,7 +275,7 @@ public static class PhotonNetwork
 			string name = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
 			if (s_serverRooms.Exists(r => r.Name == name))
 			{
-				SendToAll("OnPhotonCreateRoomFailed", new object[] { (short)32766, "A game with the specified id already exist." });
+				SendToAll("OnPhotonCreateRoomFailed", new object[] { (short)32766, "a room of that name exists" });
 				return;
 			}
 			Room created = new Room(name, roomOptions);
@@ -341,19 +290,10 @@ public static class PhotonNetwork
 
 	public static bool JoinRoom(string roomName)
 	{
-		if (s_offline)
-		{
-			if (s_room != null)
-			{
-				Debug.LogError("JoinRoom failed. In offline mode you still have to leave a room to enter another.");
-				return false;
-			}
-			EnterOfflineRoom(roomName, null, true);
-			return true;
-		}
+		if (s_offline) return EnterOfflineRoom("JoinRoom", roomName, null);
 		if (string.IsNullOrEmpty(roomName))
 		{
-			Debug.LogError("JoinRoom failed. A roomname is required. If you don't know one, how will you join?");
+			Debug.LogError("JoinRoom: no room name");
 			return false;
 		}
 		if (!CanCallServer("JoinRoom")) return false;
@@ -361,53 +301,20 @@ public static class PhotonNetwork
 		Deliver(() =>
 		{
 			s_busy = false;
-			Room found = s_serverRooms.Find(r => r.Name == roomName);
-			if (found == null)
-			{
-				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" });
-			}
-			else if (!found.IsOpen)
-			{
-				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32764, "Game closed" });
-			}
-			else if (!found.HasSlotFor(s_player.UserId))
-			{
-				SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32765, "Game full" });
-			}
-			else
-			{
-				EnterRoom(found);
-				SendToAll("OnJoinedRoom");
-			}
+			JoinServerRoom(s_serverRooms.Find(r => r.Name == roomName), "OnPhotonJoinRoomFailed");
 		});
 		return true;
 	}
 
 	public static bool JoinRandomRoom()
 	{
-		if (s_offline)
-		{
-			if (s_room != null)
-			{
-				Debug.LogError("JoinRandomRoom failed. In offline mode you still have to leave a room to enter another.");
-				return false;
-			}
-			EnterOfflineRoom("offline room", null, true);
-			return true;
-		}
+		if (s_offline) return EnterOfflineRoom("JoinRandomRoom", "offline room", null);
 		if (!CanCallServer("JoinRandomRoom")) return false;
 		s_busy = true;
 		Deliver(() =>
 		{
 			s_busy = false;
-			Room found = s_serverRooms.Find(r => r.IsOpen && r.IsVisible && r.HasSlotFor(s_player.UserId));
-			if (found == null)
-			{
-				SendToAll("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
-				return;
-			}
-			EnterRoom(found);
-			SendToAll("OnJoinedRoom");
+			JoinServerRoom(s_serverRooms.Find(r => r.IsOpen && r.IsVisible && r.HasSlotFor(s_player.UserId)), "OnPhotonRandomJoinFailed");
 		});
 		return true;
 	}
@@ -416,7 +323,7 @@ public static class PhotonNetwork
 	{
 		if (s_room == null)
 		{
-			Debug.LogWarning("PhotonNetwork.LeaveRoom() called, while not in a room or while leaving.");
+			Debug.LogWarning("LeaveRoom: not in a room");
 			return false;
 		}
 		if (s_offline)
@@ -437,14 +344,38 @@ public static class PhotonNetwork
 		return true;
 	}
 
-	static void EnterOfflineRoom(string roomName, RoomOptions options, bool created)
+	// Offline, creating or joining a room makes a new local room at once (the local player is its master).
+	static bool EnterOfflineRoom(string operation, string roomName, RoomOptions options)
 	{
+		if (s_room != null)
+		{
+			Debug.LogError(operation + ": leave the offline room first");
+			return false;
+		}
 		s_room = new Room(roomName, options);
 		s_player.ID = 1;
 		s_room.m_players.Add(s_player);
 		s_room.m_masterClientId = 1;
 		s_room.m_nextActorId = 2;
-		if (created) SendToAll("OnCreatedRoom");
+		SendToAll("OnCreatedRoom");
+		SendToAll("OnJoinedRoom");
+		return true;
+	}
+
+	// The server's answer to a join: the player enters the room, or the failure callback gets a code and a reason
+	// (SystemNet reads the codes 32758, no room, and 32765, full).
+	static void JoinServerRoom(Room found, string failedCallback)
+	{
+		object[] failure = found == null ? new object[] { (short)32758, "no room to join" }
+			: !found.IsOpen ? new object[] { (short)32764, "the room is closed" }
+			: !found.HasSlotFor(s_player.UserId) ? new object[] { (short)32765, "the room is full" }
+			: null;
+		if (failure != null)
+		{
+			SendToAll(failedCallback, failure);
+			return;
+		}
+		EnterRoom(found);
 		SendToAll("OnJoinedRoom");
 	}
 
@@ -503,7 +434,7 @@ public static class PhotonNetwork
 	{
 		if (s_offline || s_room == null || eventCode >= 200)
 		{
-			if (!s_offline) Debug.LogWarning("RaiseEvent() failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
+			if (!s_offline) Debug.LogWarning("RaiseEvent " + eventCode + ": not in a room, or a code of 200 or more");
 			return false;
 		}
 		if (options == null) options = RaiseEventOptions.Default;
@@ -539,43 +470,29 @@ public static class PhotonNetwork
 			bool used = UnityEngine.Object.FindObjectsOfType<PhotonView>().Any(v => v.viewID == id);
 			if (!used) return id;
 		}
-		throw new Exception("AllocateViewID() failed. User " + owner + " is out of subIds, as all viewIDs are used.");
+		throw new Exception("AllocateViewID: player " + owner + " has no free view id");
 	}
 
 	public static void RemoveRPCs(PhotonPlayer targetPlayer)
 	{
 		// Buffered RPCs are not kept (no other client can join later), so there is nothing to remove.
 		if (targetPlayer != null && !isMasterClient && targetPlayer != s_player)
-			Debug.LogError("Error; Only the MasterClient can call RemoveRPCs for other players.");
+			Debug.LogError("RemoveRPCs: only the master client removes another player's RPCs");
 	}
 
 	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)
 	{
 		if (s_room == null)
 		{
-			Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
+			Debug.LogWarning("RPC " + methodName + ": not in a room");
 			return;
 		}
-		object[] args = parameters == null ? new object[0] : (object[])parameters.Clone();
-		PhotonPlayer sender = s_player;
-		switch (target)
-		{
-			case PhotonTargets.All:
-			case PhotonTargets.AllBuffered:
-				ExecuteRpc(view, methodName, args, sender);
-				break;
-			case PhotonTargets.MasterClient:
-				if (isMasterClient) ExecuteRpc(view, methodName, args, sender);
-				break;
-			case PhotonTargets.AllViaServer:
-			case PhotonTargets.AllBufferedViaServer:
-				Deliver(() => ExecuteRpc(view, methodName, args, sender));
-				break;
-		}
+		if (target != PhotonTargets.Others)    // (the others are nobody here)
+			ExecuteRpc(view, methodName, parameters ?? new object[0]);
 	}
 
-	// Calls the [PunRPC] method by name on the MonoBehaviours of the view's GameObject (PhotonMessageInfo appended if asked for).
-	static void ExecuteRpc(PhotonView view, string methodName, object[] args, PhotonPlayer sender)
+	// Calls the [PunRPC] method by name on the MonoBehaviours of the view's GameObject.
+	static void ExecuteRpc(PhotonView view, string methodName, object[] args)
 	{
 		if (view == null) return;
 		bool found = false;
@@ -587,26 +504,15 @@ public static class PhotonNetwork
 				foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (method.Name != methodName || !method.IsDefined(typeof(PunRPC), true)) continue;
-					ParameterInfo[] ps = method.GetParameters();
-					object[] callArgs = args;
-					if (ps.Length == args.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo))
-					{
-						callArgs = new object[ps.Length];
-						Array.Copy(args, callArgs, args.Length);
-						callArgs[args.Length] = new PhotonMessageInfo(sender, Time.time);
-					}
-					else if (ps.Length != args.Length)
-					{
-						continue;
-					}
+					if (method.GetParameters().Length != args.Length) continue;
 					found = true;
-					method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, callArgs, null);
+					method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
 				}
 			}
 		}
 		if (!found)
 		{
-			Debug.LogError("PhotonView with ID " + view.viewID + " has no method \"" + methodName + "\" marked with the [PunRPC](C#) or @PunRPC(JS) property! Args: " + string.Join(", ", args.Select(a => a == null ? "null" : a.GetType().Name)));
+			Debug.LogError("RPC " + methodName + ": no [PunRPC] method of that name and " + args.Length + " arguments on view " + view.viewID);
 		}
 	}
 
@@ -656,8 +562,9 @@ public class NetworkingPeer
 	public byte QuickResendAttempts;
 	public int SentCountAllowance = 7;
 
+	// The connection layer's report; the game passes only Disconnect, which ends an online connection.
 	public void OnStatusChanged(StatusCode statusCode)
 	{
-		PhotonNetwork.StatusChanged(statusCode);
+		if (!PhotonNetwork.offlineMode) PhotonNetwork.Disconnect();
 	}
 }

@@ -27,9 +27,4 @@ public class PhotonPlayer
 		PhotonNetwork.Deliver(() => PhotonNetwork.SendToAll("OnPhotonPlayerPropertiesChanged", new object[] { this, changed }));
 		return true;
 	}
-
-	public override string ToString()
-	{
-		return "#" + ID.ToString("00") + " '" + NickName + "'" + (IsMasterClient ? "(master)" : "");
-	}
 }

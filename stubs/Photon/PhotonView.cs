@@ -27,8 +27,6 @@ public class PhotonView : Photon.MonoBehaviour
 		}
 	}
 
-	public bool isSceneView { get { return viewID > 0 && ownerId == 0; } }
-
 	public PhotonPlayer owner
 	{
 		get
@@ -49,11 +47,6 @@ public class PhotonView : Photon.MonoBehaviour
 	{
 		PhotonNetwork.RPC(this, methodName, target, parameters);
 	}
-
-	public override string ToString()
-	{
-		return "View " + viewID + " on " + (gameObject != null ? gameObject.name : "GO==null") + (isSceneView ? " (scene)" : "");
-	}
 }
 
 // What OnPhotonSerializeView writes (isWriting) or reads (isReading): a queue of values.
@@ -69,7 +62,7 @@ public class PhotonStream
 	{
 		if (!m_write)
 		{
-			Debug.LogError("Error: you cannot write/send to a stream that is in reading mode");
+			Debug.LogError("SendNext: the stream is being read");
 			return;
 		}
 		m_data.Enqueue(obj);
@@ -79,7 +72,7 @@ public class PhotonStream
 	{
 		if (m_write)
 		{
-			Debug.LogError("Error: you cannot read this stream that you are writing!");
+			Debug.LogError("ReceiveNext: the stream is being written");
 			return null;
 		}
 		return m_data.Dequeue();
@@ -88,19 +81,4 @@ public class PhotonStream
 
 public struct PhotonMessageInfo
 {
-	readonly double m_timestamp;
-	public readonly PhotonPlayer sender;
-
-	public PhotonMessageInfo(PhotonPlayer player, double timestamp)
-	{
-		sender = player;
-		m_timestamp = timestamp;
-	}
-
-	public double timestamp { get { return m_timestamp; } }
-
-	public override string ToString()
-	{
-		return string.Format("[PhotonMessageInfo: Sender='{1}' Senttime={0}]", timestamp, sender);
-	}
 }

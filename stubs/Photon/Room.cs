@@ -63,11 +63,6 @@ public class Room : RoomInfo
 	{
 		m_expectedUsers = new string[0];
 	}
-
-	public override string ToString()
-	{
-		return "Room: '" + Name + "' " + (IsVisible ? "visible" : "hidden") + "," + (IsOpen ? "open" : "closed") + " " + PlayerCount + "/" + MaxPlayers + " players.";
-	}
 }
 
 public class RoomOptions
@@ -96,17 +91,12 @@ public class FriendInfo
 	public bool IsOnline { get; internal set; }
 	public string Room { get; internal set; }
 	public bool IsInRoom { get { return IsOnline && !string.IsNullOrEmpty(Room); } }
-	public override string ToString()
-	{
-		return UserId + "\t is: " + (!IsOnline ? "offline" : (IsInRoom ? "playing" : "on master"));
-	}
 }
 
 public class AuthenticationValues
 {
 	public string UserId;
 	public AuthenticationValues(string userId) { UserId = userId; }
-	public override string ToString() { return "AuthenticationValues UserId: " + UserId; }
 }
 
 // PhotonServerSettings asset: the region used by ConnectUsingSettings (none = best region by ping).
