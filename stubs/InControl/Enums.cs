@@ -14,10 +14,9 @@ namespace InControl
 	{
 		None = 0,
 		LeftStickUp = 1, LeftStickDown, LeftStickLeft, LeftStickRight,
-		RightStickUp, RightStickDown, RightStickLeft, RightStickRight,
 		DPadUp, DPadDown, DPadLeft, DPadRight,
 		Action1, Action2, Action3, Action4,
 		Back = 100, Start, Menu, Home, Command,
-		LeftStickX = 200, LeftStickY, RightStickX, RightStickY
+		LeftStickX = 200, LeftStickY
 	}
 }

@@ -66,14 +66,12 @@ namespace InControl
 		public string Name;
 		readonly Dictionary<InputControlType, InputControl> m_controls = new Dictionary<InputControlType, InputControl>();
 		public readonly TwoAxisInputControl LeftStick = new TwoAxisInputControl();
-		public readonly TwoAxisInputControl RightStick = new TwoAxisInputControl();
 		public ulong LastChangeTick { get; private set; }
 
 		public InputDevice(string name)
 		{
 			Name = name;
 			LeftStick.m_onChanged = () => ApplyStick(LeftStick, InputControlType.LeftStickLeft, InputControlType.LeftStickRight, InputControlType.LeftStickUp, InputControlType.LeftStickDown);
-			RightStick.m_onChanged = () => ApplyStick(RightStick, InputControlType.RightStickLeft, InputControlType.RightStickRight, InputControlType.RightStickUp, InputControlType.RightStickDown);
 		}
 
 		public InputControl GetControl(InputControlType type)
@@ -98,12 +96,6 @@ namespace InControl
 				case InputControlType.LeftStickRight: SetLeftStick(value, LeftStick.m_rawY); return;
 				case InputControlType.LeftStickUp: SetLeftStick(LeftStick.m_rawX, value); return;
 				case InputControlType.LeftStickDown: SetLeftStick(LeftStick.m_rawX, -value); return;
-				case InputControlType.RightStickX: SetRightStick(value, RightStick.m_rawY); return;
-				case InputControlType.RightStickY: SetRightStick(RightStick.m_rawX, value); return;
-				case InputControlType.RightStickLeft: SetRightStick(-value, RightStick.m_rawY); return;
-				case InputControlType.RightStickRight: SetRightStick(value, RightStick.m_rawY); return;
-				case InputControlType.RightStickUp: SetRightStick(RightStick.m_rawX, value); return;
-				case InputControlType.RightStickDown: SetRightStick(RightStick.m_rawX, -value); return;
 			}
 			SetRaw(type, value);
 		}
@@ -114,13 +106,6 @@ namespace InControl
 			LeftStick.m_rawX = Mathf.Clamp(x, -1f, 1f);
 			LeftStick.m_rawY = Mathf.Clamp(y, -1f, 1f);
 			ApplyStick(LeftStick, InputControlType.LeftStickLeft, InputControlType.LeftStickRight, InputControlType.LeftStickUp, InputControlType.LeftStickDown);
-		}
-
-		public void SetRightStick(float x, float y)
-		{
-			RightStick.m_rawX = Mathf.Clamp(x, -1f, 1f);
-			RightStick.m_rawY = Mathf.Clamp(y, -1f, 1f);
-			ApplyStick(RightStick, InputControlType.RightStickLeft, InputControlType.RightStickRight, InputControlType.RightStickUp, InputControlType.RightStickDown);
 		}
 
 		void ApplyStick(TwoAxisInputControl stick, InputControlType left, InputControlType right, InputControlType up, InputControlType down)

@@ -1,5 +1,4 @@
 // Stand-in for InControl's InputManager: the pads the host attaches; the active one is the one last used.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
@@ -12,17 +11,9 @@ namespace InControl
 		public static readonly ReadOnlyCollection<InputDevice> Devices = s_devices.AsReadOnly();
 		internal static ulong s_tick;
 
-		public static event Action<InputDevice> OnDeviceAttached;
-		public static event Action<InputDevice> OnDeviceDetached;
-
 		static InputManager()
 		{
-			Engine.OnReset += () =>
-			{
-				s_devices.Clear();
-				OnDeviceAttached = null;
-				OnDeviceDetached = null;
-			};
+			Engine.OnReset += () => s_devices.Clear();
 		}
 
 		// The attached device with the latest input; InputDevice.Null while none has had any.
@@ -44,7 +35,6 @@ namespace InControl
 		{
 			if (device == null || device == InputDevice.Null || s_devices.Contains(device)) return;
 			s_devices.Add(device);
-			if (OnDeviceAttached != null) OnDeviceAttached(device);
 		}
 	}
 }

@@ -18,7 +18,6 @@ namespace Moments
 		[SerializeField] int m_FramePerSecond = 15;
 		[SerializeField] int m_Repeat = 0;       // -1: play once, 0: loop forever, n: loop n times
 		[SerializeField] float m_BufferSize = 3f; // seconds kept
-		[SerializeField] string m_SaveFolder;
 
 		public Action OnPreProcessingDone;
 		public Action<int, float> OnFileSaveProgress;
@@ -40,11 +39,7 @@ namespace Moments
 
 		public RecorderState State { get { return m_State; } private set { m_State = value; } }
 
-		public string SaveFolder
-		{
-			get { return string.IsNullOrEmpty(m_SaveFolder) ? Application.persistentDataPath : m_SaveFolder; }
-			set { m_SaveFolder = value; }
-		}
+		public string SaveFolder { get { return Application.persistentDataPath; } }
 
 		public int Width { get { return m_Width; } }
 		public int Height { get { return m_AutoAspect ? AspectHeight() : m_Height; } }
@@ -55,10 +50,11 @@ namespace Moments
 		{
 			if (State == RecorderState.PreProcessing)
 			{
-				Debug.LogWarning("Attempting to setup the component during the pre-processing step.");
+				Debug.LogWarning("Recorder.Setup: a save is being prepared");
 				return;
 			}
-			FlushMemory();
+			m_Frames.Clear();
+			m_Time = 0f;
 			m_AutoAspect = autoAspect;
 			m_Width = Mathf.Max(8, width);
 			m_Height = Mathf.Max(8, height);
@@ -71,7 +67,7 @@ namespace Moments
 		{
 			if (State == RecorderState.PreProcessing)
 			{
-				Debug.LogWarning("Attempting to resume recording during the pre-processing step.");
+				Debug.LogWarning("Recorder.Record: a save is being prepared");
 				return;
 			}
 			State = RecorderState.Recording;
@@ -81,43 +77,28 @@ namespace Moments
 		{
 			if (State == RecorderState.PreProcessing)
 			{
-				Debug.LogWarning("Attempting to pause recording during the pre-processing step. The recorder is automatically paused when pre-processing.");
+				Debug.LogWarning("Recorder.Pause: a save is being prepared");
 				return;
 			}
 			State = RecorderState.Paused;
 		}
 
-		public void FlushMemory()
-		{
-			if (State == RecorderState.PreProcessing)
-			{
-				Debug.LogWarning("Attempting to flush memory during the pre-processing step.");
-				return;
-			}
-			m_Frames.Clear();
-			m_Time = 0f;
-		}
-
+		// Saves the recorded frames as a GIF named after the time
 		public void Save()
 		{
-			Save("GifCapture-" + DateTime.Now.ToString("yyyyMMddHHmmssffff"));
-		}
-
-		public void Save(string filename)
-		{
 			if (State == RecorderState.PreProcessing)
 			{
-				Debug.LogWarning("Attempting to save during the pre-processing step.");
+				Debug.LogWarning("Recorder.Save: a save is being prepared");
 				return;
 			}
 			if (m_Frames.Count == 0)
 			{
-				Debug.LogWarning("Nothing to save. Maybe you forgot to start the recorder?");
+				Debug.LogWarning("Recorder.Save: no frames recorded");
 				return;
 			}
 			State = RecorderState.PreProcessing;
 			Directory.CreateDirectory(SaveFolder);
-			m_savePath = Path.Combine(SaveFolder, filename + ".gif");
+			m_savePath = Path.Combine(SaveFolder, "GifCapture-" + DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".gif");
 			m_saveFrames = m_Frames.ToArray();
 			m_saveWidth = m_Width;
 			m_saveHeight = Height;

@@ -35,18 +35,14 @@ namespace PowerTools
 			}
 		}
 
-		// Events with a time in (from, to] (playing forward) or [to, from) (backward), with their one parameter if any
+		// Events with a time in (from, to] (playing forward) or [to, from) (backward), with their object parameter if any
 		void SendEvents(float from, float to)
 		{
 			foreach (AnimationEvent evt in m_clip.events)
 			{
 				bool passed = to >= from ? evt.time > from && evt.time <= to : evt.time < from && evt.time >= to;
 				if (!passed || string.IsNullOrEmpty(evt.functionName)) continue;
-				object arg = evt.objectReferenceParameter != null ? (object)evt.objectReferenceParameter
-					: !string.IsNullOrEmpty(evt.stringParameter) ? evt.stringParameter
-					: evt.intParameter != 0 ? (object)evt.intParameter
-					: evt.floatParameter != 0f ? (object)evt.floatParameter : null;
-				gameObject.SendMessage(evt.functionName, arg, SendMessageOptions.DontRequireReceiver);
+				gameObject.SendMessage(evt.functionName, evt.objectReferenceParameter, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 

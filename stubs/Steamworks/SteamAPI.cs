@@ -3,13 +3,10 @@ using System;
 
 namespace Steamworks
 {
-	public struct CSteamID : IEquatable<CSteamID>
+	public struct CSteamID
 	{
 		public ulong m_SteamID;
 		public CSteamID(ulong id) { m_SteamID = id; }
-		public bool Equals(CSteamID other) { return m_SteamID == other.m_SteamID; }
-		public override bool Equals(object other) { return other is CSteamID && Equals((CSteamID)other); }
-		public override int GetHashCode() { return m_SteamID.GetHashCode(); }
 		public override string ToString() { return m_SteamID.ToString(); }
 	}
 

@@ -23,9 +23,6 @@ namespace UnityEngine
         public float time { get; set; }
         public string functionName { get; set; }
         public Object objectReferenceParameter { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public string stringParameter { get; set; }
     }
 
     public class Animator : Behaviour

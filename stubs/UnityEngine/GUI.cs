@@ -10,12 +10,9 @@ namespace UnityEngine
         // Host API: button texts to "click": the next Button drawn with that text returns true once.
         public static readonly List<string> PendingClicks = new List<string>();
 
-        static GUI() { Engine.OnReset += () => { Drawn.Clear(); PendingClicks.Clear(); color = backgroundColor = contentColor = Color.white; enabled = true; }; }
+        static GUI() { Engine.OnReset += () => { Drawn.Clear(); PendingClicks.Clear(); color = Color.white; }; }
 
         public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
-        public static bool enabled { get; set; } = true;
 
         internal static bool Click(string text)
         {

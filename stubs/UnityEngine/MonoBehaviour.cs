@@ -139,15 +139,13 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (Coroutine co in m_routines.ToArray()) co.Finish(); }
 
         // ---- Invoke ----
-        sealed class PendingInvoke { public MonoBehaviour mb; public string method; public double at; public float repeat; public int frame; }
+        sealed class PendingInvoke { public MonoBehaviour mb; public string method; public double at; public int frame; }
         static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
 
-        public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        public void Invoke(string methodName, float time)
         {
-            s_invokes.Add(new PendingInvoke { mb = this, method = methodName, at = Time.time + Math.Max(0f, time), repeat = repeatRate, frame = Time.frameCount });
+            s_invokes.Add(new PendingInvoke { mb = this, method = methodName, at = Time.time + Math.Max(0f, time), frame = Time.frameCount });
         }
-        public void CancelInvoke() => s_invokes.RemoveAll(i => ReferenceEquals(i.mb, this));
 
         internal static void RunInvokes()
         {
@@ -155,8 +153,7 @@ namespace UnityEngine
             {
                 if (inv.mb.m_destroyed) { s_invokes.Remove(inv); continue; }
                 if (inv.frame >= Time.frameCount || Time.s_time + 1e-6 < inv.at) continue;
-                if (inv.repeat > 0f) { inv.at += inv.repeat; inv.frame = Time.frameCount; }
-                else s_invokes.Remove(inv);
+                s_invokes.Remove(inv);
                 MethodInfo m = MessageSet.Find(inv.mb.GetType(), inv.method);
                 if (m == null) Debug.LogError("Trying to Invoke method: " + inv.mb.GetType().Name + "." + inv.method + " couldn't be called.");
                 else CallMessage(inv.mb, m);

@@ -94,7 +94,7 @@ namespace UnityEngine
                 foreach (Component c in g.m_components)
                 {
                     c.m_destroyed = true;
-                    if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
+                    if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
                 g.m_destroyed = true;
             }
@@ -116,7 +116,6 @@ namespace UnityEngine
                 if (mb.m_running) { mb.m_running = false; MonoBehaviour.CallMessage(mb, mb.Msgs.OnDisable); }
                 if (mb.m_awoken && !mb.m_destroyed) { mb.m_awoken = false; MonoBehaviour.CallMessage(mb, mb.Msgs.OnDestroy); }
                 mb.StopAllCoroutines();
-                mb.CancelInvoke();
             }
             c.m_destroyed = true;
             c.m_gameObject?.m_components.Remove(c);

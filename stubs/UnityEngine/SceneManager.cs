@@ -30,7 +30,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         // Host API: the builder creates the scene's GameObjects. Its build index is the registration order.
         public static void RegisterScene(string name, Action build)
@@ -79,7 +78,6 @@ namespace UnityEngine.SceneManagement
             }
             Engine.Build(s_scenes[index].build);
             Raise(() => sceneLoaded?.Invoke(scene, mode));
-            if (mode == LoadSceneMode.Single) Raise(() => activeSceneChanged?.Invoke(old, scene));
         }
 
         static void Raise(Action a)
@@ -93,7 +91,6 @@ namespace UnityEngine.SceneManagement
             s_pending = null;
             sceneLoaded = null;
             sceneUnloaded = null;
-            activeSceneChanged = null;
         }
     }
 }

@@ -8,9 +8,6 @@ namespace UnityEngine
     {
         public int width;
         public int height;
-        public int refreshRate;
-
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
     public static class Screen
@@ -20,9 +17,9 @@ namespace UnityEngine
         static bool s_fullScreen = true;
         static readonly Resolution[] s_resolutions =
         {
-            new Resolution { width = 1280, height = 720, refreshRate = 60 },
-            new Resolution { width = 1600, height = 900, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1280, height = 720 },
+            new Resolution { width = 1600, height = 900 },
+            new Resolution { width = 1920, height = 1080 },
         };
 
         static Screen() { Engine.OnReset += () => { s_width = 1920; s_height = 1080; s_fullScreen = true; }; }
@@ -32,8 +29,7 @@ namespace UnityEngine
         public static bool fullScreen { get => s_fullScreen; set => s_fullScreen = value; }
         public static Resolution[] resolutions => (Resolution[])s_resolutions.Clone();
 
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        public static void SetResolution(int width, int height, bool fullscreen)
         {
             if (width <= 0 || height <= 0) return;
             s_width = width;
@@ -56,19 +52,15 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static int s_level = 5;
-        static QualitySettings() { Engine.OnReset += () => { s_level = 5; vSyncCount = 1; }; }
+        static QualitySettings() { Engine.OnReset += () => s_level = 5; }
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int vSyncCount { get; set; } = 1;
         public static int GetQualityLevel() => s_level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_level = Mathf.Clamp(index, 0, names.Length - 1); }
     }
 
-    public enum CursorLockMode { None = 0 }
-
     public static class Cursor
     {
-        static Cursor() { Engine.OnReset += () => { visible = true; lockState = CursorLockMode.None; }; }
+        static Cursor() { Engine.OnReset += () => visible = true; }
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
     }
 }
