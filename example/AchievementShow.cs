@@ -1,20 +1,13 @@
 // `show` extras for achievements and the commentator: the unlocked achievements and the progress of the others,
-// and the comment playing (its clip, named after the cue) and queued. Registered with Program.ShowExtras when this assembly loads.
+// and the comment playing (its clip, named after the cue) and queued.
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Example
 {
 	public static class AchievementShow
 	{
-		[ModuleInitializer]
-		internal static void Register()
-		{
-			Program.ShowExtras.Add(Write);
-		}
-
 		public static void Write(TextWriter o)
 		{
 			var profile = Singleton<SystemAchievements>.GetValid() ? (AchievementProfile)Util.Get(Systems.Achievements, "m_profile") : null;

@@ -20,7 +20,6 @@ namespace Example
 
 			SceneManager.RegisterScene(FIRST_SCENE, MenuScene.Build);
 			RegisterOtherScenes();
-			ArenaScene.AddShowExtras();
 
 			Prefabs.CreateRoot();
 			var systems = Prefabs.CreateSystems();
@@ -50,8 +49,6 @@ namespace Example
 			SceneManager.RegisterScene("SceneLoad", LoadScene.Build);
 			SceneManager.RegisterScene("SceneTestRobin", TestRobinScene.Build);
 			SceneManager.RegisterScene("SceneMenuJoin", MenuJoinScene.Build);
-			if (!Program.ShowExtras.Contains(LobbyScene.ShowPlayers))
-				Program.ShowExtras.Add(LobbyScene.ShowPlayers);
 			foreach (string arena in Prefabs.ARENA_SCENES)
 			{
 				string name = arena;

@@ -1,21 +1,14 @@
 // `show` extras for online play: the Photon connection and room, the Steam party (the players' network ids: LobbyScene.ShowPlayers' lines), and the
-// Photon test menu's IMGUI texts. Registered with Program.ShowExtras when this assembly loads.
+// Photon test menu's IMGUI texts.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Example
 {
 	public static class NetShow
 	{
-		[ModuleInitializer]
-		internal static void Register()
-		{
-			Program.ShowExtras.Add(Write);
-		}
-
 		public static void Write(TextWriter o)
 		{
 			SystemNet net = SystemNet.Get;

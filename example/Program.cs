@@ -1,6 +1,5 @@
 // The start: boots the game as Unity's player would and runs typed commands, one a line.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -10,9 +9,6 @@ namespace Example
 {
 	public static class Program
 	{
-		// Later issues add object states to `show` here
-		public static readonly List<Action<TextWriter>> ShowExtras = new List<Action<TextWriter>>();
-
 		public static int Main(string[] args)
 		{
 			TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
@@ -134,8 +130,11 @@ namespace Example
 				o.WriteLine("menu camera: " + Pos(CameraGameMenu.Get.transform.position) + "  size " + F(CameraGameMenu.Get.GetCamera().orthographicSize));
 			foreach (var mech in UnityEngine.Object.FindObjectsOfType<MenuMech>())
 				o.WriteLine("menu mech: " + Pos(mech.transform.position) + "  velocity " + Pos(mech.GetVelocity()));
-			foreach (var extra in ShowExtras)
-				extra(o);
+			AchievementShow.Write(o);
+			NetShow.Write(o);
+			ShowReplayMusic.Write(o);
+			LobbyScene.ShowPlayers(o);
+			ArenaScene.ShowGame(o);
 		}
 	}
 }

@@ -1,21 +1,13 @@
-// `show` extras for the goal replay, the replay GIF, the playing music and the debug system. Registered with
-// Program.ShowExtras when this assembly loads.
+// `show` extras for the goal replay, the replay GIF, the playing music and the debug system.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Example
 {
 	public static class ShowReplayMusic
 	{
-		[ModuleInitializer]
-		internal static void Register()
-		{
-			Program.ShowExtras.Add(Write);
-		}
-
 		static string F(object v) { return Program.F((float)v); }
 
 		public static void Write(TextWriter o)
@@ -24,12 +16,9 @@ namespace Example
 			if (replay != null && SystemGame.GetValid())
 			{
 				string state = SystemReplay.GetReplaying() ? "playing" : SystemReplay.GetRecording() ? "recording" : "idle";
-				float time = (float)Util.Get(replay, "m_time"), goal = (float)Util.Get(replay, "m_goalTime");
-				// the playback speed as UpdatePlayback applies it: times the curve around the goal
-				float speed = SystemReplay.GetPlaybackSpeed() * ((bool)Util.Get(replay, "m_replayCurveEnabled") && goal > 0f
-					? ((AnimationCurve)Util.Get(replay, "m_playbackSpeedCurve")).Evaluate(time - goal) : 1f);
-				o.WriteLine("replay: " + state + "  time " + Program.F(time) + " of " + F(Util.Get(replay, "m_timeEnd"))
-					+ (goal >= 0f ? "  goal at " + Program.F(goal) : "") + (SystemReplay.GetReplaying() ? "  speed " + Program.F(speed) : "")
+				float goal = (float)Util.Get(replay, "m_goalTime");
+				o.WriteLine("replay: " + state + "  time " + F(Util.Get(replay, "m_time")) + " of " + F(Util.Get(replay, "m_timeEnd"))
+					+ (goal >= 0f ? "  goal at " + Program.F(goal) : "") + (SystemReplay.GetReplaying() ? "  speed " + Program.F(SystemReplay.GetPlaybackSpeed()) : "")
 					+ "  replay active " + SystemGame.GetReplayActive());
 			}
 

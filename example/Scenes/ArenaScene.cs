@@ -344,20 +344,9 @@ namespace Example
 		}
 
 		// ---- show ----------------------------------------------------------------------------------------
-		static bool s_showAdded;
-
-		// Adds the match, player, mech and ball lines to the example's `show` (once)
-		public static void AddShowExtras()
-		{
-			if (s_showAdded)
-				return;
-			s_showAdded = true;
-			Program.ShowExtras.Add(ShowGame);
-		}
-
 		static string F(float v) { return Program.F(v); }
 
-		static void ShowGame(TextWriter o)
+		public static void ShowGame(TextWriter o)
 		{
 			if (Systems.Game == null)
 				return;

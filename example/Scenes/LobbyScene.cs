@@ -147,28 +147,9 @@ namespace Example
 				LevelControls controls = SystemLobby.GetLevelControls();
 				o.WriteLine("lobby: " + Systems.Lobby.GetReadyState()
 					+ "  levers A " + OnOff(controls, eControl.LevelA) + " C " + OnOff(controls, eControl.LevelC) + " D " + OnOff(controls, eControl.LevelD)
-					+ "  wheel " + WheelText(GameObject.Find("ArenaWheel")));
+					+ "  wheel " + Program.F(((Transform)Util.Get(Systems.Lobby, "m_arenaSelectWheel")).eulerAngles.z)
+					+ "  arena id " + Util.Get(Systems.Lobby, "m_arenaId"));   // (set when the lobby ends, from the wheel; -1: random)
 			}
-		}
-
-		// The wheel's angle and the arena it points at, read as SystemLobby reads it (sector 0: random)
-		static string WheelText(GameObject wheel)
-		{
-			if (wheel == null)
-				return "none";
-			float angle = wheel.transform.eulerAngles.z;
-			var arenas = Constants.Get.m_arenas;
-			float sector = 360f / (arenas.Count + 1);
-			string arena = "?";
-			for (int i = 0; i < arenas.Count + 1; i++)
-			{
-				if (Utils.IsWithinAngle(angle + sector * 0.5f, -i * sector, (-i + 1) * sector))
-				{
-					arena = i == 0 ? "random" : arenas[i - 1].m_name;
-					break;
-				}
-			}
-			return Program.F(angle) + " (" + arena + ")";
 		}
 
 		static string OnOff(LevelControls controls, eControl control)
