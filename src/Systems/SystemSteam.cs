@@ -31,7 +31,7 @@ public class SystemSteam : Singleton<SystemSteam>
 	public Action CallbackOnLeftPartyLobby;
 	public Action CallbackOnPartySizeChanged;
 
-	static bool s_initialized = false;
+	static bool m_initialized = false;
 
 	eLobbyState m_lobbyState = eLobbyState.None;
 	List<Member> m_members = new List<Member>();
@@ -48,23 +48,23 @@ public class SystemSteam : Singleton<SystemSteam>
 	//
 	public static bool Initialized
 	{
-		get { return s_initialized; }
+		get { return m_initialized; }
 	}
 
 	// Steam runs this game: it shows its own overlay (achievements and invites)
 	public static bool Enabled()
 	{
-		return s_initialized;
+		return m_initialized;
 	}
 
 	public static string GetSteamId()
 	{
-		return s_initialized ? SteamUser.GetSteamID().ToString() : string.Empty;
+		return m_initialized ? SteamUser.GetSteamID().ToString() : string.Empty;
 	}
 
 	public static string GetPersonaName()
 	{
-		return s_initialized ? SteamFriends.GetPersonaName() : string.Empty;
+		return m_initialized ? SteamFriends.GetPersonaName() : string.Empty;
 	}
 
 	//
@@ -241,10 +241,10 @@ public class SystemSteam : Singleton<SystemSteam>
 	void Awake()
 	{
 		SetSingleton();
-		if (m_instance == this && m_useSteam && !s_initialized)
+		if (m_instance == this && m_useSteam && !m_initialized)
 		{
-			s_initialized = SteamAPI.Init();
-			if (!s_initialized)
+			m_initialized = SteamAPI.Init();
+			if (!m_initialized)
 			{
 				Debug.LogWarning("Steam failed to initialise");
 			}
@@ -255,7 +255,7 @@ public class SystemSteam : Singleton<SystemSteam>
 	{
 		if (m_lobbyState == eLobbyState.Creating)
 		{
-			if (!s_initialized)
+			if (!m_initialized)
 			{
 				Debug.LogWarning("Steam: can't create a party lobby without Steam");
 				ClearLobby();
@@ -286,10 +286,10 @@ public class SystemSteam : Singleton<SystemSteam>
 
 	void OnDestroy()
 	{
-		if (m_instance == this && s_initialized)
+		if (m_instance == this && m_initialized)
 		{
 			SteamAPI.Shutdown();
-			s_initialized = false;
+			m_initialized = false;
 		}
 	}
 
