@@ -10,10 +10,13 @@ namespace InControl
 		static readonly List<InputDevice> s_devices = new List<InputDevice>();
 		public static readonly ReadOnlyCollection<InputDevice> Devices = s_devices.AsReadOnly();
 		internal static ulong s_tick;
+		// Every action is sampled each frame, as InControl's manager updates them, so WasPressed compares with the frame before.
+		internal static readonly List<PlayerAction> s_actions = new List<PlayerAction>();
 
 		static InputManager()
 		{
-			Engine.OnReset += () => s_devices.Clear();
+			Engine.OnReset += () => { s_devices.Clear(); s_actions.Clear(); };
+			Engine.OnBeginFrame += () => s_actions.ForEach(action => action.Sync());
 		}
 
 		// The attached device with the latest input; InputDevice.Null while none has had any.

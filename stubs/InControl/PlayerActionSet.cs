@@ -35,6 +35,7 @@ namespace InControl
 		internal PlayerAction(PlayerActionSet owner)
 		{
 			Owner = owner;
+			InputManager.s_actions.Add(this);
 		}
 
 		public void AddDefaultBinding(Key key)
@@ -105,8 +106,9 @@ namespace InControl
 			return codes;
 		}
 
-		public float Value { get { m_edge.Sync(ReadNow()); return m_edge.Current; } }
-		public float LastValue { get { m_edge.Sync(ReadNow()); return m_edge.Previous; } }
+		internal void Sync() { m_edge.Sync(ReadNow()); }
+		public float Value { get { Sync(); return m_edge.Current; } }
+		public float LastValue { get { Sync(); return m_edge.Previous; } }
 		public bool IsPressed { get { return Value != 0f; } }
 		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
 		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }

@@ -14,6 +14,8 @@ namespace UnityEngine
 
         // Raised by Reset: stand-ins with static state (physics, input, network...) clear it.
         internal static event Action OnReset;
+        // Raised at the start of each frame, after the input edges (InControl samples its actions).
+        internal static event Action OnBeginFrame;
 
         static bool s_quitSent;
         internal static int s_defer;
@@ -34,6 +36,7 @@ namespace UnityEngine
             {
                 Time.BeginFrame();
                 Input.BeginFrame();
+                OnBeginFrame?.Invoke();
                 MonoBehaviour.RunStarts();
                 double fdt = Time.fixedDeltaTime;
                 while (fdt > 0 && Time.s_fixedTime + fdt <= Time.s_time + 1e-6)
