@@ -35,7 +35,7 @@ namespace Steamworks
 
 		internal static void Check()
 		{
-			if (!s_initialized) throw new InvalidOperationException("Steamworks is not initialized.");
+			if (!s_initialized) throw new InvalidOperationException("SteamAPI.Init has not succeeded");
 		}
 
 		internal static string UserName

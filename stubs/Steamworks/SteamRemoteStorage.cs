@@ -23,7 +23,7 @@ namespace Steamworks
 		static string PathOf(string fileName)
 		{
 			if (string.IsNullOrEmpty(fileName) || fileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-				throw new ArgumentException("Invalid cloud file name: " + fileName);
+				throw new ArgumentException("cloud file name: " + fileName);
 			return Path.Combine(CloudFolder, fileName);
 		}
 

@@ -12,9 +12,9 @@ namespace UnityEngine
         // Unity's factory; the host uses it to make clips of a given length (lengthSamples / frequency seconds).
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            if (lengthSamples < 0) throw new ArgumentException("Length of created clip must be larger than 0");
-            if (channels <= 0) throw new ArgumentException("Number of channels in created clip must be greater than 0");
-            if (frequency <= 0) throw new ArgumentException("Frequency in created clip must be greater than 0");
+            if (lengthSamples < 0) throw new ArgumentException("AudioClip.Create: lengthSamples < 0");
+            if (channels <= 0) throw new ArgumentException("AudioClip.Create: channels <= 0");
+            if (frequency <= 0) throw new ArgumentException("AudioClip.Create: frequency <= 0");
             return new AudioClip { name = name, m_Samples = lengthSamples, m_Frequency = frequency };
         }
     }

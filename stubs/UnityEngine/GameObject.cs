@@ -167,7 +167,7 @@ namespace UnityEngine
         {
             bool found = MonoBehaviour.Send(this, methodName, value, false);
             if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver! (" + m_name + ")");
+                Debug.LogError("SendMessage " + methodName + ": no receiver on " + m_name);
         }
 
         // ---- find ----

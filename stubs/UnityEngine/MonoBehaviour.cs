@@ -125,7 +125,7 @@ namespace UnityEngine
             if (routine == null) { Debug.LogError("StartCoroutine: routine is null"); return null; }
             if (m_destroyed || !m_gameObject.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("StartCoroutine: " + name + " is inactive");
                 return null;
             }
             var co = new Coroutine(this, routine);
@@ -155,7 +155,7 @@ namespace UnityEngine
                 if (inv.frame >= Time.frameCount || Time.s_time + 1e-6 < inv.at) continue;
                 s_invokes.Remove(inv);
                 MethodInfo m = MessageSet.Find(inv.mb.GetType(), inv.method);
-                if (m == null) Debug.LogError("Trying to Invoke method: " + inv.mb.GetType().Name + "." + inv.method + " couldn't be called.");
+                if (m == null) Debug.LogError("Invoke: no method " + inv.mb.GetType().Name + "." + inv.method);
                 else CallMessage(inv.mb, m);
             }
         }

@@ -45,7 +45,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             if (IsNull(obj)) return;
-            if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
+            if (obj is Transform) { Debug.LogError("Destroy: a Transform goes only with its GameObject"); return; }
             if (t > 0f) s_timedDestroys.Add((obj, Time.s_time + t));
             else if (!s_destroyQueue.Contains(obj)) s_destroyQueue.Add(obj);
         }
@@ -157,7 +157,7 @@ namespace UnityEngine
 
         static Object Clone(Object original, Transform parent, bool worldStays, bool setPose, Vector3 pos, Quaternion rot)
         {
-            if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (IsNull(original)) throw new ArgumentException("Instantiate: original is null");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject srcGo = original as GameObject ?? (original as Component)?.m_gameObject;
             if (srcGo is null)

@@ -46,7 +46,7 @@ namespace UnityEngine.SceneManagement
         {
             if (s_scenes.FindIndex(s => s.name == sceneName) < 0)
             {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been registered.");
+                Debug.LogError("LoadScene: no scene " + sceneName + " registered");
                 return;
             }
             s_pending = sceneName;

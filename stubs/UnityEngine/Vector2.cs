@@ -14,8 +14,8 @@ namespace UnityEngine
 
         public float this[int index]
         {
-            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
+            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Vector2 index " + index); } }
+            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Vector2 index " + index); } }
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
