@@ -181,6 +181,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ArenaReloadedDuringTheGoalCelebration_TheNextArenasClockRuns()
+		{
+			Arena.Start();
+			Systems.OptionsData.SetExhibitionModeFlag(true);   // Showcase Mode: F5 reloads the arena
+			Arena.Score(0);
+			Game.Frames(2);
+			Assert.True(Systems.Time.Paused);                 // GuiGoal's pause
+			Game.Press(KeyCode.F5);
+			Arena.RunUntil(() => SystemGame.GetValid() && SystemGame.GetGameStarted(), 900);
+			float clock = Systems.Match.GetMatchTimer();
+			Game.Frames(60);
+			Assert.Equal(SystemMatch.eState.InProgress, Systems.Match.GetMatchState());
+			Assert.NotEqual(clock, Systems.Match.GetMatchTimer());
+		}
+
+		[Fact]
 		public void OwnGoal_ThePointGoesToTheOtherTeamAndGuiGoalSaysError()
 		{
 			Arena.Start();

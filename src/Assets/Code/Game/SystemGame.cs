@@ -276,6 +276,12 @@ public class SystemGame : Singleton<SystemGame>
 		{
 			SystemReplay.StopRecording();
 		}
+
+		// A pause left on (GuiGoal's, gone with the arena before it unpaused) must not hold the next arena's clock
+		if (Systems.Time != null)
+		{
+			Systems.Time.UnPauseGame();
+		}
 	}
 
 	void FixedUpdate()
