@@ -5,7 +5,7 @@ using Steamworks;
 
 // Keeps the local user's achievements (an AchievementProfile built from m_achievements), updates them,
 // and keeps what is unlocked and each achievement's progress in the save.
-// Unlocks are announced through CallbackOnUnlock (GuiManager shows them); with Steam, unlocks and stats go to Steam's user stats.
+// Unlocks are announced through CallbackOnUnlock (GuiManager shows them); with Steam, unlocks, progress and stats go to Steam's user stats.
 public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 {
 	[SerializeField] private List<AchievementData> m_achievements = new List<AchievementData>();
@@ -13,6 +13,7 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 	public Action<AchievementData> CallbackOnUnlock;
 
 	AchievementProfile m_profile = null;
+	Dictionary<string, int> m_progressShown = new Dictionary<string, int>();
 
 	static readonly string SAVE_PREFIX = "ach";
 
@@ -40,9 +41,23 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable
 		}
 	}
 
-	// Steam shows an achievement's progress from its stat (SetStat); the game's own progress is the profile's
+	// With Steam, its overlay shows the progress as AchievementData's tooltip says (21/42; a percentage when m_displayProgressMax is 0),
+	// each time the shown value changes, until the achievement is unlocked (the unlock shows itself)
 	public void SetProgress(AchievementData data, string userId, float progress)
 	{
+		if (!SystemSteam.Initialized || m_profile == null || m_profile.GetAchievementUnlocked(data.m_name))
+		{
+			return;
+		}
+		int max = data.m_displayProgressMax > 0 ? data.m_displayProgressMax : 100;
+		int current = Mathf.RoundToInt(progress * max);
+		int shown;
+		m_progressShown.TryGetValue(data.m_name, out shown);
+		if (current != shown)
+		{
+			m_progressShown[data.m_name] = current;
+			SteamUserStats.IndicateAchievementProgress(data.m_name, (uint)current, (uint)max);
+		}
 	}
 
 	public void SetStat(AchievementData data, string userId, float stat)

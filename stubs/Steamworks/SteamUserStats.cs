@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET's SteamUserStats: the signed-in user's achievements and stats, kept by StoreStats in
-// UserStats.txt in the cloud folder ("achievement NAME" and "stat NAME VALUE" lines). Steam's overlay shows each new unlock: printed here.
+// UserStats.txt in the cloud folder ("achievement NAME" and "stat NAME VALUE" lines). Steam's overlay shows each new unlock and the progress the game indicates: printed here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,6 +28,14 @@ namespace Steamworks
 		{
 			SteamAPI.Check();
 			s_changed["stat " + pchName] = "stat " + pchName + " " + fData.ToString(CultureInfo.InvariantCulture);
+			return true;
+		}
+
+		// Steam's overlay shows an achievement's progress: printed
+		public static bool IndicateAchievementProgress(string pchName, uint nCurProgress, uint nMaxProgress)
+		{
+			SteamAPI.Check();
+			Console.WriteLine("Steam overlay: achievement progress " + pchName + " " + nCurProgress + "/" + nMaxProgress);
 			return true;
 		}
 

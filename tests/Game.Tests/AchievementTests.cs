@@ -45,6 +45,7 @@ namespace Tests
 			Arena.Score(0);
 			Game.Frames(3);
 			Assert.Contains("Steam overlay: achievement unlocked WINS_1", Game.Log);   // Steam's overlay, not the game, shows it
+			Assert.Contains("Steam overlay: achievement progress GOALS_5 1/5", Game.Log);
 
 			Game.Boot(again: true);
 			Game.Frames(2);
