@@ -78,6 +78,9 @@ namespace Example
 				case "pad":
 					Pad(w);
 					break;
+				case "steam":
+					Steam(w);
+					break;
 				case "click":
 				{
 					// the IMGUI button that shows TEXT returns true when the next frame draws it
@@ -101,7 +104,7 @@ namespace Example
 				case "quit":
 					return false;
 				default:
-					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES, click TEXT, show, load SCENE, move NAME X Y, quit)");
+					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES, steam join|invite|leave NAME, click TEXT, show, load SCENE, move NAME X Y, quit)");
 					break;
 			}
 			return true;
@@ -134,6 +137,20 @@ namespace Example
 			Engine.Step(verb == "press" ? 1 : int.Parse(w[verb == "stick" ? 5 : 4]));
 			set(0f);
 			Engine.Step(1);
+		}
+
+		// What a friend does in their own Steam client; then the frames in which Steam's callbacks reach the game (an accepted
+		// invitation takes two: the request, then the lobby's answer) and its menus show them
+		static void Steam(string[] w)
+		{
+			switch (w[1].ToLowerInvariant())
+			{
+				case "join": Steamworks.SteamFriendClient.Join(w[2]); break;
+				case "invite": Steamworks.SteamFriendClient.Invite(w[2]); break;
+				case "leave": Steamworks.SteamFriendClient.Leave(w[2]); break;
+				default: throw new ArgumentException("steam join NAME, steam invite NAME, steam leave NAME");
+			}
+			Engine.Step(3);
 		}
 
 		static void Move(string name, float x, float y, TextWriter output)

@@ -4,8 +4,9 @@ using UnityEngine;
 using Steamworks;
 
 // Steam: the signed-in user (id and persona name) and the party lobby that friends join to play together.
-// The lobby is kept here: its members, owner and the data its owner publishes (region and home team of the
-// owner's room, menu game type, whether members may join).
+// The lobby is Steam's: its owner publishes in its data the region and home team of the owner's room and the menu game type;
+// its type says whether friends may join from their friends list. Steam's callbacks tell of members entering and leaving,
+// and of an invitation the user accepted.
 public class SystemSteam : Singleton<SystemSteam>
 {
 	public enum eLobbyState
@@ -33,15 +34,22 @@ public class SystemSteam : Singleton<SystemSteam>
 
 	static bool m_initialized = false;
 
+	static readonly string LOBBY_DATA_MENU_GAME_PUBLIC = "public";
+	static readonly string LOBBY_DATA_REGION = "region";
+	static readonly string LOBBY_DATA_HOME_TEAM = "hometeam";
+
 	eLobbyState m_lobbyState = eLobbyState.None;
+	CSteamID m_lobbyId;
 	List<Member> m_members = new List<Member>();
 	string m_ownerId = string.Empty;
 	bool m_friendsCanJoin = true;
 	bool m_dontAllowJoin = false;
-	bool m_menuGamePublic = false;
-	string m_partyRegion = string.Empty;
-	int m_partyHomeTeam = -1;
 	bool m_inviteOnCreated = false;
+
+	Callback<LobbyCreated_t> m_lobbyCreated;
+	Callback<LobbyEnter_t> m_lobbyEnter;
+	Callback<LobbyChatUpdate_t> m_lobbyChatUpdate;
+	Callback<GameLobbyJoinRequested_t> m_lobbyJoinRequested;
 
 	//
 	// User
@@ -75,12 +83,16 @@ public class SystemSteam : Singleton<SystemSteam>
 		return m_instance != null ? m_instance.m_lobbyState : eLobbyState.None;
 	}
 
-	// Created at the start of the next frame, as Steam answers; then CallbackOnCreatedPartyLobby
+	// Created when Steam answers, on a later frame (OnLobbyCreated); then CallbackOnCreatedPartyLobby
 	public static void CreateLobby()
 	{
 		if (m_instance != null && m_instance.m_lobbyState == eLobbyState.None)
 		{
 			m_instance.m_lobbyState = eLobbyState.Creating;
+			if (m_initialized)
+			{
+				SteamMatchmaking.CreateLobby(GetLobbyType(GetFriendsCanJoin()));
+			}
 		}
 	}
 
@@ -109,7 +121,7 @@ public class SystemSteam : Singleton<SystemSteam>
 		}
 		else if (GetLobbyState() != eLobbyState.None)
 		{
-			SteamFriends.ActivateGameOverlayInviteDialog(new CSteamID(ulong.Parse(m_instance.m_ownerId)));
+			SteamFriends.ActivateGameOverlayInviteDialog(m_instance.m_lobbyId);
 		}
 	}
 
@@ -161,7 +173,17 @@ public class SystemSteam : Singleton<SystemSteam>
 		if (m_instance != null)
 		{
 			m_instance.m_friendsCanJoin = friendsCanJoin;
+			if (m_instance.m_lobbyState == eLobbyState.Created)
+			{
+				SteamMatchmaking.SetLobbyType(m_instance.m_lobbyId, GetLobbyType(friendsCanJoin));
+			}
 		}
+	}
+
+	// Friends join from their friends list, or only by invitation
+	static ELobbyType GetLobbyType(bool friendsCanJoin)
+	{
+		return friendsCanJoin ? ELobbyType.k_ELobbyTypeFriendsOnly : ELobbyType.k_ELobbyTypePrivate;
 	}
 
 	public static bool GetDontAllowJoin()
@@ -177,23 +199,21 @@ public class SystemSteam : Singleton<SystemSteam>
 		}
 	}
 
+	// The leader's menu game type (a member's menu follows it)
 	public static bool GetMenuGamePublic()
 	{
-		return m_instance != null && m_instance.m_menuGamePublic;
+		return GetLobbyData(LOBBY_DATA_MENU_GAME_PUBLIC) == "1";
 	}
 
 	public static void SetMenuGamePublic(bool menuGamePublic)
 	{
-		if (m_instance != null)
-		{
-			m_instance.m_menuGamePublic = menuGamePublic;
-		}
+		SetLobbyData(LOBBY_DATA_MENU_GAME_PUBLIC, menuGamePublic ? "1" : "0");
 	}
 
 	// The leader's id once the leader has published its room's region (members join that room); empty before
 	public static string GetPartyId()
 	{
-		if (m_instance == null || m_instance.m_lobbyState != eLobbyState.Joined || string.IsNullOrEmpty(m_instance.m_partyRegion))
+		if (GetLobbyState() != eLobbyState.Joined || string.IsNullOrEmpty(GetPartyRegion()))
 		{
 			return string.Empty;
 		}
@@ -202,30 +222,41 @@ public class SystemSteam : Singleton<SystemSteam>
 
 	public static string GetPartyRegion()
 	{
-		return m_instance != null ? m_instance.m_partyRegion : string.Empty;
+		return GetLobbyData(LOBBY_DATA_REGION);
 	}
 
 	public static int GetPartyHomeTeam()
 	{
-		return m_instance != null ? m_instance.m_partyHomeTeam : -1;
+		string homeTeam = GetLobbyData(LOBBY_DATA_HOME_TEAM);
+		return string.IsNullOrEmpty(homeTeam) ? -1 : int.Parse(homeTeam);
 	}
 
 	// The leader publishes its room's region and home team for the members to follow
 	public static void OnPartyHostJoinedRoom(string region, int homeTeam)
 	{
-		if (m_instance != null && m_instance.m_lobbyState == eLobbyState.Created)
-		{
-			m_instance.m_partyRegion = region;
-			m_instance.m_partyHomeTeam = homeTeam;
-		}
+		SetLobbyData(LOBBY_DATA_REGION, region);
+		SetLobbyData(LOBBY_DATA_HOME_TEAM, homeTeam.ToString());
 	}
 
 	public static void OnPartyHostLeftRoom()
 	{
-		if (m_instance != null && m_instance.m_lobbyState == eLobbyState.Created)
+		SetLobbyData(LOBBY_DATA_REGION, string.Empty);
+		SetLobbyData(LOBBY_DATA_HOME_TEAM, string.Empty);
+	}
+
+	// The lobby owner's data (empty out of a lobby)
+	static string GetLobbyData(string key)
+	{
+		eLobbyState state = GetLobbyState();
+		return state == eLobbyState.Created || state == eLobbyState.Joined ? SteamMatchmaking.GetLobbyData(m_instance.m_lobbyId, key) : string.Empty;
+	}
+
+	// Only the owner sets it
+	static void SetLobbyData(string key, string value)
+	{
+		if (GetLobbyState() == eLobbyState.Created)
 		{
-			m_instance.m_partyRegion = string.Empty;
-			m_instance.m_partyHomeTeam = -1;
+			SteamMatchmaking.SetLobbyData(m_instance.m_lobbyId, key, value);
 		}
 	}
 
@@ -248,39 +279,118 @@ public class SystemSteam : Singleton<SystemSteam>
 			{
 				Debug.LogWarning("Steam failed to initialise");
 			}
+			else
+			{
+				m_lobbyCreated = Callback<LobbyCreated_t>.Create(OnLobbyCreated);
+				m_lobbyEnter = Callback<LobbyEnter_t>.Create(OnLobbyEnter);
+				m_lobbyChatUpdate = Callback<LobbyChatUpdate_t>.Create(OnLobbyChatUpdate);
+				m_lobbyJoinRequested = Callback<GameLobbyJoinRequested_t>.Create(OnLobbyJoinRequested);
+			}
 		}
 	}
 
 	void Update()
 	{
-		if (m_lobbyState == eLobbyState.Creating)
+		if (m_initialized)
 		{
-			if (!m_initialized)
+			SteamAPI.RunCallbacks();
+		}
+		else if (m_lobbyState == eLobbyState.Creating)
+		{
+			Debug.LogWarning("Steam: can't create a party lobby without Steam");
+			ClearLobby();
+			if (CallbackOnLeftPartyLobby != null)
 			{
-				Debug.LogWarning("Steam: can't create a party lobby without Steam");
-				ClearLobby();
-				if (CallbackOnLeftPartyLobby != null)
-				{
-					CallbackOnLeftPartyLobby();
-				}
-				return;
+				CallbackOnLeftPartyLobby();
 			}
-			m_lobbyState = eLobbyState.Created;
-			m_ownerId = GetSteamId();
-			m_members.Add(new Member() { m_id = m_ownerId, m_name = GetPersonaName() });
-			if (CallbackOnCreatedPartyLobby != null)
+		}
+	}
+
+	//
+	// Steam's callbacks
+	//
+	// The lobby CreateLobby asked for (one cancelled since is left)
+	void OnLobbyCreated(LobbyCreated_t param)
+	{
+		CSteamID lobbyId = new CSteamID(param.m_ulSteamIDLobby);
+		if (m_lobbyState != eLobbyState.Creating)
+		{
+			SteamMatchmaking.LeaveLobby(lobbyId);
+			return;
+		}
+		m_lobbyState = eLobbyState.Created;
+		m_lobbyId = lobbyId;
+		ReadMembers();
+		if (CallbackOnCreatedPartyLobby != null)
+		{
+			CallbackOnCreatedPartyLobby();
+		}
+		if (CallbackOnPartySizeChanged != null)
+		{
+			CallbackOnPartySizeChanged();
+		}
+		if (m_inviteOnCreated)
+		{
+			m_inviteOnCreated = false;
+			InviteFriends();
+		}
+	}
+
+	// The user accepted a friend's invitation in the overlay: the user's own party lobby is left for the friend's
+	void OnLobbyJoinRequested(GameLobbyJoinRequested_t param)
+	{
+		ClearLobby();
+		m_lobbyState = eLobbyState.Joining;
+		m_lobbyId = param.m_steamIDLobby;
+		SteamMatchmaking.JoinLobby(m_lobbyId);
+	}
+
+	// Steam's answer to JoinLobby: a member of the friend's party, or none if the lobby has gone
+	void OnLobbyEnter(LobbyEnter_t param)
+	{
+		if (m_lobbyState != eLobbyState.Joining || param.m_ulSteamIDLobby != m_lobbyId.m_SteamID)
+		{
+			return;
+		}
+		if (param.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
+		{
+			Debug.LogWarning("Steam: can't enter the party lobby (" + param.m_EChatRoomEnterResponse + ")");
+			ClearLobby();
+			if (CallbackOnLeftPartyLobby != null)
 			{
-				CallbackOnCreatedPartyLobby();
+				CallbackOnLeftPartyLobby();
 			}
-			if (CallbackOnPartySizeChanged != null)
+			return;
+		}
+		m_lobbyState = eLobbyState.Joined;
+		ReadMembers();
+		if (CallbackOnJoinedPartyLobby != null)
+		{
+			CallbackOnJoinedPartyLobby();
+		}
+	}
+
+	// A member entered or left the lobby; if it was the leader of the party the user joined, the party ends
+	void OnLobbyChatUpdate(LobbyChatUpdate_t param)
+	{
+		if ((m_lobbyState != eLobbyState.Created && m_lobbyState != eLobbyState.Joined) || param.m_ulSteamIDLobby != m_lobbyId.m_SteamID)
+		{
+			return;
+		}
+		string leaderId = m_ownerId;
+		ReadMembers();
+		if (m_lobbyState == eLobbyState.Joined && m_members.Find(item => item.m_id == leaderId) == null)
+		{
+			ClearLobby();
+			if (CallbackOnLeftPartyLobby != null)
 			{
-				CallbackOnPartySizeChanged();
+				CallbackOnLeftPartyLobby();
 			}
-			if (m_inviteOnCreated)
-			{
-				m_inviteOnCreated = false;
-				InviteFriends();
-			}
+			return;
+		}
+		if (CallbackOnPartySizeChanged != null)
+		{
+			CallbackOnPartySizeChanged();
 		}
 	}
 
@@ -293,13 +403,28 @@ public class SystemSteam : Singleton<SystemSteam>
 		}
 	}
 
+	// The lobby's owner and members, as Steam has them
+	void ReadMembers()
+	{
+		m_ownerId = SteamMatchmaking.GetLobbyOwner(m_lobbyId).ToString();
+		m_members.Clear();
+		for (int i = 0; i < SteamMatchmaking.GetNumLobbyMembers(m_lobbyId); ++i)
+		{
+			CSteamID memberId = SteamMatchmaking.GetLobbyMemberByIndex(m_lobbyId, i);
+			m_members.Add(new Member() { m_id = memberId.ToString(), m_name = SteamFriends.GetFriendPersonaName(memberId) });
+		}
+	}
+
+	// Leaves the lobby at Steam (one being created is left when Steam answers)
 	void ClearLobby()
 	{
+		if (m_lobbyState > eLobbyState.Creating)
+		{
+			SteamMatchmaking.LeaveLobby(m_lobbyId);
+		}
 		m_lobbyState = eLobbyState.None;
 		m_members.Clear();
 		m_ownerId = string.Empty;
-		m_partyRegion = string.Empty;
-		m_partyHomeTeam = -1;
 		m_dontAllowJoin = false;
 		m_inviteOnCreated = false;
 	}

@@ -57,7 +57,7 @@ namespace Tests
 			Assert.Equal(new[] { "CANCEL", "Invite Friends", "Player (Leader)" }, texts);
 			Assert.Empty(SystemSteam.GetLobbyMemberNames());
 			Run("press tab", "frames 2");                                  // invite: Steam's dialog, nobody to invite
-			Assert.Contains("Steam overlay: invite friends to lobby " + SystemSteam.GetSteamId() + " (friends of Player: none)", Game.Log);
+			Assert.Contains("Steam overlay: invite friends to lobby " + Example.Util.Get(Systems.Steam, "m_lobbyId") + " (friends of Player: none)", Game.Log);
 
 			Systems.Net.SetPartyAllowJoin(false);                           // Options "Party Join" item
 			Assert.False(SystemSteam.GetFriendsCanJoin());
@@ -66,6 +66,75 @@ namespace Tests
 			Assert.Equal(SystemNet.ePartyState.None, Systems.Net.PartyState);
 			Assert.Equal(SystemSteam.eLobbyState.None, SystemSteam.GetLobbyState());
 			Assert.True(PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
+		}
+
+		// Boots to the main menu, the user's Steam friends Ann and Bob (the test clears them when done)
+		static void MenuWithFriends()
+		{
+			System.Environment.SetEnvironmentVariable("STEAM_FRIENDS", "Ann,Bob");
+			Menu();
+		}
+
+		static string[] PartyTexts()
+		{
+			return Object.FindObjectOfType<MenuParty>().GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).Where(t => t != "").OrderBy(t => t).ToArray();
+		}
+
+		[Fact]
+		public void Party_AFriendJoinsTheUsersParty_InviteOnlyByTheDialog_TheRoomExpectsThem()
+		{
+			MenuWithFriends();
+			try
+			{
+				Systems.Net.SetPartyAllowJoin(false);                       // Options: Invite Only
+				Run("press down", "press enter", "frames 2");              // Type: Private hosts the party, no invite dialog
+				Run("steam join Bob");
+				Assert.Contains("Steam: Bob can't join Player's lobby: it is invitation only", Game.Log);
+				Assert.Equal(1, Systems.Net.GetPartySize());
+				Run("press tab", "steam join Bob");                        // the dialog invites the friends it lists
+				Assert.Equal(2, Systems.Net.GetPartySize());
+				Assert.Equal(new[] { "Bob", "CANCEL", "Invite Friends", "Player (Leader)" }, PartyTexts());
+
+				Run("press up", "press enter", "frames 5");                // Play: the private room, sized and expecting the party
+				string bob = SystemSteam.GetLobbyPlayerIds().Single();
+				Assert.Contains("Creating room for party.  Friend ids: " + bob + ", ", Game.Log);
+				Assert.Equal(3, PhotonNetwork.room.MaxPlayers);
+				Assert.True(Systems.Net.GetWaitingForPartyToJoin());
+				Run("steam leave Bob");
+				Assert.Equal(1, Systems.Net.GetPartySize());
+				Assert.False(Systems.Net.GetWaitingForPartyToJoin());
+			}
+			finally { System.Environment.SetEnvironmentVariable("STEAM_FRIENDS", null); }
+		}
+
+		[Fact]
+		public void Party_TheUserJoinsAFriendsParty_WaitsForTheLeader_LeavesOrIsLeft()
+		{
+			MenuWithFriends();
+			try
+			{
+				Run("steam invite Bob");                                   // accepted in the overlay
+				Assert.Equal(SystemNet.ePartyState.Member, Systems.Net.PartyState);
+				Assert.Equal(SystemSteam.eLobbyState.Joined, SystemSteam.GetLobbyState());
+				Assert.Equal(new[] { "Bob (Leader)", "Invite Friends", "LEAVE", "Player" }, PartyTexts());
+				Run("frames 2");
+				Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text == "Waiting for party leader");
+				Assert.Equal("", SystemSteam.GetPartyId());                 // Bob's game publishes no room: nothing to join yet
+				Assert.Equal(SystemNet.eRoomState.None, Systems.Net.RoomState);
+
+				Run("press backspace", "frames 2");                        // the user leaves
+				Assert.Equal(SystemNet.ePartyState.None, Systems.Net.PartyState);
+				Assert.Equal(SystemSteam.eLobbyState.None, SystemSteam.GetLobbyState());
+
+				Run("steam invite Bob");
+				Assert.Equal(SystemNet.ePartyState.Member, Systems.Net.PartyState);
+				Run("steam leave Bob");                                    // the leader leaves: the party ends
+				Assert.Equal(SystemNet.ePartyState.None, Systems.Net.PartyState);
+				Assert.Equal(SystemSteam.eLobbyState.None, SystemSteam.GetLobbyState());
+				Run("steam join Zed");
+				Assert.Contains("Steam: Zed is not a friend of Player (STEAM_FRIENDS)", Game.Log);
+			}
+			finally { System.Environment.SetEnvironmentVariable("STEAM_FRIENDS", null); }
 		}
 
 		[Fact]
