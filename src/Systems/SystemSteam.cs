@@ -298,11 +298,7 @@ public class SystemSteam : Singleton<SystemSteam>
 		else if (m_lobbyState == eLobbyState.Creating)
 		{
 			Debug.LogWarning("Steam: can't create a party lobby without Steam");
-			ClearLobby();
-			if (CallbackOnLeftPartyLobby != null)
-			{
-				CallbackOnLeftPartyLobby();
-			}
+			LeaveParty();
 		}
 	}
 
@@ -355,11 +351,7 @@ public class SystemSteam : Singleton<SystemSteam>
 		if (param.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
 		{
 			Debug.LogWarning("Steam: can't enter the party lobby (" + param.m_EChatRoomEnterResponse + ")");
-			ClearLobby();
-			if (CallbackOnLeftPartyLobby != null)
-			{
-				CallbackOnLeftPartyLobby();
-			}
+			LeaveParty();
 			return;
 		}
 		m_lobbyState = eLobbyState.Joined;
@@ -381,11 +373,7 @@ public class SystemSteam : Singleton<SystemSteam>
 		ReadMembers();
 		if (m_lobbyState == eLobbyState.Joined && m_members.Find(item => item.m_id == leaderId) == null)
 		{
-			ClearLobby();
-			if (CallbackOnLeftPartyLobby != null)
-			{
-				CallbackOnLeftPartyLobby();
-			}
+			LeaveParty();
 			return;
 		}
 		if (CallbackOnPartySizeChanged != null)
@@ -412,6 +400,16 @@ public class SystemSteam : Singleton<SystemSteam>
 		{
 			CSteamID memberId = SteamMatchmaking.GetLobbyMemberByIndex(m_lobbyId, i);
 			m_members.Add(new Member() { m_id = memberId.ToString(), m_name = SteamFriends.GetFriendPersonaName(memberId) });
+		}
+	}
+
+	// Out of the lobby, and the party ends for the user
+	void LeaveParty()
+	{
+		ClearLobby();
+		if (CallbackOnLeftPartyLobby != null)
+		{
+			CallbackOnLeftPartyLobby();
 		}
 	}
 

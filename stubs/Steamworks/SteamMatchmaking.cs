@@ -35,7 +35,7 @@ namespace Steamworks
 		}
 
 		internal static readonly List<Lobby> s_lobbies = new List<Lobby>();
-		static ulong s_lastId = 0x0186000000000000UL; // a chat room's SteamID, lobby flag set
+		static ulong s_lastId = 0x0186000000000000UL; // lobby ids: a chat room's SteamID with the lobby flags
 
 		static SteamMatchmaking()
 		{
@@ -217,7 +217,6 @@ namespace Steamworks
 			{
 				LeaveAll(friend);
 				SteamMatchmaking.Lobby lobby = SteamMatchmaking.NewLobby(friend, ELobbyType.k_ELobbyTypeFriendsOnly);
-				lobby.m_invited.Add(SteamMatchmaking.User);
 				Console.WriteLine("Steam overlay: " + name + " invites " + SteamAPI.UserName + " to lobby " + lobby.m_id + ": accepted");
 				SteamAPI.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(lobby.m_id) });
 			}
