@@ -97,6 +97,15 @@ namespace Tests
 			}
 			Assert.Equal(2, Object.FindObjectsOfType<Player>().Length);
 			Assert.Contains("CHOOSE</color> YOUR", Arena.Text("Status"));
+
+			// the parts follow their attach nodes as an animation frame moves them, the first node (the body's) too
+			Transform visuals = players[0].GetGameObject().transform.Find("Visuals");
+			var nodes = visuals.GetComponent<PowerTools.SpriteAnimNodes>();
+			nodes.SetPosition(0, new Vector2(0.1f, 0.3f));
+			Engine.Step(1);
+			foreach (PlayerPartData part in players[0].GetPlayerParts())
+				if (part.m_node >= 0)
+					Assert.Equal(nodes.GetPosition(part.m_node), visuals.Find(part.m_name).position);
 		}
 
 		[Fact]

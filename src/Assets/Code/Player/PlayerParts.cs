@@ -106,6 +106,9 @@ public class PlayerParts : MonoBehaviour
 
 			case PlayerPartData.eColor.TeamDark:
 				return plrData.GetTeamId() < 0 ? Constants.Get.m_colorNoTeamDark : Constants.GetTeam( plrData.GetTeamId() ).m_playerColorDark;
+
+			case PlayerPartData.eColor.None:
+				return Color.white;
 		}
 
 		return plrData.GetSkinColor();
@@ -194,7 +197,7 @@ public class PlayerParts : MonoBehaviour
 			}
 
 			// update attach point
-			if ( data.m_partData.m_node > 0 )
+			if ( data.m_partData.m_node >= 0 )
 			{
 				data.m_sprite.transform.position = m_nodes.GetPosition( data.m_partData.m_node, false );
 			}
