@@ -196,6 +196,7 @@ public class CollisionEffect : MonoBehaviour
             }
             return;
         }
+        m_replaying = false;
 
         for (int i = 0; i < m_effectData.Length; ++i)
         {
@@ -382,7 +383,7 @@ public class CollisionEffect : MonoBehaviour
             for (int i = 0; i < numParticlesToPlay; ++i)
             {
                 float speed = particleSpeed * (1f - (UnityEngine.Random.value * toPlay.m_particleSpeedVar));
-                emitParams.velocity = transform.rotation * (Vector2.right * speed);
+                emitParams.velocity = toPlay.m_emitter.transform.rotation * (Vector3.forward * speed);
                 toPlay.m_emitter.Emit(emitParams, 1);
             }
         }
