@@ -196,6 +196,8 @@ public class Replayable : MonoBehaviour
     /// <param name="eventCallback"> The callback for when replay reaches that event</param>
     public void AddEventCallback(byte eventId, Action eventCallback)
     {
+        while (m_replayEventCallbacks.Count <= eventId)
+            m_replayEventCallbacks.Add(null);
         m_replayEventCallbacks[eventId] += eventCallback;
     }
     #endregion
@@ -338,7 +340,7 @@ public class Replayable : MonoBehaviour
                     if (doWrite)
                     {
                         // they are equal to 0,0 or 1,1 so if -1 was written it is safe to write adither 1
-                        if (Mathf.Abs(scale - curScale) > 10 || Mathf.Abs(scaleY - curScaleY) > 10)
+                        if (stream.Length > 0 && (Mathf.Abs(scale - curScale) > 10 || Mathf.Abs(scaleY - curScaleY) > 10))
                         {
                             WriteTime(stream, time);
                             stream.Write(BitConverter.GetBytes(scale), 0, LEN_SHORT);
