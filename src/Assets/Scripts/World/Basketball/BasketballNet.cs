@@ -70,7 +70,7 @@ public class BasketballNet : MonoBehaviour
                 for (int j = 0; j < m_links.Length; ++j)
                 {
                     int node = (int)m_links[j].x;
-                    if (endNode == node)
+                    if (endNode == node && m_linkBodys[j] != null)
                     {
                         SpringJoint2D spring = linkBody.AddComponent<SpringJoint2D>();
                         spring.autoConfigureConnectedAnchor = false;
@@ -90,7 +90,7 @@ public class BasketballNet : MonoBehaviour
         for (int i = 0; i < m_links.Length; i++)
         {
             int endNode = (int)m_links[i].y;
-            if(!System.Array.Exists(m_links, item => (int)item.x == endNode))
+            if(m_linkBodys[i] != null && !System.Array.Exists(m_links, item => (int)item.x == endNode))
             {
                 endNodeIds.Add(i);
             }
@@ -104,6 +104,11 @@ public class BasketballNet : MonoBehaviour
             float length = m_linkLengths[linkId];
             GameObject linkBody = m_linkBodys[linkId].gameObject;
 
+            if (!endNodeIds.Exists(item => item != linkId && m_links[item].y == endNode))
+            {
+                endNodeIds.RemoveAt(0);
+                continue;
+            }
             int otherLinkId = endNodeIds.Find(item => item != linkId && m_links[item].y == endNode);
             SpringJoint2D spring = linkBody.AddComponent<SpringJoint2D>();
             spring.autoConfigureConnectedAnchor = false;
