@@ -584,7 +584,7 @@ public class CameraGame : MonoBehaviour, ICameraGame
             m_timer -= Time.deltaTime;
             if( snap )
             {
-                m_timer = lerpTime;
+                m_timer = 0f;
             }
 
             float ratio = m_timer / lerpTime;
