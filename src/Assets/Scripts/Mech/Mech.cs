@@ -200,12 +200,12 @@ public class Mech : MonoBehaviour, IPunObservable
 
     public bool GetHadBallForTime(float minTimeHeld = 0.5f, float maxTimeHeld = float.MaxValue)
     {
-        return m_timeSinceBallGained > minTimeHeld && (m_hasBall || (!m_hasBall && m_timeSinceBallLost < 0.2f));
+        return m_timeSinceBallGained > minTimeHeld && m_timeSinceBallGained < maxTimeHeld && (m_hasBall || (!m_hasBall && m_timeSinceBallLost < 0.2f));
     }
 
     public bool GetLostBallForTime(float minTimeLost = 0.5f, float maxTimeLost = float.MaxValue)
     {
-        return m_timeSinceBallLost > minTimeLost && (!m_hasBall || (m_hasBall && m_timeSinceBallGained < 0.2f));
+        return m_timeSinceBallLost > minTimeLost && m_timeSinceBallLost < maxTimeLost && (!m_hasBall || (m_hasBall && m_timeSinceBallGained < 0.2f));
     }
 
     public float GetTimeSinceBallGained()
