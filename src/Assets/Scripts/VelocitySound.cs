@@ -74,7 +74,10 @@ public class VelocitySound : MonoBehaviour
 
         //dont play anything if we havent waited the min amount of time
         if(m_timeSincePlayed < m_minRepeatTime)
+        {
+            m_collisionMask = 0;
             return;
+        }
 
         //try to find a velocity change thats above the min velocity
         //use the highest it can find
