@@ -1344,7 +1344,7 @@ public class Player : MonoBehaviour
         {
             Transform bodyTr = SystemGame.GetMech(m_netRelativeBody - 1).transform;
             position -= (Vector2) bodyTr.position;
-            position = bodyTr.rotation * position;
+            position = Quaternion.Inverse(bodyTr.rotation) * position;
         }
 
         m_net.RPC(m_data.GetButtonA() ? "RfcStateJump" : "RfcState", PhotonTargets.Others, ConvertAnalogInput(m_data.GetMoveInput()),
@@ -1418,7 +1418,7 @@ public class Player : MonoBehaviour
         if (relativeBody > 0)
         {
             Transform bodyTr = SystemGame.GetMech(relativeBody - 1).transform;
-            remotePos = Quaternion.Inverse(bodyTr.rotation) * remotePos;
+            remotePos = bodyTr.rotation * remotePos;
             remotePos += (Vector2) bodyTr.position;
         }
 
