@@ -38,6 +38,23 @@ namespace Tests
 			Assert.Equal("Main", State);
 		}
 
+		// Back at once, on the CYLERIA logo, and in the title as the ball drops in: the main menu with its mech and title music, no intro ball
+		[Fact]
+		public void Intro_BackAnywhereEndsInTheMainMenuWithTheMechAndTheTitleMusic()
+		{
+			foreach (int frames in new[] { 1, 200, 470 })
+			{
+				Game.Boot();
+				Game.Frames(frames);
+				Game.Press(BACK);
+				Game.Frames(30);
+				Assert.Equal("Main", State);
+				Assert.NotNull(Object.FindObjectOfType<MenuMech>());
+				Assert.Null(GameObject.Find("IntroBall"));
+				Assert.True(Systems.Audio.GetIsActiveMusic(Constants.Get.m_musicTitle));
+			}
+		}
+
 		[Fact]
 		public void MainMenu_VShowsTheVersion_TheTypeItemCyclesTheGameType_PlayGoesThroughTheWipeToTheLobby()
 		{

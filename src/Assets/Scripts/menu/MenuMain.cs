@@ -419,6 +419,9 @@ public class MenuMain : MonoBehaviour
                     {
                         StopCoroutine(m_coroutine);
                     }
+                    m_imgCyleria.SetActive(false);
+                    m_mech.gameObject.SetActive(true);
+                    Systems.Main.PlayTitleMusic();
                     m_states.SetState(eState.Main);
                 }
             }
@@ -433,6 +436,8 @@ public class MenuMain : MonoBehaviour
                     {
                         StopCoroutine(m_coroutine);
                     }
+                    m_introBall.gameObject.SetActive(false);
+                    m_mech.gameObject.SetActive(true);
                     System.Array.ForEach(m_bars, item => item.StartTransition(2));
                     m_states.SetState(eState.Main);
                 }
