@@ -147,7 +147,7 @@ namespace Example
 		{
 			var clip = new AnimationClip();
 			clip.name = name;
-			clip.length = length;
+			clip.SetCurve("", typeof(SpriteRenderer), "m_Color.a", AnimationCurve.Linear(0f, 1f, length, 1f));   // opaque throughout: its last key sets the length
 			return clip;
 		}
 	}

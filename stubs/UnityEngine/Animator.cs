@@ -5,12 +5,19 @@ namespace UnityEngine
 {
     public class AnimationClip : Object
     {
-        float m_Length;
+        readonly Dictionary<(string, System.Type, string), AnimationCurve> m_Curves = new Dictionary<(string, System.Type, string), AnimationCurve>();
 
         public AnimationClip() { }
 
-        // Unity's length is read-only (from the clip's curves); the stand-in lets the host set it.
-        public float length { get => m_Length; set => m_Length = value; }
+        // Read-only, as in Unity: where the clip's curves end.
+        public float length { get { float end = 0f; foreach (var curve in m_Curves.Values) foreach (var key in curve.keys) end = Mathf.Max(end, key.time); return end; } }
+
+        // The curve for a property of the object at relativePath (null removes it); nothing is animated here.
+        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
+        {
+            if (curve == null) m_Curves.Remove((relativePath, type, propertyName));
+            else m_Curves[(relativePath, type, propertyName)] = curve;
+        }
 
         // Events a player of the clip sends to its GameObject when its time passes theirs (SpriteAnim does).
         List<AnimationEvent> m_Events = new List<AnimationEvent>();
