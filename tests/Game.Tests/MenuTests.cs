@@ -105,6 +105,26 @@ namespace Tests
 			Assert.Equal(7, Systems.OptionsData.MatchModeTimeLimit);
 		}
 
+		// With a second display attached and no display chosen before: choosing it and applying saves it
+		[Fact]
+		public void Options_ChoosingTheSecondDisplayAndApplyingSavesIt()
+		{
+			Display[] displays = Display.displays;
+			Display.displays = new[] { new Display(), new Display() };
+			try
+			{
+				BootToMenu();
+				Game.Press(DOWN, DOWN, OK, UP, UP, RIGHT);   // Options, then Display (above VSync and the Apply that is off)
+				Assert.Contains("Display: Secondary 1", Texts);
+				Game.Press(DOWN, DOWN, OK);   // Apply
+				Assert.Equal(1, PlayerPrefs.GetInt("UnitySelectMonitor", 0));
+			}
+			finally
+			{
+				Display.displays = displays;
+			}
+		}
+
 		[Fact]
 		public void Credits_PagesPlayWithTheirCameraMoves_ThenTheMainMenu()
 		{

@@ -462,7 +462,7 @@ public class MenuOptions : MonoBehaviour
         if( Display.displays.IsIndexValid( m_monitor ) )
         {
             Display display = Display.displays[m_monitor];
-            if( display != null && PlayerPrefs.GetInt( PLAYERPREFS_MONITOR, m_monitor ) != m_monitor )
+            if( display != null && PlayerPrefs.GetInt( PLAYERPREFS_MONITOR, 0 ) != m_monitor )
             {
                 PlayerPrefs.SetInt( PLAYERPREFS_MONITOR, m_monitor );
                 display.Activate();
