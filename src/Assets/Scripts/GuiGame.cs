@@ -139,7 +139,7 @@ public class GuiGame : MonoBehaviour {
 
     public void HideReplayGifControls() {
         if( m_replayGifControls.gameObject.activeSelf ) {
-            m_replayGifControls.StartTransition( GuiTransitionLerp.eType.In, () => {
+            m_replayGifControls.StartTransition( GuiTransitionLerp.eType.Out, () => {
                 m_replayGifControls.gameObject.SetActive( false );
             } );
         }
