@@ -155,7 +155,7 @@ public class GuiManager : Singleton<GuiManager>
 
 	public GuiStackItem GetGuiStackItem(string name)
 	{
-		return m_guiStack.FindLast( stackItem => stackItem.gameObject.name == name );
+		return m_guiStack.FindLast( stackItem => stackItem != null && stackItem.gameObject.name == name );
 	}
 
 	public Canvas GetCanvas()
