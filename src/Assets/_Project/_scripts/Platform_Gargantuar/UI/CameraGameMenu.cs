@@ -116,7 +116,7 @@ public class CameraGameMenu : MonoBehaviour, ICameraGame
 
 	public void SetCameraTarget( Vector2 position, float size, float lerpTime = 0.0f )
 	{
-		if ( position == m_targetOffset )
+		if ( position == m_targetOffset && size == m_targetSize )
 			return;
 
 		m_lerpStartPos = m_offset;
