@@ -9,8 +9,10 @@ public class GuiGifStatus : GuiStackItem {
     private string m_text = "Saving Gif...";
     private GuiTransitionLerp m_transition;
     private bool m_done;
+    private Moments.Recorder m_recorder;
 
     public void SetRecorder( Moments.Recorder recorder ) {
+        m_recorder = recorder;
         recorder.OnPreProcessingDone += OnReplayGifPreprocessingDone;
         recorder.OnFileSaveProgress += OnReplayGifProgress;
         recorder.OnFileSaved += OnReplayGifSaved;
@@ -49,6 +51,14 @@ public class GuiGifStatus : GuiStackItem {
         if( m_done ) {
             Invoke( "TransitionOut", 1f );
             m_done = false;
+        }
+    }
+
+    void OnDestroy() {
+        if( m_recorder != null ) {
+            m_recorder.OnPreProcessingDone -= OnReplayGifPreprocessingDone;
+            m_recorder.OnFileSaveProgress -= OnReplayGifProgress;
+            m_recorder.OnFileSaved -= OnReplayGifSaved;
         }
     }
 
