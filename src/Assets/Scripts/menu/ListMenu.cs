@@ -157,7 +157,7 @@ public class ListMenu : MonoBehaviour
             MoveSelection( 1 );
 
         ListMenuItem selected = m_items.IsIndexValid( m_selected ) ? m_items[m_selected] : null;
-        if ( selected != null && selected.GetEnabled() && !string.IsNullOrEmpty( selected.GetMessage() ) )
+        if ( selected != null && selected.GetSelectable() && !string.IsNullOrEmpty( selected.GetMessage() ) )
         {
             if ( SystemInput.GetMenuInputDown( eInputButton.MenuOk ) )
                 Send( selected.GetMessage() );
