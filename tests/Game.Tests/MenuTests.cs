@@ -38,6 +38,23 @@ namespace Tests
 			Assert.Equal("Main", State);
 		}
 
+		// Back at once, on the CYLERIA logo, and in the title as the ball drops in: the main menu with its mech and title music, no intro ball
+		[Fact]
+		public void Intro_BackAnywhereEndsInTheMainMenuWithTheMechAndTheTitleMusic()
+		{
+			foreach (int frames in new[] { 1, 200, 470 })
+			{
+				Game.Boot();
+				Game.Frames(frames);
+				Game.Press(BACK);
+				Game.Frames(30);
+				Assert.Equal("Main", State);
+				Assert.NotNull(Object.FindObjectOfType<MenuMech>());
+				Assert.Null(GameObject.Find("IntroBall"));
+				Assert.True(Systems.Audio.GetIsActiveMusic(Constants.Get.m_musicTitle));
+			}
+		}
+
 		[Fact]
 		public void MainMenu_VShowsTheVersion_TheTypeItemCyclesTheGameType_PlayGoesThroughTheWipeToTheLobby()
 		{
@@ -86,6 +103,26 @@ namespace Tests
 			Assert.Contains("Match Type: Goals", Texts);
 			Assert.Contains("Invite Only", Texts);
 			Assert.Equal(7, Systems.OptionsData.MatchModeTimeLimit);
+		}
+
+		// With a second display attached and no display chosen before: choosing it and applying saves it
+		[Fact]
+		public void Options_ChoosingTheSecondDisplayAndApplyingSavesIt()
+		{
+			Display[] displays = Display.displays;
+			Display.displays = new[] { new Display(), new Display() };
+			try
+			{
+				BootToMenu();
+				Game.Press(DOWN, DOWN, OK, UP, UP, RIGHT);   // Options, then Display (above VSync and the Apply that is off)
+				Assert.Contains("Display: Secondary 1", Texts);
+				Game.Press(DOWN, DOWN, OK);   // Apply
+				Assert.Equal(1, PlayerPrefs.GetInt("UnitySelectMonitor", 0));
+			}
+			finally
+			{
+				Display.displays = displays;
+			}
 		}
 
 		[Fact]
