@@ -105,8 +105,14 @@ namespace Tests
 			Assert.Equal("Main", State);
 		}
 
+		// A save edited to hold a type that saves don't (they hold int, float and string values)
+		class EditedSave : SaveStrategySteam
+		{
+			public EditedSave() { m_data["ver"] = new System.Version(1, 0); }
+		}
+
 		[Fact]
-		public void Save_MissingOrUnreadableStartsWithDefaultsAndALogLine()
+		public void Save_MissingUnreadableOrEditedStartsWithDefaultsAndALogLine()
 		{
 			Game.Boot();
 			Assert.Contains("Failed to Load Savegame", Game.Log);
@@ -117,6 +123,12 @@ namespace Tests
 			Game.Frames(30);
 			Assert.Contains("Failed to load save file", Game.Log);
 			Assert.Equal(eMatchMode.Timed, Systems.OptionsData.MatchMode);
+			Assert.Equal("Cyleria", State);
+
+			new EditedSave().Save();                                         // in the cloud and beside the game
+			Game.Boot(again: true);
+			Game.Frames(30);
+			Assert.Contains("Failed to load save file: System.Runtime.Serialization.SerializationException: Not a type that a save holds: System.Version", Game.Log);
 			Assert.Equal("Cyleria", State);
 		}
 	}
