@@ -166,14 +166,10 @@ public class SaveStrategySteam : SaveStrategyFile
 		}
 		catch (Exception ex) 
 		{
+			Debug.LogWarning(ex.ToString());
 
-			if (m_success)
-			{
-				Debug.LogWarning(ex.ToString());
-
-				m_log = "Failed to load cloud save";
-				m_success = false;
-			}
+			m_log = "Failed to load cloud save";
+			m_success = false;
 		}
 		finally 
 		{
