@@ -64,6 +64,7 @@ public class SaveHelper
         {
             // Failed to load save game - No save exists
             if(UnityEngine.Debug.isDebugBuild) { UnityEngine.Debug.Log( "Failed to load save game - No save exists" ); }
+            m_status = eStatus.Fail;
         }
     }
 
