@@ -101,6 +101,8 @@ public class SystemSave : Singleton<SystemSave>
 	private IEnumerator CoroutineSave()
 	{
 		yield return new WaitUntil(() => { return !m_processing; });
+
+		m_processing = true;
 		
 		SaveHelper saveHelper = new SaveHelper();
 		yield return StartCoroutine(saveHelper.CoroutineStartSave(m_saveVersion));
