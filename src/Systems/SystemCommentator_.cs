@@ -262,8 +262,8 @@ public class SystemCommentator : Singleton<SystemCommentator> {
 		if(m_playing == null) {
 			if(m_commentQueue.Count > 0) {
 				Comment comment = m_commentQueue[0];
-				PlayClip(comment);
 				m_commentQueue.Remove(comment);
+				PlayClip(comment);
 			} else if(m_timeTillIdleComment < 0.0f) {
 				
 				//Set this to a silly number to prevent it comment twice on state change

@@ -28,7 +28,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Queue_PriorityThenAge_InstantOnlyAndDismissDropped_InterruptClearsAndKeepsItsReply_RemotePlaysTheIndex()
+		public void Queue_PriorityThenAge_InstantOnlyAndDismissDropped_InterruptClearsAndKeepsItsReply_QueuedOnesGetRepliesToo_RemotePlaysTheIndex()
 		{
 			AchievementTests.BootWithoutSteam();
 			AchievementTests.SceneGame();
@@ -58,6 +58,11 @@ namespace Tests
 			Game.Frames(130);                                                  // the 2 s clip ends: the reply plays
 			Assert.StartsWith("Comment" + reply.CommentType + "_" + Comment.CommentatorNames[(int)reply.Commentator], Playing(c));
 			Assert.Empty(Queue(c));
+			data[(int)Comment.eCommentType.Squish].m_chanceOfReply = 1f;
+			c.AddCommentToQueue(Comment.eCommentType.Squish);                   // Wait: played from the queue after the reply, and replied to
+			Game.Frames(130);
+			Assert.StartsWith("CommentSquish_", Playing(c));
+			Assert.Contains(Assert.Single(Queue(c)).CommentType, new[] { Comment.eCommentType.ReplyAgree, Comment.eCommentType.ReplyDisagree, Comment.eCommentType.ReplyMisc });
 
 			// A client plays what the owner sends: cue index and clip index
 			var cues = (List<GameObject>)Example.Util.Get(c, "m_audioCues");
