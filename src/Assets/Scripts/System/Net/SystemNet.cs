@@ -1097,9 +1097,9 @@ public class SystemNet : Photon.PunBehaviour
                     friend = PhotonNetwork.Friends.Find(item => item.UserId == SystemSteam.GetPartyId());
                 }
 
-                if (friend == null)
+                if (friend == null || !friend.IsInRoom)
                 {
-                    if (PhotonNetwork.Friends != null)
+                    if (friend == null && PhotonNetwork.Friends != null)
                     {
                         string str = "Joining Party: can't find friend (" + SystemSteam.GetPartyId() + ") in list: ";
                         foreach (FriendInfo f in PhotonNetwork.Friends)
@@ -1109,7 +1109,7 @@ public class SystemNet : Photon.PunBehaviour
                         if (DEBUG_LOG) Debug.Log(str);
                     }
 
-                    //Couldn't find friend in found friend data, try again
+                    //Couldn't find friend in found friend data, or friend isn't in a room yet, try again
                     m_timeSinceRequestedFriendData += Time.deltaTime;
                     if (m_timeSinceRequestedFriendData > 1.0f)
                     {
