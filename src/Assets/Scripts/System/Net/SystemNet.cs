@@ -766,7 +766,7 @@ public class SystemNet : Photon.PunBehaviour
         {
             if (DEBUG_LOG) Debug.Log("OnPhotonRandomJoinFailed: " + codeAndMsg[0] + ": " + codeAndMsg[1]);
             Disconnect();
-            Systems.Gui.ShowPrompt("Error", "Failed to join room.\n\n" + GetDebugStringRoomState() + "\n\n" + codeAndMsg[0] + ": " + codeAndMsg[1], "Retry", JoinRandomRoom, "Cancel");
+            Systems.Gui.ShowPrompt("Error", "Failed to join room.\n\n" + GetDebugStringRoomState() + "\n\n" + codeAndMsg[0] + ": " + codeAndMsg[1], "Retry", StartMatchmakingPublic, "Cancel");
         }
     }
 
