@@ -70,10 +70,11 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Join_JumpOnAFreeKeyboard_AddsAPlayerWhoSpawnsWithRandomParts()
+		public void Join_JumpOnAFreeKeyboard_AddsAPlayerWhoSpawnsWithRandomParts_TheLobbyKnowsTheGuiCamera()
 		{
 			OpenLobby();
 			Assert.Contains("JUMP</color> TO JOIN", Arena.Text("Status"));
+			Assert.Same(Systems.Gui.GetCanvas().worldCamera, SystemLobby.GetCameraGUI());  // the GUI's camera, not the game camera
 
 			Game.Press(KeyCode.UpArrow);
 			Game.Press(KeyCode.UpArrow); // now P1's own jump: no second player

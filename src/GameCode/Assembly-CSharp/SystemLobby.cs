@@ -115,7 +115,7 @@ public class SystemLobby : Singleton<SystemLobby>
 			{
 				this.m_cameraGame = allCameras[i].GetComponent<CameraGame>();
 			}
-			bool flag2 = this.m_cameraGame != null;
+			bool flag2 = this.m_cameraGui == null && allCameras[i].GetComponent<CameraGame>() == null;
 			if (flag2)
 			{
 				this.m_cameraGui = allCameras[i];
