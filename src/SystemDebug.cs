@@ -116,7 +116,7 @@ public class SystemDebug : Singleton<SystemDebug>
 
 	public static void Log(int index, string message)
 	{
-		if( !m_enabled || m_instance == null )
+		if( !m_enabled || m_instance == null || WorkingData == null )
 		{
 			return;
 		}

@@ -59,6 +59,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DebugCombo_Online_TheNetsIndexedLineShows()
+		{
+			Game.Boot();
+			Systems.Net.StartMatchmakingPublic();                          // online, SystemNet writes its ping to slot 0 each frame
+			Game.Frames(5);
+			Press("BackQuote+R+H+B");
+			Press("BackQuote+D");
+			Assert.DoesNotContain("Exception", Game.Log);
+			Assert.Contains(GUI.Drawn, line => line.StartsWith("Data: Ping: "));
+		}
+
+		[Fact]
 		public void Music_TitleInTheMenu_QuietMixInTheMatch_FullMixAfterAGoal()
 		{
 			Game.Boot();
