@@ -583,6 +583,7 @@ public class SystemLobby : Singleton<SystemLobby>
 		if (flag)
 		{
 			Debug.LogWarning("Got duplicate RpcSpawnPlayer call. PlayerId: " + playerId + ", photonViewId: " + photonViewId);
+			return;
 		}
 		float t = Mathf.DeltaAngle(this.m_playerSpawnAngleMin, vel.GetDirectionAngle()) / Mathf.DeltaAngle(this.m_playerSpawnAngleMin, this.m_playerSpawnAngleMax);
 		Vector2 a = Vector2.Lerp(this.m_playerSpawnPositionMax, this.m_playerSpawnPositionMin, t);
