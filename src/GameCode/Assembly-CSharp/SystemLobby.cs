@@ -548,7 +548,7 @@ public class SystemLobby : Singleton<SystemLobby>
 		{
 			this.m_crusher.Play(this.m_animCrusher, 1f);
 		}
-		SystemAudio.Play("SoundLobbyCrusher", this.m_crusher.transform);
+		SystemAudio.Play("SoundLobbyCrusher", this.m_crusher != null ? this.m_crusher.transform : null);
 		this.m_crushing = true;
 		yield return new WaitForSeconds(Random.Range(0.01f, 0.16f));
 		CameraGame.Get.GetComponent<ScreenShake2D>().Shake(1f);
