@@ -287,7 +287,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
 			Debug.Log("Attempted to remove player that doesn't exist. Likely, they were removed by user before the assign id message came through. PlayerId: " + playerId);
 			return;
 		}
-		if (!Debug.isDebugBuild)
+		if (Debug.isDebugBuild)
 		{
 			Debug.Log("Removed Player. PlayerId: " + playerId);
 		}
