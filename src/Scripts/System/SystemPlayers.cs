@@ -341,6 +341,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
 			}
 			PlayerData playerData = this.m_playerById[localId];
 			playerData.AssignNetworkId(playerId, networkId);
+			this.m_playerById.Remove(localId);
 			this.m_playerById.Add(playerId, playerData);
 			Systems.Net.SendGlobalEvent(eNetEvent.SetPlayerTeam, ReceiverGroup.Others, new object[]
 			{
