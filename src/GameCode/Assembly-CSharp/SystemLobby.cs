@@ -115,7 +115,7 @@ public class SystemLobby : Singleton<SystemLobby>
 			{
 				this.m_cameraGame = allCameras[i].GetComponent<CameraGame>();
 			}
-			bool flag2 = this.m_cameraGame != null;
+			bool flag2 = this.m_cameraGui == null && allCameras[i].GetComponent<CameraGame>() == null;
 			if (flag2)
 			{
 				this.m_cameraGui = allCameras[i];
@@ -548,7 +548,7 @@ public class SystemLobby : Singleton<SystemLobby>
 		{
 			this.m_crusher.Play(this.m_animCrusher, 1f);
 		}
-		SystemAudio.Play("SoundLobbyCrusher", this.m_crusher.transform);
+		SystemAudio.Play("SoundLobbyCrusher", this.m_crusher != null ? this.m_crusher.transform : null);
 		this.m_crushing = true;
 		yield return new WaitForSeconds(Random.Range(0.01f, 0.16f));
 		CameraGame.Get.GetComponent<ScreenShake2D>().Shake(1f);
@@ -583,6 +583,7 @@ public class SystemLobby : Singleton<SystemLobby>
 		if (flag)
 		{
 			Debug.LogWarning("Got duplicate RpcSpawnPlayer call. PlayerId: " + playerId + ", photonViewId: " + photonViewId);
+			return;
 		}
 		float t = Mathf.DeltaAngle(this.m_playerSpawnAngleMin, vel.GetDirectionAngle()) / Mathf.DeltaAngle(this.m_playerSpawnAngleMin, this.m_playerSpawnAngleMax);
 		Vector2 a = Vector2.Lerp(this.m_playerSpawnPositionMax, this.m_playerSpawnPositionMin, t);
