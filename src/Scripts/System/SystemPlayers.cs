@@ -14,17 +14,17 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	public static void Reset()
 	{
-		if (Singleton<SystemPlayers>.m_instance == null)
+		if (m_instance == null)
 		{
 			//not created yet
 			return;
 		}
-		Singleton<SystemPlayers>.m_instance.ResetInternal();
+		m_instance.ResetInternal();
 	}
 
 	public static void SetAllUnready()
 	{
-		foreach (PlayerData p in Singleton<SystemPlayers>.m_instance.m_players)
+		foreach (PlayerData p in m_instance.m_players)
 		{
 			p.SetReady(false);
 		}
@@ -32,7 +32,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	public static void Rematch()
 	{
-		foreach (PlayerData p in Singleton<SystemPlayers>.m_instance.m_players)
+		foreach (PlayerData p in m_instance.m_players)
 		{
 			p.SetReady(true);
 		}
@@ -40,79 +40,79 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	public static int GetNumPlayers()
 	{
-		return Singleton<SystemPlayers>.m_instance.m_players.Count;
+		return m_instance.m_players.Count;
 	}
 
 	public static int GetNumLocalPlayers()
 	{
-		int num = 0;
-		foreach (PlayerData i in Singleton<SystemPlayers>.m_instance.m_players)
+		int count = 0;
+		foreach (PlayerData player in m_instance.m_players)
 		{
-			if (i.GetLocal())
+			if (player.GetLocal())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public static int GetNumLocalPlayersInTeam(int team)
 	{
-		int num = 0;
-		foreach (PlayerData i in Singleton<SystemPlayers>.m_instance.m_players)
+		int count = 0;
+		foreach (PlayerData player in m_instance.m_players)
 		{
-			if (i.GetLocal() && i.GetTeamId() == team)
+			if (player.GetLocal() && player.GetTeamId() == team)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public static PlayerData GetPlayer(int id)
 	{
-		return (!Singleton<SystemPlayers>.m_instance.m_playerById.ContainsKey(id)) ? null : Singleton<SystemPlayers>.m_instance.m_playerById[id];
+		return (!m_instance.m_playerById.ContainsKey(id)) ? null : m_instance.m_playerById[id];
 	}
 
 	public static PlayerData GetPlayer(eInputDevice inputId)
 	{
-		return Singleton<SystemPlayers>.m_instance.m_players.Find((PlayerData item) => item.GetLocal() && item.GetInput().GetDeviceId() == inputId);
+		return m_instance.m_players.Find((PlayerData item) => item.GetLocal() && item.GetInput().GetDeviceId() == inputId);
 	}
 
 	public static GameObject GetPlayerGameObject(int id)
 	{
-		return (!Singleton<SystemPlayers>.m_instance.m_playerById.ContainsKey(id)) ? null : Singleton<SystemPlayers>.m_instance.m_playerById[id].GetGameObject();
+		return (!m_instance.m_playerById.ContainsKey(id)) ? null : m_instance.m_playerById[id].GetGameObject();
 	}
 
 	public static List<PlayerData> GetPlayers()
 	{
-		return Singleton<SystemPlayers>.m_instance.m_players;
+		return m_instance.m_players;
 	}
 
 	public static int GetTeamCount(int teamId)
 	{
-		int num = 0;
-		for (int i = 0; i < Singleton<SystemPlayers>.m_instance.m_players.Count; i++)
+		int count = 0;
+		for (int i = 0; i < m_instance.m_players.Count; i++)
 		{
-			if (Singleton<SystemPlayers>.m_instance.m_players[i].GetTeamId() == teamId)
+			if (m_instance.m_players[i].GetTeamId() == teamId)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	#region Local Assignment
 
 	public void UpdateAssignPlayersOnButtonPress()
 	{
-		bool flag = Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXDashboardPlayer;
+		bool isMac = Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXDashboardPlayer;
 		for (int i = 0; i < SystemInput.GetPlayerInputs().Count; i++)
 		{
 			PlayerInput playerInput = SystemInput.GetPlayerInputs()[i];
 			if (!this.GetInputsAssigned(playerInput, -1) && playerInput.ButtonA.WasPressed)
 			{
-				if (flag)
+				if (isMac)
 				{
 					if (playerInput.GetDeviceId() >= eInputDevice.GenericController || !SystemInput.GetPlayerInputs().Exists((PlayerInput item) => item.GetDeviceId() < eInputDevice.GenericController && this.GetInputsAssigned(item, -1) && item.ButtonA.WasPressed))
 					{
@@ -144,15 +144,15 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	public bool GetInputDown(eInputButton input, out PlayerData playerData)
 	{
-		foreach (PlayerData playerData2 in this.m_players)
+		foreach (PlayerData player in this.m_players)
 		{
-			if (playerData2 != null && playerData2.GetLocal())
+			if (player != null && player.GetLocal())
 			{
-				if (playerData2.GetInput() != null)
+				if (player.GetInput() != null)
 				{
-					if (playerData2.GetInput().GetPlayerAction(input).WasPressed)
+					if (player.GetInput().GetPlayerAction(input).WasPressed)
 					{
-						playerData = playerData2;
+						playerData = player;
 						return true;
 					}
 				}
@@ -164,15 +164,15 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	public bool GetInputState(eInputButton input, out PlayerData playerData)
 	{
-		foreach (PlayerData playerData2 in this.m_players)
+		foreach (PlayerData player in this.m_players)
 		{
-			if (playerData2 != null && playerData2.GetLocal())
+			if (player != null && player.GetLocal())
 			{
-				if (playerData2.GetInput() != null)
+				if (player.GetInput() != null)
 				{
-					if (playerData2.GetInput().GetPlayerAction(input).IsPressed)
+					if (player.GetInput().GetPlayerAction(input).IsPressed)
 					{
-						playerData = playerData2;
+						playerData = player;
 						return true;
 					}
 				}
@@ -255,25 +255,25 @@ public class SystemPlayers : Singleton<SystemPlayers>
 				});
 			}
 		}
-		foreach (PlayerData playerData2 in GetPlayers())
+		foreach (PlayerData playerData in GetPlayers())
 		{
-			if (player.ID != playerData2.GetNetworkId())
+			if (player.ID != playerData.GetNetworkId())
 			{
 				Systems.Net.SendGlobalEvent(eNetEvent.SetPlayerTeam, player, new object[]
 				{
-					playerData2.GetId(),
-					playerData2.GetTeamId()
+					playerData.GetId(),
+					playerData.GetTeamId()
 				});
 				Systems.Net.SendGlobalEvent(eNetEvent.SetPlayerReady, player, new object[]
 				{
-					playerData2.GetId(),
-					playerData2.GetReady()
+					playerData.GetId(),
+					playerData.GetReady()
 				});
 				Systems.Net.SendGlobalEvent(eNetEvent.SetPlayerParts, player, new object[]
 				{
-					playerData2.GetId(),
-					playerData2.GetPlayerPartsByteArray(),
-					SystemReplay.ConvertScale(playerData2.GetPlayerScale())
+					playerData.GetId(),
+					playerData.GetPlayerPartsByteArray(),
+					SystemReplay.ConvertScale(playerData.GetPlayerScale())
 				});
 			}
 		}
@@ -300,11 +300,11 @@ public class SystemPlayers : Singleton<SystemPlayers>
 		{
 			Debug.Log("RfcRequestAssign");
 		}
-		int num = this.m_netPlayerIdMax += 1;
+		int playerId = this.m_netPlayerIdMax += 1;
 		Systems.Net.SendGlobalEvent(eNetEvent.AssignPlayerId, ReceiverGroup.All, new object[]
 		{
 			localId,
-			num,
+			playerId,
 			networkPlayerId
 		});
 	}
@@ -324,8 +324,7 @@ public class SystemPlayers : Singleton<SystemPlayers>
 		{
 			this.m_netPlayerIdMax = playerId;
 		}
-		bool flag = PhotonNetwork.player.ID == networkId;
-		if (flag)
+		if (PhotonNetwork.player.ID == networkId)
 		{
 			if (!this.m_playerById.ContainsKey(localId))
 			{
@@ -367,9 +366,9 @@ public class SystemPlayers : Singleton<SystemPlayers>
 				Debug.LogError("Player with id #" + playerId + " already created!");
 				return;
 			}
-			PlayerData playerData2 = this.CreatePlayerData(playerId);
-			playerData2.AssignNetworkId(playerId, networkId);
-			this.OnAddPlayer(playerData2);
+			PlayerData playerData = this.CreatePlayerData(playerId);
+			playerData.AssignNetworkId(playerId, networkId);
+			this.OnAddPlayer(playerData);
 			if (Debug.isDebugBuild)
 			{
 				Debug.Log("Added Player #" + playerId + " from network");
@@ -428,30 +427,24 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	private void AssignInput(int playerInputId)
 	{
-		int num = this.m_playerIdMax = this.m_playerIdMax + 1;
-		while (this.m_playerById.ContainsKey(num))
+		int playerId = this.m_playerIdMax = this.m_playerIdMax + 1;
+		while (this.m_playerById.ContainsKey(playerId))
 		{
 			Debug.LogWarning("AssignInput: PlayerIdMax has invalid value");
-			this.m_playerIdMax = (num = this.m_playerIdMax + 1);
+			this.m_playerIdMax = (playerId = this.m_playerIdMax + 1);
 		}
-		PlayerData playerData = this.CreatePlayerData(num);
+		PlayerData playerData = this.CreatePlayerData(playerId);
 		PlayerInput playerInput = SystemInput.GetPlayerInputs()[playerInputId];
-		playerData.AssignInput(num, playerInput, -1);
+		playerData.AssignInput(playerId, playerInput, -1);
 		if (Debug.isDebugBuild && playerInput.Device != null)
 		{
-			Debug.Log(string.Concat(new object[]
-			{
-				"Added Player ",
-				num,
-				" using ",
-				playerInput.Device.Name
-			}));
+			Debug.Log("Added Player " + playerId + " using " + playerInput.Device.Name);
 		}
 		if (Systems.Net.IsOnline)
 		{
 			Systems.Net.SendGlobalEvent(eNetEvent.RequestPlayerId, ReceiverGroup.MasterClient, new object[]
 			{
-				num,
+				playerId,
 				PhotonNetwork.player.ID
 			});
 		}
@@ -495,46 +488,46 @@ public class SystemPlayers : Singleton<SystemPlayers>
 
 	private void UpdatePlayerNames()
 	{
-		Dictionary<int, int> dictionary = new Dictionary<int, int>();
-		Dictionary<int, int> dictionary2 = new Dictionary<int, int>();
+		Dictionary<int, int> playerCounts = new Dictionary<int, int>();
+		Dictionary<int, int> playerNumbers = new Dictionary<int, int>();
 		foreach (PlayerData playerData in this.m_players)
 		{
 			int key = -1;
-			int num = 0;
+			int count = 0;
 			if (!playerData.GetLocal())
 			{
 				key = playerData.GetNetworkId();
 			}
-			if (!dictionary.TryGetValue(key, out num))
+			if (!playerCounts.TryGetValue(key, out count))
 			{
-				dictionary.Add(key, 0);
-				dictionary2.Add(key, 0);
+				playerCounts.Add(key, 0);
+				playerNumbers.Add(key, 0);
 			}
-			num++;
-			dictionary[key] = num;
+			count++;
+			playerCounts[key] = count;
 		}
-		foreach (PlayerData playerData2 in this.m_players)
+		foreach (PlayerData playerData in this.m_players)
 		{
-			int key2 = -1;
-			int num2 = 0;
-			if (!playerData2.GetLocal())
+			int key = -1;
+			int number = 0;
+			if (!playerData.GetLocal())
 			{
-				key2 = playerData2.GetNetworkId();
+				key = playerData.GetNetworkId();
 			}
-			num2 = dictionary2[key2] + 1;
-			if (playerData2.GetLocal())
+			number = playerNumbers[key] + 1;
+			if (playerData.GetLocal())
 			{
-				playerData2.SetName("P" + num2);
+				playerData.SetName("P" + number);
 			}
-			else if (dictionary[key2] <= 1)
+			else if (playerCounts[key] <= 1)
 			{
-				playerData2.SetName(Systems.Net.GetPlayerName(key2));
+				playerData.SetName(Systems.Net.GetPlayerName(key));
 			}
 			else
 			{
-				playerData2.SetName(Systems.Net.GetPlayerName(key2) + " " + num2);
+				playerData.SetName(Systems.Net.GetPlayerName(key) + " " + number);
 			}
-			dictionary2[key2] = num2;
+			playerNumbers[key] = number;
 		}
 		if (this.CallbackPlayerNamesChanged != null)
 		{
