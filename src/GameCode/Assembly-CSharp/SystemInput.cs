@@ -11,14 +11,12 @@ public class SystemInput : Singleton<SystemInput>
 
 	public static List<PlayerInput> GetPlayerInputs()
 	{
-		SystemInput instance = Singleton<SystemInput>.m_instance;
-		return instance.m_playerInputs;
+		return m_instance.m_playerInputs;
 	}
 	
 	public static PlayerInput GetActivePlayerInput()
 	{
-		SystemInput instance = Singleton<SystemInput>.m_instance;
-		return instance.m_playerInputs.Find(delegate(PlayerInput item)
+		return m_instance.m_playerInputs.Find(delegate(PlayerInput item)
 		{
 			InputDevice device = item.Device;
 			InputDevice activeDevice = InputManager.ActiveDevice;
@@ -28,8 +26,7 @@ public class SystemInput : Singleton<SystemInput>
 	
 	public static PlayerInput GetPrimaryKeyboardPlayerInput()
 	{
-		SystemInput instance = Singleton<SystemInput>.m_instance;
-		return instance.m_primaryKeyboardInput;
+		return m_instance.m_primaryKeyboardInput;
 	}
 	
 	public static bool GetMenuInputDown(eInputButton input)
@@ -41,9 +38,8 @@ public class SystemInput : Singleton<SystemInput>
 	public static bool GetMenuInputDown(eInputButton input, out PlayerInput playerInput)
 	{
 		PlayerData playerData = null;
-		bool flag = Systems.Players && Systems.Players.GetInputDown(input, out playerData);
 		bool result;
-		if (flag)
+		if (Systems.Players && Systems.Players.GetInputDown(input, out playerData))
 		{
 			playerInput = playerData.GetInput();
 			result = true;
@@ -51,16 +47,14 @@ public class SystemInput : Singleton<SystemInput>
 		else
 		{
 			playerInput = SystemInput.GetActivePlayerInput();
-			bool flag2 = playerInput != null && playerInput.GetPlayerAction(input).WasPressed;
-			if (flag2)
+			if (playerInput != null && playerInput.GetPlayerAction(input).WasPressed)
 			{
 				result = true;
 			}
 			else
 			{
 				playerInput = SystemInput.GetPrimaryKeyboardPlayerInput();
-				bool flag3 = playerInput != null && playerInput.GetPlayerAction(input).WasPressed;
-				if (flag3)
+				if (playerInput != null && playerInput.GetPlayerAction(input).WasPressed)
 				{
 					result = true;
 				}
@@ -83,9 +77,8 @@ public class SystemInput : Singleton<SystemInput>
 	public static bool GetMenuInputState(eInputButton input, out PlayerInput playerInput)
 	{
 		PlayerData playerData = null;
-		bool flag = Systems.Players && Systems.Players.GetInputState(input, out playerData);
 		bool result;
-		if (flag)
+		if (Systems.Players && Systems.Players.GetInputState(input, out playerData))
 		{
 			playerInput = playerData.GetInput();
 			result = true;
@@ -93,16 +86,14 @@ public class SystemInput : Singleton<SystemInput>
 		else
 		{
 			playerInput = SystemInput.GetActivePlayerInput();
-			bool flag2 = playerInput != null && playerInput.GetPlayerAction(input).IsPressed;
-			if (flag2)
+			if (playerInput != null && playerInput.GetPlayerAction(input).IsPressed)
 			{
 				result = true;
 			}
 			else
 			{
 				playerInput = SystemInput.GetPrimaryKeyboardPlayerInput();
-				bool flag3 = playerInput != null && playerInput.GetPlayerAction(input).IsPressed;
-				if (flag3)
+				if (playerInput != null && playerInput.GetPlayerAction(input).IsPressed)
 				{
 					result = true;
 				}
@@ -128,39 +119,35 @@ public class SystemInput : Singleton<SystemInput>
 		this.CreatePlayerInput(eInputDevice.KeyboardB);
 		this.CreatePlayerInput(eInputDevice.KeyboardC);
 		this.CreatePlayerInput(eInputDevice.KeyboardD);
-		foreach (InputDevice current in InputManager.Devices)
+		foreach (InputDevice device in InputManager.Devices)
 		{
-			current.LeftStick.LowerDeadZone = this.m_lowerDeadZone;
+			device.LeftStick.LowerDeadZone = this.m_lowerDeadZone;
 		}
 	}
 	
 	protected void Update()
 	{
-		bool flag = InputManager.ActiveDevice == null;
-		if (!flag)
+		if (InputManager.ActiveDevice != null)
 		{
-			SystemInput instance = Singleton<SystemInput>.m_instance;
-			bool flag2 = !instance.m_playerInputs.Exists(delegate(PlayerInput item)
+			bool isNewDevice = !m_instance.m_playerInputs.Exists(delegate(PlayerInput item)
 			{
 				InputDevice device = item.Device;
 				InputDevice activeDevice = InputManager.ActiveDevice;
 				return device == activeDevice;
 			});
-			if (flag2)
+			if (isNewDevice)
 			{
-				eInputDevice eInputDevice = eInputDevice.None;
+				eInputDevice deviceId = eInputDevice.None;
 				for (int i = 0; i < InputManager.Devices.Count; i++)
 				{
-					bool flag3 = InputManager.Devices[i] == InputManager.ActiveDevice;
-					if (flag3)
+					if (InputManager.Devices[i] == InputManager.ActiveDevice)
 					{
-						eInputDevice = (eInputDevice)i;
+						deviceId = (eInputDevice)i;
 					}
 				}
-				bool flag4 = eInputDevice == eInputDevice.None;
-				if (!flag4)
+				if (deviceId != eInputDevice.None)
 				{
-					this.CreatePlayerInput(eInputDevice);
+					this.CreatePlayerInput(deviceId);
 				}
 			}
 		}
