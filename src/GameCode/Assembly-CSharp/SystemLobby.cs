@@ -72,20 +72,17 @@ public class SystemLobby : Singleton<SystemLobby>
 
 	public static CameraGame GetCameraGame()
 	{
-		SystemLobby instance = Singleton<SystemLobby>.m_instance;
-		return instance.m_cameraGame;
+		return m_instance.m_cameraGame;
 	}
 	
 	public static Camera GetCameraGUI()
 	{
-		SystemLobby instance = Singleton<SystemLobby>.m_instance;
-		return instance.m_cameraGui;
+		return m_instance.m_cameraGui;
 	}
 	
 	public static LevelControls GetLevelControls()
 	{
-		SystemLobby instance = Singleton<SystemLobby>.m_instance;
-		return instance.m_levelControls;
+		return m_instance.m_levelControls;
 	}
 	
 	public SystemLobby.eReadyState GetReadyState()
@@ -110,21 +107,18 @@ public class SystemLobby : Singleton<SystemLobby>
 		UnityEngine.Camera[] allCameras = Camera.allCameras;
 		for (int i = 0; i < allCameras.Length; i++)
 		{
-			bool flag = this.m_cameraGame == null;
-			if (flag)
+			if (this.m_cameraGame == null)
 			{
 				this.m_cameraGame = allCameras[i].GetComponent<CameraGame>();
 			}
-			bool flag2 = this.m_cameraGui == null && allCameras[i].GetComponent<CameraGame>() == null;
-			if (flag2)
+			if (this.m_cameraGui == null && allCameras[i].GetComponent<CameraGame>() == null)
 			{
 				this.m_cameraGui = allCameras[i];
 			}
 		}
 		this.m_levelControls = UnityEngine.Object.FindObjectOfType<LevelControls>();
 		UnityEngine.Camera camera = System.Array.Find<UnityEngine.Camera>(Camera.allCameras, (UnityEngine.Camera cam) => cam.GetComponent<CameraGame>() != null);
-		bool flag3 = camera != null;
-		if (flag3)
+		if (camera != null)
 		{
 			this.m_cameraGame = camera.GetComponent<CameraGame>();
 		}
@@ -143,11 +137,10 @@ public class SystemLobby : Singleton<SystemLobby>
 		GameObject[] teamSelectObjects = this.m_teamSelectObjects;
 		for (int i = 0; i < teamSelectObjects.Length; i++)
 		{
-			GameObject gameObject = teamSelectObjects[i];
-			gameObject.SetActive(!Systems.Net.IsPublic);
+			GameObject teamSelectObject = teamSelectObjects[i];
+			teamSelectObject.SetActive(!Systems.Net.IsPublic);
 		}
-		bool isPublic = Systems.Net.IsPublic;
-		if (isPublic)
+		if (Systems.Net.IsPublic)
 		{
 			Animator[] teamSelectAnims = this.m_teamSelectAnims;
 			for (int j = 0; j < teamSelectAnims.Length; j++)
@@ -160,13 +153,11 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	protected void OnDestroy()
 	{
-		bool valid = Singleton<SystemPool>.GetValid();
-		if (valid)
+		if (Singleton<SystemPool>.GetValid())
 		{
 			SystemPool.OnGameLevelDeload();
 		}
-		bool valid2 = SingletonAuto<SystemAudio>.GetValid();
-		if (valid2)
+		if (SingletonAuto<SystemAudio>.GetValid())
 		{
 			SystemAudio.Stop(this.m_audioSourceAmbient, 0.2f);
 		}
@@ -174,28 +165,23 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	protected void Update()
 	{
-		bool flag = this.m_readyState < SystemLobby.eReadyState.Ready && this.m_states.GetState() < this.m_states.GetStateIndex("End");
-		if (flag)
+		if (this.m_readyState < SystemLobby.eReadyState.Ready && this.m_states.GetState() < this.m_states.GetStateIndex("End"))
 		{
 			Singleton<SystemPlayers>.Get.UpdateAssignPlayersOnButtonPress();
 			this.CreatePlayers();
 		}
-		bool flag2 = this.m_readyState <= SystemLobby.eReadyState.ReadyTimer;
-		if (flag2)
+		if (this.m_readyState <= SystemLobby.eReadyState.ReadyTimer)
 		{
 			this.UpdateReady();
 		}
-		bool focus = Systems.Gui.GetGameHasFocus();
-		if (focus)
+		if (Systems.Gui.GetGameHasFocus())
 		{
-			bool flag3 = Input.GetKeyDown(KeyCode.Escape);
-			bool exhibitionMode = Systems.OptionsData.ExhibitionMode;
-			if (!exhibitionMode)
+			bool pause = Input.GetKeyDown(KeyCode.Escape);
+			if (!Systems.OptionsData.ExhibitionMode)
 			{
-				flag3 = (flag3 || SystemInput.GetMenuInputDown(eInputButton.MenuPause));
+				pause = (pause || SystemInput.GetMenuInputDown(eInputButton.MenuPause));
 			}
-			bool flag4 = flag3;
-			if (flag4)
+			if (pause)
 			{
 				Systems.Gui.ShowPauseIfPossible();
 			}
@@ -204,93 +190,81 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	private void UpdateReady()
 	{
-		bool flag = false;
+		bool hasLocalPlayer = false;
 		bool teamSelected = true;
 		bool teamIdValid = true;
 		bool teamLeftHasPlayers = false;
 		bool teamRightHasPlayers = false;
 		bool controlMechanicallyOn = this.m_levelControls.GetControlMechanicallyOn(eControl.LevelA);
 		bool waitingForPartyToJoin = Systems.Net.GetWaitingForPartyToJoin();
-		foreach (PlayerData current in SystemPlayers.GetPlayers())
+		foreach (PlayerData player in SystemPlayers.GetPlayers())
 		{
-			bool local = current.GetLocal();
-			if (local)
+			if (player.GetLocal())
 			{
-				flag = true;
-				bool flag2 = current.GetTeamId() < 0;
-				if (flag2)
+				hasLocalPlayer = true;
+				if (player.GetTeamId() < 0)
 				{
 					teamIdValid = false;
 				}
 			}
-			bool flag3 = current.GetTeamId() == 0;
-			if (flag3)
+			if (player.GetTeamId() == 0)
 			{
 				teamLeftHasPlayers = true;
 			}
-			bool flag4 = current.GetTeamId() == 1;
-			if (flag4)
+			if (player.GetTeamId() == 1)
 			{
 				teamRightHasPlayers = true;
 			}
 		}
-		bool flag5 = !flag || !teamIdValid || waitingForPartyToJoin;
-		if (flag5)
+		if (!hasLocalPlayer || !teamIdValid || waitingForPartyToJoin)
 		{
 			teamSelected = false;
 		}
-		bool flag6 = teamSelected != this.m_localPlayerReady || this.m_localPlayerReadyFirstTime;
-		if (flag6)
+		if (teamSelected != this.m_localPlayerReady || this.m_localPlayerReadyFirstTime)
 		{
 			this.m_localPlayerReadyFirstTime = false;
 			this.m_localPlayerReady = teamSelected;
 			Systems.Net.SetPlayerReady(teamSelected);
 		}
-		bool flag7 = !flag || (SystemPlayers.GetNumPlayers() < 2 && !Systems.Net.IsOnline);
-		if (flag7)
+		if (!hasLocalPlayer || (SystemPlayers.GetNumPlayers() < 2 && !Systems.Net.IsOnline))
 		{
 			this.m_readyState = SystemLobby.eReadyState.NotEnoughLocalPlayers;
 		}
 		else
 		{
-			bool searchingForOpponent = Systems.Net.GetSearchingForOpponent();
-			if (searchingForOpponent)
+			if (Systems.Net.GetSearchingForOpponent())
 			{
 				this.m_readyState = SystemLobby.eReadyState.SearchingForOpponent;
 			}
 			else
 			{
-				bool flag8 = waitingForPartyToJoin;
-				if (flag8)
+				if (waitingForPartyToJoin)
 				{
 					this.m_readyState = SystemLobby.eReadyState.WaitingForFriends;
 				}
 				else
 				{
 					bool isPublic = Systems.Net.IsPublic;
-					bool flag9 = teamIdValid && teamLeftHasPlayers && teamRightHasPlayers;
-					if (!isPublic && !flag9)
+					bool teamsChosen = teamIdValid && teamLeftHasPlayers && teamRightHasPlayers;
+					if (!isPublic && !teamsChosen)
 					{
 						this.m_readyState = SystemLobby.eReadyState.ChoosingTeams;
 					}
 					else
 					{
-						bool flag10 = Systems.Net.IsOnline && !Systems.Net.GetAllPlayersReady();
-						if (flag10)
+						if (Systems.Net.IsOnline && !Systems.Net.GetAllPlayersReady())
 						{
 							this.m_readyState = SystemLobby.eReadyState.WaitingForNetPlayers;
 						}
 						else
 						{
-							bool flag11 = !controlMechanicallyOn;
-							if (flag11)
+							if (!controlMechanicallyOn)
 							{
 								this.m_readyState = SystemLobby.eReadyState.WaitingForReadyButton;
 							}
 							else
 							{
-								bool flag12 = this.m_readyTimer < this.m_readyWaitTime;
-								if (flag12)
+								if (this.m_readyTimer < this.m_readyWaitTime)
 								{
 									this.m_readyTimer += Time.deltaTime;
 									this.m_readyState = SystemLobby.eReadyState.ReadyTimer;
@@ -306,8 +280,7 @@ public class SystemLobby : Singleton<SystemLobby>
 				}
 			}
 		}
-		bool flag14 = this.m_readyState < SystemLobby.eReadyState.ReadyTimer;
-		if (flag14)
+		if (this.m_readyState < SystemLobby.eReadyState.ReadyTimer)
 		{
 			this.m_readyTimer = 0f;
 		}
@@ -320,32 +293,28 @@ public class SystemLobby : Singleton<SystemLobby>
 		{
 			if (state == SystemLobby.eState.End)
 			{
-				bool isOwner = Systems.Net.IsOwner;
-				if (isOwner)
+				if (Systems.Net.IsOwner)
 				{
 					this.m_arenaId = -1;
 					int count = Singleton<Constants>.Get.m_arenas.Count;
-					float num = 360f / (float)(count + 1);
-					float directionAngle = this.m_arenaSelectWheel.eulerAngles.z + num * 0.5f;
+					float sectorAngle = 360f / (float)(count + 1);
+					float directionAngle = this.m_arenaSelectWheel.eulerAngles.z + sectorAngle * 0.5f;
 					for (int i = 0; i < count + 1; i++)
 					{
-						bool flag = Utils.IsWithinAngle(directionAngle, -i * num, (-i + 1) * num);
-						if (flag)
+						if (Utils.IsWithinAngle(directionAngle, -i * sectorAngle, (-i + 1) * sectorAngle))
 						{
 							this.m_arenaId = i - 1;
 							Debug.Log("ArenaId: " + this.m_arenaId);
 							break;
 						}
 					}
-					bool isMasterClient = PhotonNetwork.isMasterClient;
-					if (isMasterClient)
+					if (PhotonNetwork.isMasterClient)
 					{
 						PhotonPlayer[] playerList = PhotonNetwork.playerList;
 						for (int j = 0; j < playerList.Length; j++)
 						{
 							PhotonPlayer photonPlayer = playerList[j];
-							bool flag2 = photonPlayer != null;
-							if (flag2)
+							if (photonPlayer != null)
 							{
 								PhotonNetwork.RemoveRPCs(photonPlayer);
 							}
@@ -358,13 +327,11 @@ public class SystemLobby : Singleton<SystemLobby>
 		else
 		{
 			GuiWipe.WipeIn(false, new System.Action(this.OnWipeOutComplete));
-			bool controlCOn = this.m_levelControls.GetControlVisuallyOn(eControl.LevelC);
-			if (controlCOn)
+			if (this.m_levelControls.GetControlVisuallyOn(eControl.LevelC))
 			{
 				this.m_levelControls.GetControl(eControl.LevelC).ToggleSwitch(false);
 			}
-			bool controlDOn = this.m_levelControls.GetControlVisuallyOn(eControl.LevelD);
-			if (controlDOn)
+			if (this.m_levelControls.GetControlVisuallyOn(eControl.LevelD))
 			{
 				this.m_levelControls.GetControl(eControl.LevelD).ToggleSwitch(false);
 			}
@@ -373,10 +340,10 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	private void OnUpdateState(string state)
 	{
-		SystemLobby.eState state2 = this.m_states.GetState<SystemLobby.eState>();
-		if (state2 != SystemLobby.eState.Start)
+		SystemLobby.eState currentState = this.m_states.GetState<SystemLobby.eState>();
+		if (currentState != SystemLobby.eState.Start)
 		{
-			if (state2 == SystemLobby.eState.EndWait)
+			if (currentState == SystemLobby.eState.EndWait)
 			{
 			}
 		}
@@ -389,56 +356,44 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	private void CreatePlayers()
 	{
-		bool flag = !this.m_net.isMine && Time.timeSinceLevelLoad < 0.2f;
-		if (!flag)
+		bool tooEarlyForClient = !this.m_net.isMine && Time.timeSinceLevelLoad < 0.2f;
+		if (!tooEarlyForClient)
 		{
 			for (int i = 0; i < SystemPlayers.GetPlayers().Count; i++)
 			{
 				PlayerData playerData = SystemPlayers.GetPlayers()[i];
-				bool flag2 = playerData.GetNeedsGameObject() && playerData.GetLocal();
-				if (flag2)
+				if (playerData.GetNeedsGameObject() && playerData.GetLocal())
 				{
-					bool flag3 = !playerData.GetReady();
-					if (flag3)
+					if (!playerData.GetReady())
 					{
 						playerData.SetReady(true);
 					}
-					bool flag4 = playerData.GetPlayerParts().Count == 0;
-					if (flag4)
+					if (playerData.GetPlayerParts().Count == 0)
 					{
 						playerData.SelectRandomBodyParts();
 					}
 					Player player = null;
-					bool flag5 = Application.isEditor && Systems.Net.IsOffline;
-					if (flag5)
+					if (Application.isEditor && Systems.Net.IsOffline)
 					{
-						Player[] array = UnityEngine.Object.FindObjectsOfType<Player>();
-						player = System.Array.Find<Player>(array, (Player plr) => !plr.GetInitialised());
-						bool flag6 = player != null;
-						if (flag6)
+						Player[] players = UnityEngine.Object.FindObjectsOfType<Player>();
+						player = System.Array.Find<Player>(players, (Player plr) => !plr.GetInitialised());
+						if (player != null)
 						{
 							player.Initialise(playerData.GetId());
 						}
 					}
-					bool flag7 = player == null;
-					if (flag7)
+					if (player == null)
 					{
 						Vector2 playerSpawnVel = this.GetPlayerSpawnVel(playerData);
 						playerData.OnCreatingGameObject();
-						int num = PhotonNetwork.AllocateViewID();
+						int photonViewId = PhotonNetwork.AllocateViewID();
 						this.m_net.RPC("RpcSpawnPlayer", PhotonTargets.AllBuffered, new object[]
 						{
 							playerSpawnVel,
 							playerData.GetId(),
-							num
+							photonViewId
 						});
-						SystemDebug.Log(string.Concat(new object[]
-						{
-							"Sent RpcSpawnPlayer. player id: ",
-							playerData.GetId(),
-							", photonViewId: ",
-							num
-						}));
+						SystemDebug.Log("Sent RpcSpawnPlayer. player id: " + playerData.GetId() + ", photonViewId: " + photonViewId);
 					}
 				}
 			}
@@ -447,8 +402,7 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	private void SetState(SystemLobby.eState state)
 	{
-		bool isOwner = Systems.Net.IsOwner;
-		if (isOwner)
+		if (Systems.Net.IsOwner)
 		{
 			this.m_states.SetState<SystemLobby.eState>(state);
 		}
@@ -456,8 +410,7 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	private void SetState(string stateName)
 	{
-		bool isOwner = Systems.Net.IsOwner;
-		if (isOwner)
+		if (Systems.Net.IsOwner)
 		{
 			this.m_states.SetState(stateName);
 		}
@@ -470,81 +423,73 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	public Vector2 GetPlayerSpawnPosition(PlayerData playerData)
 	{
-		int num = 0;
-		bool flag = playerData.GetTeamId() < 0;
-		if (flag)
+		int index = 0;
+		bool noTeam = playerData.GetTeamId() < 0;
+		if (noTeam)
 		{
-			num = SystemPlayers.GetNumPlayers() / 2;
+			index = SystemPlayers.GetNumPlayers() / 2;
 		}
 		else
 		{
-			foreach (PlayerData current in SystemPlayers.GetPlayers())
+			foreach (PlayerData other in SystemPlayers.GetPlayers())
 			{
-				bool flag2 = current == playerData;
-				if (flag2)
+				if (other == playerData)
 				{
 					break;
 				}
-				bool flag3 = current.GetTeam() == playerData.GetTeam();
-				if (flag3)
+				if (other.GetTeam() == playerData.GetTeam())
 				{
-					num++;
+					index++;
 				}
 			}
 		}
-		float num2 = this.m_playerSpawnFirstOffset + (float)num * this.m_playerSpawnOffset;
-		bool flag4 = playerData.GetTeamId() == 0 || flag;
-		if (flag4)
+		float x = this.m_playerSpawnFirstOffset + (float)index * this.m_playerSpawnOffset;
+		if (playerData.GetTeamId() == 0 || noTeam)
 		{
-			num2 = -num2;
+			x = -x;
 		}
-		return new Vector2(num2, this.m_playerSpawnHeight);
+		return new Vector2(x, this.m_playerSpawnHeight);
 	}
 	
 	public Vector2 GetPlayerSpawnVel(PlayerData playerData)
 	{
-		float num = 2f;
-		int num2 = 0;
-		bool flag = playerData.GetTeamId() < 0;
-		if (flag)
+		float spread = 2f;
+		int index = 0;
+		bool noTeam = playerData.GetTeamId() < 0;
+		if (noTeam)
 		{
-			num2 = SystemPlayers.GetNumPlayers() / 2;
+			index = SystemPlayers.GetNumPlayers() / 2;
 		}
 		else
 		{
-			foreach (PlayerData current in SystemPlayers.GetPlayers())
+			foreach (PlayerData other in SystemPlayers.GetPlayers())
 			{
-				bool flag2 = current == playerData;
-				if (flag2)
+				if (other == playerData)
 				{
 					break;
 				}
-				bool flag3 = current.GetTeam() == playerData.GetTeam();
-				if (flag3)
+				if (other.GetTeam() == playerData.GetTeam())
 				{
-					num2++;
+					index++;
 				}
 			}
 		}
-		bool flag4 = (float)num2 > num;
-		if (flag4)
+		if ((float)index > spread)
 		{
-			num2 = 0;
+			index = 0;
 		}
-		float num3 = 0.5f + (float)num2 / num * 0.5f;
-		bool flag5 = playerData.GetTeamId() == 0 || (flag && SystemPlayers.GetNumPlayers() % 2 == 0);
-		if (flag5)
+		float ratio = 0.5f + (float)index / spread * 0.5f;
+		if (playerData.GetTeamId() == 0 || (noTeam && SystemPlayers.GetNumPlayers() % 2 == 0))
 		{
-			num3 = 1f - num3;
+			ratio = 1f - ratio;
 		}
-		float z = Mathf.Lerp(this.m_playerSpawnAngleMin, this.m_playerSpawnAngleMax, num3);
+		float z = Mathf.Lerp(this.m_playerSpawnAngleMin, this.m_playerSpawnAngleMax, ratio);
 		return Quaternion.Euler(0f, 0f, z) * (Vector2.right * this.m_playerSpawnSpeed);
 	}
 	
 	private IEnumerator CoroutineCrushPlayer(PlayerData playerData)
 	{
-		bool crushing = this.m_crushing;
-		if (!crushing && this.m_crusher != null)
+		if (!this.m_crushing && this.m_crusher != null)
 		{
 			this.m_crusher.Play(this.m_animCrusher, 1f);
 		}
@@ -552,8 +497,7 @@ public class SystemLobby : Singleton<SystemLobby>
 		this.m_crushing = true;
 		yield return new WaitForSeconds(Random.Range(0.01f, 0.16f));
 		CameraGame.Get.GetComponent<ScreenShake2D>().Shake(1f);
-		bool flag = playerData != null && playerData.GetLocal() && this.m_states.GetState<SystemLobby.eState>() < SystemLobby.eState.EndWait && this.m_readyState < SystemLobby.eReadyState.Ready;
-		if (flag)
+		if (playerData != null && playerData.GetLocal() && this.m_states.GetState<SystemLobby.eState>() < SystemLobby.eState.EndWait && this.m_readyState < SystemLobby.eReadyState.Ready)
 		{
 			Singleton<SystemPlayers>.Get.UnassignPlayer(playerData);
 		}
@@ -564,12 +508,11 @@ public class SystemLobby : Singleton<SystemLobby>
 	
 	public void RespawnBall(Transform ball)
 	{
-		Vector2 a = Vector2.Lerp(this.m_playerSpawnPositionMax, this.m_playerSpawnPositionMin, 0.5f);
-		ball.transform.position = a.WithZ(ball.transform.position.z);
-		Rigidbody2D component = ball.GetComponent<Rigidbody2D>();
-		component.velocity = new Vector2(4f, -2f);
-		bool flag = this.m_prefabPipeSpawnEffect != null;
-		if (flag)
+		Vector2 position = Vector2.Lerp(this.m_playerSpawnPositionMax, this.m_playerSpawnPositionMin, 0.5f);
+		ball.transform.position = position.WithZ(ball.transform.position.z);
+		Rigidbody2D body = ball.GetComponent<Rigidbody2D>();
+		body.velocity = new Vector2(4f, -2f);
+		if (this.m_prefabPipeSpawnEffect != null)
 		{
 			this.m_prefabPipeSpawnEffect.Spawn();
 		}
@@ -579,24 +522,22 @@ public class SystemLobby : Singleton<SystemLobby>
 	[PunRPC]
 	private void RpcSpawnPlayer(Vector2 vel, int playerId, int photonViewId)
 	{
-		bool flag = SystemPlayers.GetPlayer(playerId) != null && SystemPlayers.GetPlayer(playerId).GetGameObject() != null;
-		if (flag)
+		if (SystemPlayers.GetPlayer(playerId) != null && SystemPlayers.GetPlayer(playerId).GetGameObject() != null)
 		{
 			Debug.LogWarning("Got duplicate RpcSpawnPlayer call. PlayerId: " + playerId + ", photonViewId: " + photonViewId);
 			return;
 		}
 		float t = Mathf.DeltaAngle(this.m_playerSpawnAngleMin, vel.GetDirectionAngle()) / Mathf.DeltaAngle(this.m_playerSpawnAngleMin, this.m_playerSpawnAngleMax);
-		Vector2 a = Vector2.Lerp(this.m_playerSpawnPositionMax, this.m_playerSpawnPositionMin, t);
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabPlayer, a.WithZ(0f), Quaternion.identity);
-		gameObject.GetComponent<PhotonView>().viewID = photonViewId;
-		Player component = gameObject.GetComponent<Player>();
-		component.Initialise(playerId);
-		component.SetSpawnVel(vel);
-		bool flag2 = this.m_prefabPipeSpawnEffect != null;
-		if (flag2)
+		Vector2 position = Vector2.Lerp(this.m_playerSpawnPositionMax, this.m_playerSpawnPositionMin, t);
+		GameObject playerObject = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabPlayer, position.WithZ(0f), Quaternion.identity);
+		playerObject.GetComponent<PhotonView>().viewID = photonViewId;
+		Player player = playerObject.GetComponent<Player>();
+		player.Initialise(playerId);
+		player.SetSpawnVel(vel);
+		if (this.m_prefabPipeSpawnEffect != null)
 		{
 			this.m_prefabPipeSpawnEffect.Spawn();
 		}
-		SystemAudio.Play("SoundLobbySpawn", component.transform);
+		SystemAudio.Play("SoundLobbySpawn", player.transform);
 	}
 }
