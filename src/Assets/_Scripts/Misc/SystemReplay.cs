@@ -29,34 +29,34 @@ public class SystemReplay : Singleton<SystemReplay>
 
     public static TimingData Data
     {
-        get { return Singleton<SystemReplay>.m_instance.m_timingData; }
+        get { return m_instance.m_timingData; }
     }
 
-    public static void StartRecording() { Singleton<SystemReplay>.m_instance.SetState(eState.Record); }
-    public static void StopRecording()  { Singleton<SystemReplay>.m_instance.SetState(eState.None); }
-    public static void StartPlayback()  { Singleton<SystemReplay>.m_instance.SetState(eState.Playback); }
-    public static void SetPlaybackTime(float time) { Singleton<SystemReplay>.m_instance.SetPlaybackTimeImpl(time); }
-    public static void SetPlaybackTimeFromEnd(float time) { Singleton<SystemReplay>.m_instance.SetPlaybackTimeImpl(Singleton<SystemReplay>.m_instance.m_timeEnd - time); }
-    public static void SetPlaybackSpeed(float targetSpeed, float accel = 0f) { Singleton<SystemReplay>.m_instance.SetPlaybackSpeedImpl(targetSpeed, accel); }
+    public static void StartRecording() { m_instance.SetState(eState.Record); }
+    public static void StopRecording()  { m_instance.SetState(eState.None); }
+    public static void StartPlayback()  { m_instance.SetState(eState.Playback); }
+    public static void SetPlaybackTime(float time) { m_instance.SetPlaybackTimeImpl(time); }
+    public static void SetPlaybackTimeFromEnd(float time) { m_instance.SetPlaybackTimeImpl(m_instance.m_timeEnd - time); }
+    public static void SetPlaybackSpeed(float targetSpeed, float accel = 0f) { m_instance.SetPlaybackSpeedImpl(targetSpeed, accel); }
 
     public static void RegisterReplayable(Replayable replayable, eReplayDataMask dataMask)
     {
-        if(Singleton<SystemReplay>.m_instance != null)
+        if(m_instance != null)
         {
-            Singleton<SystemReplay>.m_instance.RegisterReplayableImpl(replayable, dataMask);
+            m_instance.RegisterReplayableImpl(replayable, dataMask);
         }
     }
 
-    public static void OnGoal() { Singleton<SystemReplay>.m_instance.m_goalTime = Singleton<SystemReplay>.m_instance.m_time; }
+    public static void OnGoal() { m_instance.m_goalTime = m_instance.m_time; }
 
     public void SetReplayCurveEnabled(bool enabled) { m_replayCurveEnabled = enabled; }
 
     public float GetPlaybackTimeRemaining() { return m_timeEnd - m_time; }
 
-    public static bool GetRecording()        { return Singleton<SystemReplay>.m_instance == null ? false : Singleton<SystemReplay>.m_instance.m_state == eState.Record; }
-    public static bool GetReplaying()        { return Singleton<SystemReplay>.m_instance == null ? false : Singleton<SystemReplay>.m_instance.m_state == eState.Playback; }
-    public static bool GetPlaybackFinished() { return Singleton<SystemReplay>.m_instance == null ? false : Singleton<SystemReplay>.m_instance.m_playbackAtEnd; }
-    public static float GetPlaybackSpeed()   { return Singleton<SystemReplay>.m_instance == null ? 0 : Singleton<SystemReplay>.m_instance.m_playbackSpeed; }
+    public static bool GetRecording()        { return m_instance == null ? false : m_instance.m_state == eState.Record; }
+    public static bool GetReplaying()        { return m_instance == null ? false : m_instance.m_state == eState.Playback; }
+    public static bool GetPlaybackFinished() { return m_instance == null ? false : m_instance.m_playbackAtEnd; }
+    public static float GetPlaybackSpeed()   { return m_instance == null ? 0 : m_instance.m_playbackSpeed; }
 
     public System.Action                    CallbackOnReplayStart;
     [SerializeField] private TimingData     m_timingData = new TimingData();
@@ -118,7 +118,7 @@ public class SystemReplay : Singleton<SystemReplay>
         m_time += Time.deltaTime;
         m_timeEnd = m_time;
 
-        ushort nextSampleTime = ConvertTime( (float)m_time );
+        ushort nextSampleTime = ConvertTime( m_time );
         if(m_prevTimeS == 0 || m_time >= m_nextSampleTime)
         {
             Sample( nextSampleTime );
@@ -150,7 +150,7 @@ public class SystemReplay : Singleton<SystemReplay>
         {
             if(data.m_object != null)
             {
-                data.m_object.Playback( data.m_streams, m_time, m_prevTimeS, ConvertTime( (float)m_time ), speedModified );
+                data.m_object.Playback( data.m_streams, m_time, m_prevTimeS, ConvertTime( m_time ), speedModified );
             }
         }
 
@@ -166,7 +166,7 @@ public class SystemReplay : Singleton<SystemReplay>
             shake.Shake( 1f );
         }
 
-        m_prevTimeS = ConvertTime( (float)m_time );
+        m_prevTimeS = ConvertTime( m_time );
     }
 
     void QueueState(eState state)
@@ -227,8 +227,8 @@ public class SystemReplay : Singleton<SystemReplay>
 
     void SetPlaybackSpeedImpl(float speed, float accel = 0f)
     {
-        Singleton<SystemReplay>.m_instance.m_playbackSpeedTarget = speed;
-        if(accel == 0f) { Singleton<SystemReplay>.m_instance.m_playbackSpeed = speed; }
+        m_instance.m_playbackSpeedTarget = speed;
+        if(accel == 0f) { m_instance.m_playbackSpeed = speed; }
         else { m_playbackSpeedAcceleration = accel; }
     }
 
