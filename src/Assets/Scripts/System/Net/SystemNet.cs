@@ -621,7 +621,7 @@ public class SystemNet : Photon.PunBehaviour
 
     public static short ConvertShort(ushort value)
     {
-        return (short)((int)value + -32768);
+        return (short)(value + -32768);
     }
     public static ushort ConvertShort(short value)
     {
@@ -1073,17 +1073,17 @@ public class SystemNet : Photon.PunBehaviour
                 //Keep trying to join until room is allowed to be joined
 
                 //Request party id from steam
-                string OwnerAddress = SystemSteam.GetPartyId();
-                if (string.IsNullOrEmpty(OwnerAddress) == false)
+                string ownerId = SystemSteam.GetPartyId();
+                if (string.IsNullOrEmpty(ownerId) == false)
                 {
                     if (IsJoining == false && IsOnline == false)
                     {
-                        if (DEBUG_LOG) Debug.Log("Got LobbyOwnerId: " + OwnerAddress);
+                        if (DEBUG_LOG) Debug.Log("Got LobbyOwnerId: " + ownerId);
                         JoinPartyRoom();
                     }
                     else
                     {
-                        if (DEBUG_LOG) Debug.Log("Got LobbyOwnerId: " + OwnerAddress + " and already joining ");
+                        if (DEBUG_LOG) Debug.Log("Got LobbyOwnerId: " + ownerId + " and already joining ");
                     }
                 }
             }
@@ -1394,9 +1394,9 @@ public class SystemNet : Photon.PunBehaviour
         if (Systems.Net.IsOwner)
         {
             Room room = PhotonNetwork.room;
-            Hashtable Hashtable = new Hashtable();
-            Hashtable.Add(PROPERTY_ROOM_ISPUBILC, m_roomType == eRoomType.Public);
-            room.SetCustomProperties(Hashtable);
+            Hashtable properties = new Hashtable();
+            properties.Add(PROPERTY_ROOM_ISPUBILC, m_roomType == eRoomType.Public);
+            room.SetCustomProperties(properties);
         }
     }
 
