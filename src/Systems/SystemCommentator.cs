@@ -207,10 +207,10 @@ public class SystemCommentator : Singleton<SystemCommentator> {
 				}
 				break;
 			case Comment.eCommentType.DrawGame:
-				float pbpCount = m_commentCounts[(int)commentType].m_pbpCount[0] + m_commentCounts[(int)commentType].m_colCount[0];
-				float offGameCount = m_commentCounts[(int)Comment.eCommentType.GameEnd].m_pbpCount[0] + m_commentCounts[(int) Comment.eCommentType.GameEnd].m_colCount[0];
-				float random = UnityEngine.Random.Range(0,pbpCount+offGameCount);
-				if(random > pbpCount) {
+				float drawCount = m_commentCounts[(int)commentType].m_pbpCount[0] + m_commentCounts[(int)commentType].m_colCount[0];
+				float gameEndCount = m_commentCounts[(int)Comment.eCommentType.GameEnd].m_pbpCount[0] + m_commentCounts[(int) Comment.eCommentType.GameEnd].m_colCount[0];
+				float random = UnityEngine.Random.Range(0,drawCount+gameEndCount);
+				if(random > drawCount) {
 					commentType = Comment.eCommentType.GameEnd;
 				}
 				break;
