@@ -216,8 +216,7 @@ public class Constants : Singleton<Constants>
             index.SetWeights(list, delegate (PlayerPartData item) { return item.m_weight; });
         }
 
-        int idx = (int)index;
-        return idx;
+        return (int)index;
     }
     
     WeightedShuffledIndex m_playerBodiesIndex = null;
