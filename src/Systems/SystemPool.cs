@@ -84,7 +84,7 @@ public class SystemPool : Singleton<SystemPool>
 
 	static GameObject CreateNew(GameObject prefab, Transform parent, Vector3 position, Quaternion rotation, bool worldSpace)
 	{
-		GameObject created = (GameObject)Instantiate(prefab);
+		GameObject created = Instantiate(prefab);
 		created.transform.SetParent(parent, false);
 		Place(created.transform, position, rotation, worldSpace);
 		return created;

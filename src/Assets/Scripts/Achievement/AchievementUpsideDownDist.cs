@@ -75,7 +75,7 @@ public class AchievementUpsideDownDist : AchievementGenericBase<AchievementDataU
             if ( m_mechUpsideDownAndInhabited[i] )
             {
                 float deltaX = Mathf.Abs( m_mechPosX[i] - m_mechPosLastX[i] );
-                if ( deltaX > ( float )largestDelta )
+                if ( deltaX > largestDelta )
                 {
                     largestDelta = deltaX;
                 }
