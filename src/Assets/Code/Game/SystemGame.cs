@@ -605,9 +605,9 @@ public class SystemGame : Singleton<SystemGame>
 			return;
 		}
 
-		GameObject obj = Instantiate(m_prefabPlayer, GetPlayerSpawnPosition(playerData), Quaternion.identity);
-		obj.GetComponent<PhotonView>().viewID = photonViewId;
-		obj.GetComponent<Player>().Initialise(playerId);
+		GameObject playerObject = Instantiate(m_prefabPlayer, GetPlayerSpawnPosition(playerData), Quaternion.identity);
+		playerObject.GetComponent<PhotonView>().viewID = photonViewId;
+		playerObject.GetComponent<Player>().Initialise(playerId);
 	}
 
 	private void AddComment(Comment.eCommentType type, Comment.eCommentTeamFocus focus = Comment.eCommentTeamFocus.Both)
