@@ -124,7 +124,7 @@ public class Player : MonoBehaviour
     private bool m_inHostileMech;
 
     private bool m_firstRPC = true;
-    private UnityEngine.Vector2 m_netPosOffset = UnityEngine.Vector2.zero;
+    private Vector2 m_netPosOffset = Vector2.zero;
     private float m_netLastInput;
     private bool m_netLastJump;
     private float m_netTimeSinceSend;
@@ -277,7 +277,7 @@ public class Player : MonoBehaviour
             {
                 string rpcStr = "RfcCtrl" + (m_control.GetOn() ? "On" : "Off");
                 if (m_control.GetTeamId() >= 0) rpcStr += m_control.GetTeamId();
-                m_net.RPC(rpcStr, PhotonTargets.All, new object[] {(byte) (int) m_control.GetControl()});
+                m_net.RPC(rpcStr, PhotonTargets.All, new object[] {(byte)m_control.GetControl()});
                 Systems.Net.SendRPCsImmediately();
             }
         }
@@ -681,16 +681,16 @@ public class Player : MonoBehaviour
                 useTriggers = false
             };
 
-            Collider2D[] bFoundDetector = new Collider2D[4];
+            Collider2D[] foundColliders = new Collider2D[4];
 
             Vector2 collDetectPos = (Vector2)transform.position + m_netPosOffset + m_bodyCollider.offset;
             float collDetectRadius = m_bodyCollider.radius * 0.8f;
 
-            int hits = Physics2D.OverlapCircle(collDetectPos, collDetectRadius, contactFilter, bFoundDetector);
+            int hits = Physics2D.OverlapCircle(collDetectPos, collDetectRadius, contactFilter, foundColliders);
 
             if (hits > 0)
             {
-                if (Array.Exists(bFoundDetector, item => item != null && item.gameObject != m_bodyCollider.gameObject))
+                if (Array.Exists(foundColliders, item => item != null && item.gameObject != m_bodyCollider.gameObject))
                 {
                     m_netPosOffset = new Vector2(
                         Mathf.MoveTowards(m_netPosOffset.x, 0.0f, m_speed * 2 * Time.deltaTime),
@@ -990,12 +990,12 @@ public class Player : MonoBehaviour
             if (mech != null)
             {
                 m_inMech = mech;
-                bool prevHostileEject = m_inHostileMech;
+                bool wasInHostileMech = m_inHostileMech;
 
                 m_inFriendlyMech = mech.GetTeam() == m_data.GetTeamId();
                 m_inHostileMech = !m_inFriendlyMech;
 
-                if (!prevHostileEject && m_inHostileMech)
+                if (!wasInHostileMech && m_inHostileMech)
                 {
                     m_data.OnEnterHostileMech();
                 }
@@ -1003,7 +1003,7 @@ public class Player : MonoBehaviour
                 m_netRelativeBody = mech.GetTeam() + 1;
             }
         }
-        else if (other.gameObject.layer == 4)
+        else if (other.gameObject.layer == (int)eLayers.Water)
         {
             m_inWater = true;
         }
@@ -1145,8 +1145,8 @@ public class Player : MonoBehaviour
 
             RaycastHit2D[] hitsExtra = Physics2D.RaycastAll((Vector2)transform.position + offset, direction, rayDist, Constants.LAYER_PLAYER_COLLIDE);
 
-            bool hitFirstHit = Array.Exists(hitsExtra, item => item.collider != null && !item.collider.isTrigger);
-            if (!hitFirstHit)
+            bool hitAbove = Array.Exists(hitsExtra, item => item.collider != null && !item.collider.isTrigger);
+            if (!hitAbove)
             {
                 onWallState = false;
             }
@@ -1158,8 +1158,8 @@ public class Player : MonoBehaviour
 
             RaycastHit2D[] hitsExtra = Physics2D.RaycastAll((Vector2)transform.position + offset, direction, rayDist, Constants.LAYER_PLAYER_COLLIDE);
 
-            bool nonTrigger = Array.Exists(hitsExtra, item => item.collider != null && !item.collider.isTrigger);
-            if (!nonTrigger)
+            bool hitBelow = Array.Exists(hitsExtra, item => item.collider != null && !item.collider.isTrigger);
+            if (!hitBelow)
             {
                 onWallState = false;
             }
@@ -1229,7 +1229,7 @@ public class Player : MonoBehaviour
         }
 
         Vector2 startPos = transform.position + Vector3.up;
-        GameObject effect = (GameObject) Instantiate(m_prefabTeleportEffect, startPos, Quaternion.identity);
+        GameObject effect = Instantiate(m_prefabTeleportEffect, startPos, Quaternion.identity);
         effect.SendMessage("MsgSetTeam", m_data.GetTeamId());
 
         Mech mech = m_data.GetMech();
@@ -1287,29 +1287,29 @@ public class Player : MonoBehaviour
         Vector2 spawnPos = (Vector2) transform.position + Vector2.up * 0.3f;
         float randRot = UnityEngine.Random.Range(0, 360);
 
-        GameObject obj = ExtentionsMethodsPool.Spawn(m_prefabSquishEffect, spawnPos, 0);
-        obj.SendMessage("MsgSetTeam", m_data.GetTeamId());
+        GameObject effect = ExtentionsMethodsPool.Spawn(m_prefabSquishEffect, spawnPos, 0);
+        effect.SendMessage("MsgSetTeam", m_data.GetTeamId());
 
         SystemAudio.Play(m_soundSquish, transform);
 
-        Collider2D[] explodedTypes = Physics2D.OverlapCircleAll(spawnPos, 1.0f);
+        Collider2D[] nearbyColliders = Physics2D.OverlapCircleAll(spawnPos, 1.0f);
         List<SpriteMaskHelper> maskHelpers = new List<SpriteMaskHelper>();
 
-        foreach (Collider2D col in explodedTypes)
+        foreach (Collider2D col in nearbyColliders)
         {
             SpriteMaskHelper maskHelper = col.GetComponentInParent<SpriteMaskHelper>();
 
             if (maskHelper != null && !maskHelpers.Contains(maskHelper))
             {
-                obj = ExtentionsMethodsPool.Spawn(m_prefabSplashEffect, spawnPos, randRot);
+                effect = ExtentionsMethodsPool.Spawn(m_prefabSplashEffect, spawnPos, randRot);
 
                 if (Systems.Lobby != null)
                 {
-                    obj.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
+                    effect.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
                 }
 
-                obj.SendMessage("MsgSetTeam", m_data.GetTeamId());
-                maskHelper.AddSprite(obj);
+                effect.SendMessage("MsgSetTeam", m_data.GetTeamId());
+                maskHelper.AddSprite(effect);
                 maskHelpers.Add(maskHelper);
             }
         }
@@ -1461,8 +1461,8 @@ public class Player : MonoBehaviour
         Vector2 spawnPos = (Vector2) transform.position + Vector2.up * 0.3f;
         float randRot = UnityEngine.Random.Range(0, 360);
 
-        GameObject obj = ExtentionsMethodsPool.Spawn(m_prefabSquishEffect, spawnPos, 0);
-        obj.SendMessage("MsgSetTeam", m_data.GetTeamId());
+        GameObject effect = ExtentionsMethodsPool.Spawn(m_prefabSquishEffect, spawnPos, 0);
+        effect.SendMessage("MsgSetTeam", m_data.GetTeamId());
 
         m_states.SetState(eState.Dead);
 
@@ -1474,24 +1474,24 @@ public class Player : MonoBehaviour
             Systems.Commentator.AddCommentToQueue(Comment.eCommentType.Squish, Comment.eCommentTeamFocus.Both);
         }
 
-        Collider2D[] explodedTypes = Physics2D.OverlapCircleAll(spawnPos, 1.0f);
+        Collider2D[] nearbyColliders = Physics2D.OverlapCircleAll(spawnPos, 1.0f);
         List<SpriteMaskHelper> maskHelpers = new List<SpriteMaskHelper>();
 
-        foreach (Collider2D col in explodedTypes)
+        foreach (Collider2D col in nearbyColliders)
         {
             SpriteMaskHelper maskHelper = col.GetComponentInParent<SpriteMaskHelper>();
 
             if (maskHelper != null && !maskHelpers.Contains(maskHelper))
             {
-                obj = ExtentionsMethodsPool.Spawn(m_prefabSplashEffect, spawnPos, randRot);
+                effect = ExtentionsMethodsPool.Spawn(m_prefabSplashEffect, spawnPos, randRot);
 
                 if (Systems.Lobby != null)
                 {
-                    obj.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
+                    effect.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
                 }
 
-                obj.SendMessage("MsgSetTeam", m_data.GetTeamId());
-                maskHelper.AddSprite(obj);
+                effect.SendMessage("MsgSetTeam", m_data.GetTeamId());
+                maskHelper.AddSprite(effect);
                 maskHelpers.Add(maskHelper);
             }
         }
