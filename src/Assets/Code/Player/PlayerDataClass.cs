@@ -29,7 +29,7 @@ public class PlayerData
 	private int			m_teamId = -1;
 	private bool		m_ready = false;
 	private bool		m_local = true;
-	private UnityEngine.Color m_colorSkin = Color.white;
+	private Color m_colorSkin = Color.white;
 	private List<PlayerPartData> m_playerParts = new List<PlayerPartData>();
 	private float		m_playerScale = 1.0f;
 
@@ -105,10 +105,10 @@ public class PlayerData
         return m_playerObject;
     }
 
-	public void SetGameObject( GameObject obj )
+	public void SetGameObject( GameObject gameObject )
 	{
-		m_gameObject = obj;
-        m_playerObject = obj.GetComponent<Player>();
+		m_gameObject = gameObject;
+        m_playerObject = gameObject.GetComponent<Player>();
 		m_creatingGameObject = false;
 	}
 
@@ -285,18 +285,18 @@ public class PlayerData
 
 		m_playerScale = SystemReplay.ConvertScale( scale );
 
-		int	youIndex = (int)m_playerPartIds[ (int)ePart.Body ];
-		int headIndex = (int)m_playerPartIds[ (int)ePart.Head ];
-		int	legIndex = (int)m_playerPartIds[ (int)ePart.Legs ];
-		int armIndex = (int)m_playerPartIds[ (int)ePart.Arms ];
-		int	hatIndex = (int)m_playerPartIds[ (int)ePart.Hat ];
-		int beltIndex = (int)m_playerPartIds[ (int)ePart.Belt ];
-		int skinIndex = (int)m_playerPartIds[ (int)ePart.Skin ];
+		int	bodyIndex = m_playerPartIds[ (int)ePart.Body ];
+		int headIndex = m_playerPartIds[ (int)ePart.Head ];
+		int	legIndex = m_playerPartIds[ (int)ePart.Legs ];
+		int armIndex = m_playerPartIds[ (int)ePart.Arms ];
+		int	hatIndex = m_playerPartIds[ (int)ePart.Hat ];
+		int beltIndex = m_playerPartIds[ (int)ePart.Belt ];
+		int skinIndex = m_playerPartIds[ (int)ePart.Skin ];
 
 		// Add parts based on the index pairs
-		if ( youIndex < Constants.Get.m_playerBodies.Count )
+		if ( bodyIndex < Constants.Get.m_playerBodies.Count )
 		{
-			m_playerParts.Add( Constants.Get.m_playerBodies[ youIndex ] );
+			m_playerParts.Add( Constants.Get.m_playerBodies[ bodyIndex ] );
 		}
 
 		if ( headIndex < Constants.Get.m_playerHeads.Count )
