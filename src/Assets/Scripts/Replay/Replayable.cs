@@ -35,8 +35,8 @@ public class Replayable : MonoBehaviour
             if (m_accuracy <= 0)
                 return;
 
-            int a = Mathf.FloorToInt(((m_max - m_min) / m_accuracy));
-            while (a >= (Mathf.Pow(2, ( m_bytesRequired * 8)) ))
+            int steps = Mathf.FloorToInt(((m_max - m_min) / m_accuracy));
+            while (steps >= (Mathf.Pow(2, ( m_bytesRequired * 8)) ))
                 m_bytesRequired += 1;
             // Currently we have no 3 byte ReadWrite a custom float should take 2 bytes or 4 bytes
             if(m_bytesRequired > 2)
@@ -359,15 +359,15 @@ public class Replayable : MonoBehaviour
                 SampleBool(stream, time, transform.localScale.y > 0);
                 break;
             case eReplayData.Sprite:
-                bool doWrite2 = true;
+                bool doWriteSprite = true;
                 int id = m_sprite.sprite == null ? -1 : m_sprite.sprite.GetInstanceID();
                 if (stream.Length > 0)
                 {
                     stream.Seek(-LEN_INT, SeekOrigin.End);
                     int currSpriteId = ReadInt(stream);
-                    doWrite2 = currSpriteId != id;
+                    doWriteSprite = currSpriteId != id;
                 }
-                if (doWrite2)
+                if (doWriteSprite)
                 {
                     if (id >= 0)
                         m_spriteCache[id] = m_sprite.sprite;
@@ -489,7 +489,7 @@ public class Replayable : MonoBehaviour
 
     private void SampleCustomFloat(MemoryStream stream, ushort uTime, float transformPosition, ref float velocityCached, ref float posCached, ref float timeCached)
     {
-        float valueInMillisec = transformPosition;
+        float value = transformPosition;
 
         // not first sample
         if (stream.Length > 0 && uTime > 0)
@@ -498,7 +498,7 @@ public class Replayable : MonoBehaviour
             // CHECK VELOCITY
             float dT = (time - timeCached);
             float expectedValue = posCached + dT * velocityCached;
-            float diff = Mathf.Abs(valueInMillisec - expectedValue);
+            float diff = Mathf.Abs(value - expectedValue);
 
             stream.Seek(-(LEN_TIME + m_customFloatSettings.m_bytesRequired), SeekOrigin.End);
             if (diff > m_customFloatSettings.m_delta)
@@ -506,15 +506,15 @@ public class Replayable : MonoBehaviour
                 float prevTime = ReadTime(stream);
                 float prevCustomFloat = ReadCustomFloat(stream, m_customFloatSettings);
                 dT = (time - prevTime);
-                float felocityDiff = valueInMillisec - prevCustomFloat;
-                float curVelocity = felocityDiff / dT;
+                float valueDiff = value - prevCustomFloat;
+                float curVelocity = valueDiff / dT;
                 velocityCached = curVelocity;
-                posCached = valueInMillisec;
+                posCached = value;
                 timeCached = time;
             }
         }
         WriteTime(stream, uTime);
-        WriteCustomFloat(stream, m_customFloatSettings, valueInMillisec);
+        WriteCustomFloat(stream, m_customFloatSettings, value);
     }
 
     /// <summary>
@@ -582,25 +582,25 @@ public class Replayable : MonoBehaviour
                 }
                 break;
             case eReplayData.PositionX:
-                float frame = 0;
-                GetCurrentSamples(stream, LEN_POS, time, ref buffer, ref buffer2, ref frame);
+                float frameX = 0;
+                GetCurrentSamples(stream, LEN_POS, time, ref buffer, ref buffer2, ref frameX);
 
                 transform.localPosition =
                     transform.localPosition.WithX(Mathf.Lerp(SystemReplay.ConvertPos(BitConverter.ToInt16(buffer, 0)),
-                        SystemReplay.ConvertPos(BitConverter.ToInt16(buffer2, 0)), frame));
+                        SystemReplay.ConvertPos(BitConverter.ToInt16(buffer2, 0)), frameX));
                 break;
             case eReplayData.PositionY:
-                float frame2 = 0;
-                GetCurrentSamples(stream, LEN_POS, time, ref buffer, ref buffer2, ref frame2);
+                float frameY = 0;
+                GetCurrentSamples(stream, LEN_POS, time, ref buffer, ref buffer2, ref frameY);
 
                 transform.localPosition =
                     transform.localPosition.WithY(Mathf.Lerp(SystemReplay.ConvertPos(BitConverter.ToInt16(buffer, 0)),
-                        SystemReplay.ConvertPos(BitConverter.ToInt16(buffer2, 0)), frame2));
+                        SystemReplay.ConvertPos(BitConverter.ToInt16(buffer2, 0)), frameY));
                 break;
             case eReplayData.Scale:
-                float frame3 = 0;
-                GetCurrentSamples(stream, LEN_SCALE, time, ref buffer, ref buffer2, ref frame3);
-                transform.localScale = Vector2.Lerp(new Vector2(SystemReplay.ConvertScale(BitConverter.ToInt16(buffer, 0)), SystemReplay.ConvertScale(BitConverter.ToInt16(buffer, LEN_SHORT))), new Vector2(SystemReplay.ConvertScale(BitConverter.ToInt16(buffer2, 0)), SystemReplay.ConvertScale(BitConverter.ToInt16(buffer2, LEN_SHORT))), frame3).WithZ(1.0f);
+                float frameScale = 0;
+                GetCurrentSamples(stream, LEN_SCALE, time, ref buffer, ref buffer2, ref frameScale);
+                transform.localScale = Vector2.Lerp(new Vector2(SystemReplay.ConvertScale(BitConverter.ToInt16(buffer, 0)), SystemReplay.ConvertScale(BitConverter.ToInt16(buffer, LEN_SHORT))), new Vector2(SystemReplay.ConvertScale(BitConverter.ToInt16(buffer2, 0)), SystemReplay.ConvertScale(BitConverter.ToInt16(buffer2, LEN_SHORT))), frameScale).WithZ(1.0f);
                 break;
             case eReplayData.Event:
                 // time can wrap around
