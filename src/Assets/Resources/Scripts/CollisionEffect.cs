@@ -18,11 +18,11 @@ public class CollisionEffect : MonoBehaviour
     [System.Serializable]
     private class EffectData
     {
-        public UnityEngine.ParticleSystem m_emitter = null;
+        public ParticleSystem m_emitter = null;
         [HideInInspector]
         [Tooltip("When alternate emitter is used during replay")]
-        public UnityEngine.ParticleSystem m_replayEmitter = null;
-        public UnityEngine.LayerMask m_layerMask = -1;
+        public ParticleSystem m_replayEmitter = null;
+        public LayerMask m_layerMask = -1;
         public bool m_onStay = false;
         [Tooltip("How the particle's rotation/speed is effected by the collision velocity")]
         public eSpawnMode m_spawnMode = eSpawnMode.None;
@@ -60,7 +60,7 @@ public class CollisionEffect : MonoBehaviour
         [HideInInspector]
         public Replayable m_replayable = null;
         [HideInInspector]
-        public UnityEngine.AudioSource m_audioSource = null;
+        public AudioSource m_audioSource = null;
         [HideInInspector]
         public float m_ratioCached = 0f;
         [HideInInspector]
@@ -72,7 +72,7 @@ public class CollisionEffect : MonoBehaviour
             {
                 return 0f;
             }
-            return (1f / (float)frequency) * m_repeatDelayMultiplier;
+            return (1f / frequency) * m_repeatDelayMultiplier;
         }
 
         public void RefreshDelayVariation()
@@ -311,7 +311,7 @@ public class CollisionEffect : MonoBehaviour
         if (toPlay != null && m_timesSincePlayed[toPlayIndex] > toPlay.GetRepeatDelay(ratio))
         {
             if (m_debugPrintVelocity) Debug.Log("Velocity Change: " + velocity);
-            UnityEngine.ContactPoint2D contact = coll.contacts[UnityEngine.Random.Range(0, coll.contacts.Length)];
+            ContactPoint2D contact = coll.contacts[UnityEngine.Random.Range(0, coll.contacts.Length)];
 
             toPlay.m_emitter.transform.position = contact.point;
             float angle = 0f;
@@ -327,7 +327,7 @@ public class CollisionEffect : MonoBehaviour
                 }
                 angleZ = Utils.GetDirectionAngle(normal);
                 angleZ += angle;
-                angleZ = UnityEngine.Mathf.MoveTowardsAngle(angleZ, contact.normal.GetDirectionAngle(), toPlay.m_particleRotateTowardNormal);
+                angleZ = Mathf.MoveTowardsAngle(angleZ, contact.normal.GetDirectionAngle(), toPlay.m_particleRotateTowardNormal);
                 toPlay.m_emitter.transform.eulerAngles = new Vector3(180f + angleZ, -90f, -90);
 
                 Spawn(toPlay, ratio);
@@ -338,7 +338,7 @@ public class CollisionEffect : MonoBehaviour
                 {
                     angleZ = Utils.GetDirectionAngle(-coll.relativeVelocity.normalized);
                     angleZ += angle;
-                    angleZ = UnityEngine.Mathf.MoveTowardsAngle(angleZ, contact.normal.GetDirectionAngle(), toPlay.m_particleRotateTowardNormal);
+                    angleZ = Mathf.MoveTowardsAngle(angleZ, contact.normal.GetDirectionAngle(), toPlay.m_particleRotateTowardNormal);
                     toPlay.m_emitter.transform.eulerAngles = new Vector3(180f + angleZ, -90f, -90);
                 }
                 else if (toPlay.m_spawnMode == eSpawnMode.FaceCollisionNormal)
