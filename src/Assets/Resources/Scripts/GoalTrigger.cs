@@ -22,8 +22,8 @@ public class GoalTrigger : MonoBehaviour
             return;
         }
 
-        bool topBlocked = m_sensorTop.IsTouchingLayers(131072);
-        bool bottomBlocked = m_sensorBottom.IsTouchingLayers(131072);
+        bool topBlocked = m_sensorTop.IsTouchingLayers(Constants.GetLayerMask(eLayers.Ball));
+        bool bottomBlocked = m_sensorBottom.IsTouchingLayers(Constants.GetLayerMask(eLayers.Ball));
 
         m_collisionBlocker.SetActive(!m_goal && !topBlocked);
 
