@@ -33,17 +33,17 @@ public class BasketballNet : MonoBehaviour
                 float length = diff.magnitude;
                 m_linkLengths[i] = length;
 
-                GameObject link1 = ExtentionsMethodsPool.Spawn(m_netPartPrefab, transform, (node1Pos + node2Pos) * 0.5f, Utils.GetDirectionAngle((node2Pos - node1Pos).normalized));
-                m_linkBodys[i] = link1.GetComponent<Rigidbody2D>();
+                GameObject netPart = ExtentionsMethodsPool.Spawn(m_netPartPrefab, transform, (node1Pos + node2Pos) * 0.5f, Utils.GetDirectionAngle((node2Pos - node1Pos).normalized));
+                m_linkBodys[i] = netPart.GetComponent<Rigidbody2D>();
 
                 if (System.Array.Exists(m_collisionLinks, item => item == i))
                 {
-                    link1.GetComponentInChildren<EdgeCollider2D>().enabled = true;
+                    netPart.GetComponentInChildren<EdgeCollider2D>().enabled = true;
                 }
 
-                BasketballNetPart link1_script = link1.GetComponent<BasketballNetPart>();
-                link1_script.SetStartPos(node1Pos);
-                link1_script.SetEndPos(node2Pos);
+                BasketballNetPart netPartScript = netPart.GetComponent<BasketballNetPart>();
+                netPartScript.SetStartPos(node1Pos);
+                netPartScript.SetEndPos(node2Pos);
                 
             }
         }
