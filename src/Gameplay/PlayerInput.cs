@@ -54,7 +54,7 @@ public class PlayerInput : PlayerActionSet
 
 		int deviceId = (int)deviceType;
 
-		if (deviceId < 11)
+		if (deviceId < (int)eInputDevice.GenericController)
 		{
 			playerInput = CreatePlayerInput(deviceId);
 		}
