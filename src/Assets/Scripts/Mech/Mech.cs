@@ -921,7 +921,7 @@ public class Mech : MonoBehaviour, IPunObservable
             float dirZ = Mathf.Cos(m_magnetArm.eulerAngles.z * (Mathf.PI / 180.0f));
 
             //calc the reference X position.  This is an approximation since we're using the current rotation, not necessarily what it'll be next frame
-            float refPosX = base.transform.position.x + (base.transform.rotation * magnetArmPos).x;
+            float refPosX = transform.position.x + (transform.rotation * magnetArmPos).x;
             refPosX += dirZ * ARM_LENGTH;
 
             //correct towards the goal

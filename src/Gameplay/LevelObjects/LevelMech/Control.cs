@@ -29,7 +29,7 @@ public class Control : MonoBehaviour
 
 		if (!instant)
 		{
-			SystemAudio.Play(m_on ? Singleton<Constants>.Get.m_soundControlOn : Singleton<Constants>.Get.m_soundControlOff, transform);
+			SystemAudio.Play(m_on ? Constants.Get.m_soundControlOn : Constants.Get.m_soundControlOff, transform);
 		}
 		m_sprite.sprite = m_on ? m_spriteOn : m_spriteOff;
 

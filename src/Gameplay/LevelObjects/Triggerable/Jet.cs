@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class Jet : MonoBehaviour
 {
-	private void AnimJetSpawn(GameObject obj)
+	private void AnimJetSpawn(GameObject prefab)
 	{
-		obj.Spawn(transform.position, transform.rotation);
+		prefab.Spawn(transform.position, transform.rotation);
 	}
 }
