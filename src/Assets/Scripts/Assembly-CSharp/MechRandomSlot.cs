@@ -26,15 +26,15 @@ public class MechRandomSlot : MonoBehaviour
         {
             index.SetWeights<WeightedGameObject>(m_items, (item) => { return item.m_weight; } );
         }
-        foreach (WeightedGameObject obj in m_items)
+        foreach (WeightedGameObject item in m_items)
         {
-            if (obj.m_gameObjects != null)
+            if (item.m_gameObjects != null)
             {
-                for (int iObj = 0; iObj < obj.m_gameObjects.Length; iObj++)
+                for (int iObj = 0; iObj < item.m_gameObjects.Length; iObj++)
                 {
-                    if (obj.m_gameObjects[iObj] != null)
+                    if (item.m_gameObjects[iObj] != null)
                     {
-                        obj.m_gameObjects[iObj].SetActive(false);
+                        item.m_gameObjects[iObj].SetActive(false);
                     }
                 }
             }
