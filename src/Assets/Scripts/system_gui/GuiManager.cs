@@ -182,7 +182,7 @@ public class GuiManager : Singleton<GuiManager>
 	void Awake()
     {
 		// Ensure singleton
-		if(Singleton<GuiManager>.m_instance != null)
+		if(m_instance != null)
         {
 			DestroyImmediate(gameObject);
 			return;
