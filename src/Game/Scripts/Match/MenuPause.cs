@@ -38,25 +38,25 @@ public class MenuPause : GuiStackItem
             if (Systems.Lobby != null)
             {
                 if (Systems.Net.PartyState == SystemNet.ePartyState.Member)
-                    GuiPrompt.Show("Leave the Lobby?", "You will leave your current party and return to the main menu.\n\nAre you sure?", "Yes", (System.Action)PromptQuit, "No");
+                    GuiPrompt.Show("Leave the Lobby?", "You will leave your current party and return to the main menu.\n\nAre you sure?", "Yes", PromptQuit, "No");
                 else if (Systems.Net.PartyState == SystemNet.ePartyState.Host && Systems.Net.GetPartySize() > 1)
-                    GuiPrompt.Show("Leave the Lobby?", "Your party will be returned to the main menu.\n\nAre you sure?", "Yes", (System.Action)PromptQuit, "No");
+                    GuiPrompt.Show("Leave the Lobby?", "Your party will be returned to the main menu.\n\nAre you sure?", "Yes", PromptQuit, "No");
                 else
                     Systems.Match.QuitMatch();
             }
             else
             {
                 if (Systems.Net.PartyState == SystemNet.ePartyState.Member)
-                    GuiPrompt.Show("Leave the match?", "Abandon your party and exit the match?", "Yes", (System.Action)PromptQuit, "No");
+                    GuiPrompt.Show("Leave the match?", "Abandon your party and exit the match?", "Yes", PromptQuit, "No");
                 else if (Systems.Net.PartyState == SystemNet.ePartyState.Host && Systems.Net.GetPartySize() > 1)
                 {
                     if (Systems.Net.IsPublic)
-                        GuiPrompt.Show("Forfeit the match?", "Your party will forfeit the match and return to the main menu.\n\nAre you sure?", "Yes", (System.Action)PromptQuit, "No");
+                        GuiPrompt.Show("Forfeit the match?", "Your party will forfeit the match and return to the main menu.\n\nAre you sure?", "Yes", PromptQuit, "No");
                     else
-                        GuiPrompt.Show("Leave the match?", "Your party will be returned to the main menu.\n\nAre you sure?", "Yes", (System.Action)PromptQuit, "No");
+                        GuiPrompt.Show("Leave the match?", "Your party will be returned to the main menu.\n\nAre you sure?", "Yes", PromptQuit, "No");
                 }
                 else if (Systems.Net.IsPublic)
-                    GuiPrompt.Show("Forfeit the match?", "Return to menu and forfeit the match?", "Yes", (System.Action)PromptQuit, "No");
+                    GuiPrompt.Show("Forfeit the match?", "Return to menu and forfeit the match?", "Yes", PromptQuit, "No");
                 else
                     Systems.Match.QuitMatch();
             }
