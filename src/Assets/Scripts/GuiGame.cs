@@ -146,15 +146,15 @@ public class GuiGame : MonoBehaviour {
     }
 
     public void DebugUpdateGuiDisabled() {
-        var isStatusEffects = SystemDebug.Data.m_hudDisabled;
+        var hudDisabled = SystemDebug.Data.m_hudDisabled;
         var container = transform.Find( "Replay" );
         for( var i = 0; i < container.childCount; ++i ) {
-            container.GetChild( i ).gameObject.SetActive( !isStatusEffects );
+            container.GetChild( i ).gameObject.SetActive( !hudDisabled );
         }
 
         container = transform.Find( "ContainerGame" );
         for( var i = 0; i < container.childCount; ++i ) {
-            container.GetChild( i ).gameObject.SetActive( !isStatusEffects );
+            container.GetChild( i ).gameObject.SetActive( !hudDisabled );
         }
     }
 
@@ -218,23 +218,23 @@ public class GuiGame : MonoBehaviour {
                 var timeRemainingFloored = timeRemaining + 1f;
                 var isBonus = Systems.Match.GetInBonusTime() && timeRemainingFloored > 0;
 
-                var debugZero = false;
+                var textChanged = false;
                 var textMin = Mathf.Max( 0, Mathf.FloorToInt( timeRemainingFloored / 60f ) ).ToString();
                 if( textMin != m_textTimeMin.text ) {
-                    debugZero = true;
+                    textChanged = true;
                     m_textTimeMin.text = textMin;
                 }
 
                 var textSec = string.Format( "{0:D2}", Mathf.Clamp( Mathf.FloorToInt( timeRemainingFloored % 60f ), 0, 59 ) );
                 if( textSec != m_textTimeSec.text ) {
-                    debugZero = true;
+                    textChanged = true;
                     m_textTimeSec.text = textSec;
                 }
 
                 m_textTimeMin.color = isBonus ? m_bonusTimeColor : Color.white;
                 m_textTimeSec.color = isBonus ? m_bonusTimeColor : Color.white;
 
-                if( debugZero ) {
+                if( textChanged ) {
                     LayoutRebuilder.ForceRebuildLayoutImmediate( m_textTime.GetComponent<RectTransform>() );
                 }
 
