@@ -91,9 +91,9 @@ public class MenuJoin : MonoBehaviour
 		Reset();
 
 		//setup arenas
-		foreach ( ArenaData arenda in Singleton<Constants>.Get.m_arenas )
+		foreach ( ArenaData arena in Singleton<Constants>.Get.m_arenas )
 		{
-			m_menuArenas.AddItem( new ListMenuItemData() { m_text = arenda.m_name, m_message = "MsgArena", m_description = arenda.m_description }, false );
+			m_menuArenas.AddItem( new ListMenuItemData() { m_text = arena.m_name, m_message = "MsgArena", m_description = arena.m_description }, false );
 		}
 
 		//skip to "ready" if in rematch
