@@ -81,13 +81,13 @@ public class MenuPhotonTest : MonoBehaviour
             {
                 if( PhotonNetwork.otherPlayers.Length > 0 )
                 {
-                    string s = "Players: ";
-                    s += m_playerName;
-                    foreach( PhotonPlayer pp in PhotonNetwork.otherPlayers )
+                    string players = "Players: ";
+                    players += m_playerName;
+                    foreach( PhotonPlayer otherPlayer in PhotonNetwork.otherPlayers )
                     {
-                        s += ", " + pp.NickName;
+                        players += ", " + otherPlayer.NickName;
                     }
-                    GUILayout.Label(s);
+                    GUILayout.Label(players);
                 }
 
                 GUILayout.Space(10.0f);
