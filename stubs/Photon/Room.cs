@@ -8,7 +8,6 @@ public class RoomInfo
 	public bool IsOpen = true;
 	public bool IsVisible = true;
 	public Hashtable CustomProperties { get; internal set; }
-	public virtual int PlayerCount { get { return 0; } }
 }
 
 public class Room : RoomInfo
@@ -31,7 +30,7 @@ public class Room : RoomInfo
 		}
 	}
 
-	public override int PlayerCount { get { return m_players.Count; } }
+	public int PlayerCount { get { return m_players.Count; } }
 
 	// Free slots for a user: expected users that are not in the room yet keep a slot reserved (except the user's own).
 	internal bool HasSlotFor(string userId)
