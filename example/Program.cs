@@ -58,33 +58,33 @@ namespace Example
 		// Runs one command; false to stop
 		public static bool Run(string line, TextWriter output)
 		{
-			string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-			switch (w[0].ToLowerInvariant())
+			string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			switch (words[0].ToLowerInvariant())
 			{
 				case "frames":
-					Engine.Step(int.Parse(w[1]));
+					Engine.Step(int.Parse(words[1]));
 					break;
 				case "press":
 				case "hold":
 				{
 					// KEY, or keys held together: BackQuote+D
-					KeyCode[] keys = Array.ConvertAll(w[1].Split('+'), Key);
+					KeyCode[] keys = Array.ConvertAll(words[1].Split('+'), Key);
 					Array.ForEach(keys, key => Input.SetKey(key, true));
-					Engine.Step(w[0].ToLowerInvariant() == "hold" ? int.Parse(w[2]) : 1);
+					Engine.Step(words[0].ToLowerInvariant() == "hold" ? int.Parse(words[2]) : 1);
 					Array.ForEach(keys, key => Input.SetKey(key, false));
 					Engine.Step(1);
 					break;
 				}
 				case "pad":
-					Pad(w);
+					Pad(words);
 					break;
 				case "steam":
-					Steam(w);
+					Steam(words);
 					break;
 				case "click":
 				{
 					// the IMGUI button that shows TEXT returns true when the next frame draws it
-					string text = string.Join(" ", w, 1, w.Length - 1);
+					string text = string.Join(" ", words, 1, words.Length - 1);
 					GUI.PendingClicks.Add(text);
 					Engine.Step(1);
 					if (GUI.PendingClicks.Remove(text))
@@ -95,25 +95,25 @@ namespace Example
 					Show(output);
 					break;
 				case "load":
-					SceneManager.LoadScene(w[1]);
+					SceneManager.LoadScene(words[1]);
 					Engine.Step(1);
 					break;
 				case "move":
-					Move(w[1], Num(w[2]), Num(w[3]), output);
+					Move(words[1], Num(words[2]), Num(words[3]), output);
 					break;
 				case "quit":
 					return false;
 				default:
-					output.WriteLine("? unknown command: " + w[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES, steam join|invite|leave NAME, click TEXT, show, load SCENE, move NAME X Y, quit)");
+					output.WriteLine("? unknown command: " + words[0] + " (frames N, press KEY[+KEY..], hold KEY[+KEY..] N, pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES, steam join|invite|leave NAME, click TEXT, show, load SCENE, move NAME X Y, quit)");
 					break;
 			}
 			return true;
 		}
 
 		// Pads are numbered from 1 in the order they were attached; CONTROL is an InControl InputControlType name
-		static void Pad(string[] w)
+		static void Pad(string[] words)
 		{
-			string verb = w[1].ToLowerInvariant();
+			string verb = words[1].ToLowerInvariant();
 			if (verb == "attach")
 			{
 				InputManager.AttachDevice(new InputDevice("Pad " + (InputManager.Devices.Count + 1)));
@@ -121,33 +121,33 @@ namespace Example
 			}
 			if (verb != "press" && verb != "hold" && verb != "stick")
 				throw new ArgumentException("pad attach, pad press N CONTROL, pad hold N CONTROL FRAMES, pad stick N X Y FRAMES");
-			InputDevice pad = InputManager.Devices[int.Parse(w[2]) - 1];
+			InputDevice pad = InputManager.Devices[int.Parse(words[2]) - 1];
 			Action<float> set;
 			if (verb == "stick")
 			{
-				float x = Num(w[3]), y = Num(w[4]);
+				float x = Num(words[3]), y = Num(words[4]);
 				set = v => pad.SetLeftStick(x * v, y * v);
 			}
 			else
 			{
-				var control = (InputControlType)Enum.Parse(typeof(InputControlType), w[3], true);
+				var control = (InputControlType)Enum.Parse(typeof(InputControlType), words[3], true);
 				set = v => pad.SetControl(control, v);
 			}
 			set(1f);
-			Engine.Step(verb == "press" ? 1 : int.Parse(w[verb == "stick" ? 5 : 4]));
+			Engine.Step(verb == "press" ? 1 : int.Parse(words[verb == "stick" ? 5 : 4]));
 			set(0f);
 			Engine.Step(1);
 		}
 
 		// What a friend does in their own Steam client; then the frames in which Steam's callbacks reach the game (an accepted
 		// invitation takes two: the request, then the lobby's answer) and its menus show them
-		static void Steam(string[] w)
+		static void Steam(string[] words)
 		{
-			switch (w[1].ToLowerInvariant())
+			switch (words[1].ToLowerInvariant())
 			{
-				case "join": Steamworks.SteamFriendClient.Join(w[2]); break;
-				case "invite": Steamworks.SteamFriendClient.Invite(w[2]); break;
-				case "leave": Steamworks.SteamFriendClient.Leave(w[2]); break;
+				case "join": Steamworks.SteamFriendClient.Join(words[2]); break;
+				case "invite": Steamworks.SteamFriendClient.Invite(words[2]); break;
+				case "leave": Steamworks.SteamFriendClient.Leave(words[2]); break;
 				default: throw new ArgumentException("steam join NAME, steam invite NAME, steam leave NAME");
 			}
 			Engine.Step(3);

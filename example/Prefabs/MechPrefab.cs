@@ -261,9 +261,9 @@ namespace Example
 				"m_frequency", new MinMaxRange(4f, 12f),
 				"m_numParticles", new MinMaxRange(1f, 4f),
 				"m_soundLoop", Prefabs.Cue("SoundWheelScrape"));
-			var array = System.Array.CreateInstance(data.GetType(), 1);
-			array.SetValue(data, 0);
-			Util.Add<CollisionEffect>(wheel, "m_effectData", array);
+			var effects = System.Array.CreateInstance(data.GetType(), 1);
+			effects.SetValue(data, 0);
+			Util.Add<CollisionEffect>(wheel, "m_effectData", effects);
 		}
 	}
 }
