@@ -319,7 +319,7 @@ public class GuiGame : MonoBehaviour {
         }
 
         if( m_onLoadComplete ) {
-            m_wipe.SendMessage( "MsgSetState", "Out" );
+            m_wipe.SendMessage( StateMachine.STR_MSGSETSTATE, "Out" );
             m_onLoadComplete = false;
         }
 
