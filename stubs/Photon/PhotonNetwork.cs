@@ -1,4 +1,4 @@
-// Stand-in for Photon PUN classic's PhotonNetwork: a plain in-process game server (no network; the only rooms are those this process creates).
+// Stand-in for Photon PUN classic's PhotonNetwork and NetworkingPeer: a plain in-process game server (no network; the only rooms are those this process creates).
 using System;
 using System.Collections.Generic;
 using System.Linq;

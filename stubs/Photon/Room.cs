@@ -1,4 +1,4 @@
-// Stand-in for Photon PUN classic's Room, RoomOptions, TypedLobby, RaiseEventOptions, FriendInfo, AuthenticationValues.
+// Stand-in for Photon PUN classic's RoomInfo, Room, RoomOptions, TypedLobby, RaiseEventOptions, FriendInfo, AuthenticationValues, ServerSettings.
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Screen and Resolution (plain: a simulated 1920x1080 screen; see README).
+// Stand-in for Unity's UnityEngine.Screen, Resolution, Display, QualitySettings and Cursor (plain: a simulated 1920x1080 screen; see README).
 using System;
 
 namespace UnityEngine
