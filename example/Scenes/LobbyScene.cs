@@ -1,7 +1,6 @@
 // Builder of SceneLobby: what SystemLobby, GuiLobby, CameraLobby, LobbyBall and the player prefab look up:
 // the floor, the spawn pipe's points, the team zones, the parts zone and the crusher, the level levers
 // (LevelA readies up, LevelC/LevelD turn the arena wheel), the arena wheel, the lobby ball, the camera and the texts.
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
