@@ -32,7 +32,7 @@ public class CameraGameMenu : MonoBehaviour, ICameraGame
 	// current flying to
 	private Vector2 m_offset = Vector2.zero;
 	// vertical position
-	private Vector2 m_positon = Vector2.zero;
+	private Vector2 m_position = Vector2.zero;
 	// lerp state
 	private Vector2 m_lerpStartPos = Vector2.zero;
 	private float m_lerpStartSize = -1.0f;
@@ -186,7 +186,7 @@ public class CameraGameMenu : MonoBehaviour, ICameraGame
 
 		UpdateGameCamera( snap );
 		UpdateScreenshake( snap );
-		transform.position = ( m_positon + m_offset + m_screenShakeOffset ).WithZ(transform.position.z);		
+		transform.position = ( m_position + m_offset + m_screenShakeOffset ).WithZ(transform.position.z);		
 	}
 
 	void UpdateGameCamera( bool snap )
@@ -201,7 +201,7 @@ public class CameraGameMenu : MonoBehaviour, ICameraGame
 		if ( snap )
 		{
 			m_offset = m_targetOffset;
-			m_positon = new Vector2( m_mech.transform.position.x, vPosition );
+			m_position = new Vector2( m_mech.transform.position.x, vPosition );
 			m_camera.orthographicSize = m_targetSize;
 			m_followSpeedX = m_mech.GetVelocity().x;
 			return;
@@ -210,10 +210,10 @@ public class CameraGameMenu : MonoBehaviour, ICameraGame
 		m_lerpRatio += m_lerpDelta * Time.deltaTime;
 
 		Vector2 posLerped = Vector2.Lerp( m_lerpStartPos, m_targetOffset, Utils.EaseCubic( m_lerpRatio ) );
-		float sizeLerpd = Mathf.Lerp( m_lerpStartSize, m_targetSize, Utils.EaseCubic(m_lerpRatio) );
+		float sizeLerped = Mathf.Lerp( m_lerpStartSize, m_targetSize, Utils.EaseCubic(m_lerpRatio) );
 
-		Vector2 posTop = posLerped + new Vector2( 0.0f, sizeLerpd );
-		Vector2 posBot = posLerped - new Vector2( 0.0f, sizeLerpd );
+		Vector2 posTop = posLerped + new Vector2( 0.0f, sizeLerped );
+		Vector2 posBot = posLerped - new Vector2( 0.0f, sizeLerped );
 		Vector2 currTop = m_offset + new Vector2( 0.0f, m_camera.orthographicSize );
 		Vector2 currBot = m_offset - new Vector2( 0.0f, m_camera.orthographicSize );
 
@@ -224,16 +224,16 @@ public class CameraGameMenu : MonoBehaviour, ICameraGame
 		m_camera.orthographicSize = ( currTop.y - currBot.y ) * 0.5f;
 		m_offset = ( currTop + currBot ) * 0.5f;		
 
-		m_positon.x = Mathf.Lerp(m_positon.x, m_mech.transform.position.x, m_followLerp*Time.deltaTime);
-		m_positon.x = Mathf.MoveTowards( m_positon.x, m_mech.transform.position.x, 0.05f * Time.deltaTime);
-		m_positon.y = vPosition;
+		m_position.x = Mathf.Lerp(m_position.x, m_mech.transform.position.x, m_followLerp*Time.deltaTime);
+		m_position.x = Mathf.MoveTowards( m_position.x, m_mech.transform.position.x, 0.05f * Time.deltaTime);
+		m_position.y = vPosition;
 
 		m_followSpeedX = Mathf.Lerp(m_followSpeedX, m_mech.GetVelocity().x, m_followSpeedLerp * Time.deltaTime);
 		m_followSpeedX = Mathf.MoveTowards(m_followSpeedX, m_mech.GetVelocity().x, 0.05f * Time.deltaTime);
-		m_positon.x += m_followSpeedX*Time.deltaTime;
+		m_position.x += m_followSpeedX*Time.deltaTime;
 
 		Vector2 targetPosition = new Vector2(m_mech.transform.position.x, vPosition) + m_targetOffset;
-		m_toTarget = (m_offset + m_positon) - targetPosition;
+		m_toTarget = (m_offset + m_position) - targetPosition;
 	}
 
 	void UpdateScreenshake( bool snap )
