@@ -637,7 +637,7 @@ public class MenuMain : MonoBehaviour
 
     void ToggleGameType(bool increment)
     {
-        eMenuGameType type = m_gameType;
+        eMenuGameType previousType = m_gameType;
         bool offlineAvailable = !m_menuParty.GetUserInvitedFlag() && (Systems.Net.PartyState == SystemNet.ePartyState.None || ( Systems.Net.GetPartySize() <= 1 ) );
 
         if (increment)
@@ -667,7 +667,7 @@ public class MenuMain : MonoBehaviour
             }
         }
 
-        if (type == eMenuGameType.Offline && Systems.Net.PartyState == SystemNet.ePartyState.None)
+        if (previousType == eMenuGameType.Offline && Systems.Net.PartyState == SystemNet.ePartyState.None)
         {
             Systems.Net.HostParty();
         }
