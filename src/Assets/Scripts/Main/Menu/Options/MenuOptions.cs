@@ -63,12 +63,12 @@ public class MenuOptions : MonoBehaviour
 
         // Get unique resolution list
         m_uniqueResolutions.Clear();
-        var loopRes = Screen.resolutions;
+        var resolutions = Screen.resolutions;
         m_currentRes = 0;
         Resolution lastRes = new Resolution();
-        for( int i = 0; i < loopRes.Length; i++ )
+        for( int i = 0; i < resolutions.Length; i++ )
         {
-            var resolution = loopRes[i];
+            var resolution = resolutions[i];
             if( lastRes.width != resolution.width || lastRes.height != resolution.height )
             {
                 lastRes = resolution;
